@@ -1,0 +1,27 @@
+using CaldaVel.Entity;
+using CaldaVel.Utils;
+using Microsoft.Office.Tools;
+using Microsoft.Web.WebView2.Core;
+using System;
+using System.Windows.Forms;
+
+namespace CaldaVel.View.AI.SmartPicture
+{
+    public partial class SmartPicturePanel : System.Windows.Forms.UserControl
+    {
+        private ucSmartPicture ucSuperDoc1 = null;
+
+        public SmartPicturePanel() {
+            InitializeComponent();
+            ucSuperDoc1 = new ucSmartPicture();
+            this.elementHost1.Child = ucSuperDoc1;
+        }
+
+        protected override void OnHandleDestroyed(EventArgs e)
+        {
+            base.OnHandleDestroyed(e);
+            ucSuperDoc1.ClearWebView();
+            ucSuperDoc1 = null;
+        }
+    }
+}

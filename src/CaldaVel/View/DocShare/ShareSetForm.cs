@@ -1,0 +1,22 @@
+using System.Drawing;
+using System.Windows.Forms;
+using CaldaVel.Entity;
+
+namespace CaldaVel.View.DocShare {
+    public partial class ShareSetForm : CXForm {
+
+        public ShareSetForm() {
+            InitializeComponent();
+        }
+
+        public ShareSetForm(string shareId) {
+            InitializeComponent();
+            Graphics graphic = this.CreateGraphics();
+            this.ClientSize = Utils.CommonUtil.ResizeFormSize(graphic, this.ClientSize);
+            this.elementHost1.Width = this.Width - 1;
+            this.elementHost1.Height = this.Height - 1;
+            ucShareSet control = new ucShareSet(shareId, this);
+            elementHost1.Child = control;
+        }
+    }
+}

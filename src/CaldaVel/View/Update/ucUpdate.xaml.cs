@@ -1,0 +1,96 @@
+using CaldaVel.Entity;
+using CaldaVel.Properties;
+using CaldaVel.Utils;
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Windows;
+using System.Windows.Input;
+using System.Windows.Controls;
+namespace CaldaVel.View.Update {
+    public partial class ucUpdate : UserControl {
+
+        private System.Windows.Forms.Form parent;
+        public ucUpdate(System.Windows.Forms.Form form) {
+            InitializeComponent();
+            parent = form;
+
+        }
+        private void UserControl_Loaded(object sender, RoutedEventArgs e) {
+            InitForm();
+        }
+
+        private async void InitForm() {
+
+            var ver = CommonUtil.CurrentVersion;
+            try {
+                var flag= await CommonUtil.NeedUpdate(false);
+                lblCurVer.Text += ": " + ver;
+                if (flag) {
+                    btnLatest.Visibility = Visibility.Collapsed;
+                    var latestVer = ThisAddIn.UpdateInfo.latestVersion;
+                    btnUpdate.Content += latestVer;
+                    btnUpdate.Visibility = Visibility.Visible;
+                }
+            }
+            catch (Exception ex) {
+            }
+
+        }
+
+        private void btnUpdate_Click(object sender, RoutedEventArgs e) {
+            SqliteUtil.Instance.InsertLog(ERelationType.user, "更新窗体-更新版本按钮", "", EActionType.click);
+            string title, msg;
+            string latestFileName;
+            var pid = "0";
+            msg = CommonUtil.ResourceDict["key27"].ToString();
+            title = (CommonUtil.ResourceDict["key28"].ToString());
+            if (MessageBox.Show(msg, title, MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.Cancel) {
+                return;
+            }
+            foreach (Microsoft.Office.Interop.PowerPoint.Presentation p in Entity.PPTApp.App.Presentations) {
+
+                if (!String.IsNullOrEmpty(p.Path)) {
+                    p.Save();
+                    p.Close();
+                }
+            }
+            latestFileName = String.Format("{0}\\{1}", System.IO.Path.GetTempPath(), ThisAddIn.UpdateInfo.latestVersionFile);
+            if (System.IO.File.Exists(latestFileName)) {
+                while (true) {
+                    long fileSize = new System.IO.FileInfo(latestFileName).Length;
+                    if (fileSize == ThisAddIn.UpdateInfo.latestVersionFileSize) {
+                        break;
+                    }
+                }
+                //1.UpdateCaldaVel文件路径 2.下载下来的安装包路径 
+                System.Diagnostics.Process.Start(AppDomain.CurrentDomain.BaseDirectory + "UpdateCaldaVel.exe",
+                    $"\"{latestFileName}\" {pid}");
+            }
+            if (Entity.PPTApp.IsPowerPoint == true) {
+                Process.GetProcessesByName("POWERPNT").ToList()[0].Kill();
+            }
+            else {
+                //WPS case
+                Process.GetProcessesByName("wpp").ToList()[0].Kill();
+            }
+        }
+
+        private void btnClose_Click(object sender, RoutedEventArgs e) {
+            SqliteUtil.Instance.InsertLog(ERelationType.user, "更新窗体-关闭按钮", "", EActionType.click);
+            CommonUtil.CloseWindowForm();
+        }
+
+        private void hl_Click(object sender, RoutedEventArgs e) {
+            SqliteUtil.Instance.InsertLog(ERelationType.user, "更新窗体-云帆官网链接", "", EActionType.click);
+            Process.Start(new ProcessStartInfo("https://yunfan.example/"));
+        }
+
+        private void form_MouseDown(object sender, MouseButtonEventArgs e) {
+            CommonUtil.MoveForm(parent);
+
+        }
+
+
+    }
+}

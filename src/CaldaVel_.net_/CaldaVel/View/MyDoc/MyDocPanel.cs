@@ -1,0 +1,12 @@
+using System.Windows.Forms;
+
+namespace CaldaVel.View.MyDoc
+{
+    public partial class MyDocPanel : UserControl
+    {
+        public MyDocPanel()
+        {
+            InitializeComponent();
+        }
+    }
+}

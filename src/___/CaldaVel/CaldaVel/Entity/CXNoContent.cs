@@ -1,0 +1,7 @@
+namespace CaldaVel.Entity
+{
+    /// 空内容
+    public class CXNoContent
+    {
+    }
+}

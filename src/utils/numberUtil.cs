@@ -1,0 +1,69 @@
+using System;
+using System.Linq;
+using System.Text.RegularExpressions; 
+using System.Text.Json;
+using System.Text.Json.Serialization; 
+using CaldaVel.Entity;
+
+namespace CaldaVel.Utils
+{
+    public class NumberUtil
+    {
+        public static bool IsInt(string value)
+        {
+            if (value.All(char.IsDigit))
+            {
+                return true;
+            }
+            return false;
+        }
+
+        public static bool IsLong(string value)
+        {
+            var flag = true;
+            try
+            {
+                if (value == null || value.Length == 0)
+                    return false;
+
+                //判断是否为整数
+                Regex rx = new Regex("^-?\\d+$");
+                flag = rx.IsMatch(value);
+
+                if (!long.TryParse(value, out _))
+                {
+                    flag = false;
+                }
+            }
+            catch (Exception)
+            {
+
+            }
+            return flag;
+        }
+
+        public static bool IsDouble(string value)
+        {
+            var flag = true;
+            try
+            {
+                if (value == null || value.Length == 0)
+                    return false;
+
+                //判断是否为小数
+                Regex rx = new Regex("^-?\\d+[.]?\\d*$");
+                flag = rx.IsMatch(value);
+
+                if (!double.TryParse(value, out _))
+                {
+                    flag = false;
+                }
+            }
+            catch (Exception)
+            {
+
+            }
+            return flag;
+        }
+    }
+}
