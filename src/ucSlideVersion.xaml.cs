@@ -1,7 +1,6 @@
 using CaldaVel.Entity;
 using CaldaVel.Utils;
 using CaldaVel.View.CXMessage;
-using HandyControl.Tools.Extension;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;
 using System;

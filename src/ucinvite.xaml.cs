@@ -1505,7 +1505,7 @@ namespace CaldaVel.View.Invite
 
         private void btnTeam_Click(object sender, RoutedEventArgs e)
         {
-            UserUtil.GotoPrice("professional");
+            UserUtil.GotoPrice("team");
             parent.Close();
         }
 

@@ -69,7 +69,7 @@ namespace CaldaVel
                             for (int i = 0; i < this.mnuTeamworker.Items.Count; i++)
                             {
                                 RibbonToggleButton rb = (RibbonToggleButton)mnuTeamworker.Items[i];
-                                if (rb.Name.Equals("LORDAVIO" + slideItem.userId))
+                                if (rb.Name.Equals("CX" + slideItem.userId))
                                 {
                                     rb.Checked = true;
 

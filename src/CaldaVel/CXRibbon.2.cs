@@ -164,7 +164,7 @@ namespace CaldaVel
             }
             return null;
         }
-        private async void btnColla_Click(IRibbonControl control, bool pressed)
+        public async void btnColla_Click(IRibbonControl control, bool pressed)
         {
             try
             {
@@ -226,7 +226,7 @@ namespace CaldaVel
                 log.Error("btnColla_Click", ex);
             }
         }
-        private async void btnVersion_Click(IRibbonControl control, bool pressed)
+        public async void btnVersion_Click(IRibbonControl control, bool pressed)
         {
             try
             {
@@ -344,7 +344,7 @@ namespace CaldaVel
                 log.Error("btnVersion_Click", ex);
             }
         }
-        private async void btnChat_Click(IRibbonControl control, bool pressed)
+        public async void btnChat_Click(IRibbonControl control, bool pressed)
         {
             try
             {

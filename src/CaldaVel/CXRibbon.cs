@@ -6,16 +6,13 @@ using CaldaVel.Entity;
 using CaldaVel.Properties;
 using CaldaVel.Utils;
 using CaldaVel.View;
-using CaldaVel.View.AI;
 using CaldaVel.View.AI.GenPPT;
 using CaldaVel.View.AI.OptimizeContent;
 using CaldaVel.View.AI.OptimizeImageText;
 using CaldaVel.View.Colla;
 using CaldaVel.View.Invite;
-using CaldaVel.View.Plugin;
 using CaldaVel.View.Resource;
 using CaldaVel.View.Search;
-using CaldaVel.View.Setting;
 using CaldaVel.View.SlideVersion;
 using CaldaVel.View.SuperDoc;
 using HandyControl.Controls;
@@ -838,6 +835,28 @@ namespace CaldaVel
             catch (Exception ex)
             {
                 log.Error(nameof(RefreshOptimizeContentPane), ex);
+            }
+        }
+
+        /// <summary>
+        /// 删除
+        /// </summary>
+        private void OptimizeContentCustomPane_VisibleChanged(object sender, EventArgs e)
+        {
+            try
+            {
+                var hWnd = PPTApp.App.ActiveWindow.HWND;
+                if (HwndOptimizeContentPaneDic.ContainsKey(hWnd))
+                {
+                    if (!HwndOptimizeContentPaneDic[hWnd].Visible)
+                    {
+                        HwndOptimizeContentPaneDic.Remove(hWnd);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                // ignored
             }
         }
 

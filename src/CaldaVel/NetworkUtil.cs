@@ -2903,6 +2903,127 @@ namespace CaldaVel.Utils
             return ret;
         }
 
+        /// <summary>
+        /// 校验登录
+        /// </summary>
+        /// <returns></returns>
+        public static bool CheckLogin()
+        {
+            return UserUtil.IsLogin && CurrentUser != null && !string.IsNullOrEmpty(NetworkTool.authToken);
+        }
+
+        /// <summary>
+        /// 获取最新版本信息，是否有新版本、是否强制更新
+        /// </summary>
+        /// <returns></returns>
+        public static async Task<UpdateInfo> HasNewVersion()
+        {
+            try
+            {
+                ThisAddIn.UpdateInfo.IsUpdate = await CommonUtil.NeedUpdate();
+                ThisAddIn.UpdateInfo.forceUpdate = PPTUtil.ForceUpdated ? 1 : 0;
+                ThisAddIn.UpdateInfo.UpdateInfoUrl = ConfigurationManager.AppSettings["UpdateVersionUrl"] + UpdateInfo.UpdateInfoFile;
+            }
+            catch (Exception ex)
+            {
+                log.Error("HasNewVersion", ex);
+            }
+            return ThisAddIn.UpdateInfo;
+        }
+
+        /// <summary>
+        /// 删除文件分支
+        /// </summary>
+        /// <param name="branchId"></param>
+        /// <returns></returns>
+        public static async Task<CXResponse<CXNoContent>> delDocumentBranchAsync(string branchId)
+        {
+            CXResponse<CXNoContent> ret = null;
+            try
+            {
+                if (CurrentUser == null)
+                {
+                    ret = new CXResponse<CXNoContent>(CXError.notLogin, null);
+                }
+                ret = await NetworkTool.delAsync<CXNoContent>(string.Format(delDocumentBranchUrl, branchId));
+            }
+            catch (Exception ex)
+            {
+                log.Error("delDocumentBranchAsync", ex);
+            }
+            return ret;
+        }
+
+        /// <summary>
+        /// 获取文稿幻灯片的指派用户，多个用户以逗号分隔，没有指派用户时为 "0"
+        /// </summary>
+        /// <param name="hwnd">文稿窗口句柄</param>
+        /// <param name="pptId"></param>
+        /// <returns></returns>
+        public static async Task<CXResponse<string>> getAssignUserAsync(int hwnd, string pptId = "")
+        {
+            CXResponse<string> ret = null;
+            string branchId = null;
+            try
+            {
+                for (int i = 1; i <= PPTApp.App.Windows.Count; i++)
+                {
+                    if (PPTApp.App.Windows[i].HWND == hwnd)
+                    {
+                        Presentation doc = PPTApp.App.Windows[i].Presentation;
+                        if (string.IsNullOrEmpty(pptId))
+                        {
+                            pptId = doc.Tags[ConstUtil.PPTKey];
+                        }
+                        branchId = doc.Tags[ConstUtil.PPTBranchKey];
+                        break;
+                    }
+                }
+                if (string.IsNullOrEmpty(branchId) && !string.IsNullOrEmpty(pptId))
+                {
+                    branchId = pptId + "B1";
+                }
+                List<string> userIds = new List<string>();
+                if (!string.IsNullOrEmpty(branchId))
+                {
+                    CXResponse<CXPPTSlideItem[]> res = await getDocBranchSlides(branchId, "", 0, 1000);
+                    if (res != null && res.result != null)
+                    {
+                        userIds = res.result.Where(p => !string.IsNullOrEmpty(p.userId)).Select(p => p.userId).Distinct().ToList();
+                    }
+                }
+                ret = new CXResponse<string>(null, userIds.Count > 0 ? string.Join(",", userIds) : "0");
+            }
+            catch (Exception ex)
+            {
+                log.Error("getAssignUserAsync", ex);
+            }
+            return ret;
+        }
+
+        /// <summary>
+        /// 获取未读通知数量
+        /// </summary>
+        /// <returns></returns>
+        public static async Task<CXResponse<int>> getUnReadNoticeCntAsync()
+        {
+            CXResponse<int> ret = null;
+            try
+            {
+                if (CurrentUser == null)
+                {
+                    ret = new CXResponse<int>(CXError.notLogin, 0);
+                }
+                CXResponse<CXNotice[]> res = await NetworkTool.getAsync<CXNotice[]>(unreadNoticeUrl);
+                ret = new CXResponse<int>(res.error, res.result != null ? res.result.Length : 0);
+            }
+            catch (Exception ex)
+            {
+                log.Error("getUnReadNoticeCntAsync", ex);
+            }
+            return ret;
+        }
+
         public static string GetRegisterUrl()
         {
             return ConfigurationManager.AppSettings["RegisterUrl"];
@@ -3211,6 +3332,10 @@ namespace CaldaVel.Utils
         /// 删除文件
         /// </summary>
         static string delDocUrl = CXAPIUrl + "/docs/{0}";
+        /// <summary>
+        /// 删除文件分支
+        /// </summary>
+        static string delDocumentBranchUrl = CXAPIUrl + "/branchs/{0}";
         /// <summary>
         /// 用户删除文件
         /// </summary>

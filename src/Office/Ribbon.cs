@@ -1,16 +1,6 @@
-using CaldaVel.DAO;
 using CaldaVel.Entity;
-using CaldaVel.Entity.EntityDB.Agg;
-using CaldaVel.Entity.EntityDB.Member;
-using CaldaVel.Entity.EntityDB.Orgnize;
-using CaldaVel.Entity.EntityDB.Space;
-using CaldaVel.Model.DAO;
-using CaldaVel.Model.Ent;
 using CaldaVel.Utils;
 using CaldaVel.View.CXMessage;
-using CaldaVel.View.Interface;
-using CaldaVel.VM.ViewMode;
-using CaldaVel.Web.CXSocket;
 using Microsoft.Web.WebView2.Wpf;
 using NLog;
 using Microsoft.Office.Core;
@@ -27,27 +17,20 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading;
 using System.Threading.Tasks;
-using CaldaVel.VM.CXMeetingWebMode;
 using System.Windows.Interop;
 using System.Windows.Forms;
 using Size = System.Drawing.Size;
 using CaldaVel.View;
 using System.Timers;
 using HandyControl.Controls;
-using HandyControl.Data;
 using System.Windows.Media;
-using CaldaVel.View.Shapebox;
-using N = CaldaVel.Entity.N;
 using System.Windows.Media.TextFormatting;
 using System.Linq.Expressions;
 using System.Data.SQLite;
 using System.Drawing.Imaging;
-using CaldaVel.VM.CXAddInUpgradeMode;
 using System.Dynamic;
-using System.Reactive.Concurrency;
 using System.Diagnostics.Eventing.Reader;
 using System.Security.Policy;
-using CaldaVel.Update;
 using System.Security.Permissions;
 using Microsoft.Web.WebView2.Core;
 using WindowState = System.Windows.WindowState;
@@ -313,6 +296,73 @@ namespace CaldaVel
             if (target.Equals(NetworkUtil.CurrentUser.curSpaceId))
                 return;
             SwitchSpace(control.Tag, target);
+        }
+
+        /// <summary>
+        /// 切换空间（个人/团队）：通知云端，保存当前空间，关闭原空间的面板并刷新【我的】菜单
+        /// </summary>
+        /// <param name="spaceName">空间名称</param>
+        /// <param name="spaceId">空间Id</param>
+        private async void SwitchSpace(string spaceName, string spaceId)
+        {
+            try
+            {
+                if (!CommonUtil.IsInternetAvailable())
+                {
+                    CXTipMessage noInternetMessage = new CXTipMessage(ConstUtil.NoInternetTip, EMessageType.warning, 5000);
+                    noInternetMessage.Show();
+                    return;
+                }
+
+                var response = await NetworkUtil.selectSpaceAsync(spaceId);
+                if (response == null || response.result == null)
+                {
+                    CXTipMessage failMessage = new CXTipMessage("切换失败，请稍后重试", EMessageType.warning, 5000);
+                    failMessage.Show();
+                    return;
+                }
+
+                string spaceType = _spaceDic.ContainsKey(spaceId) ? _spaceDic[spaceId].type : ESpaceType.team.ToString();
+                NetworkUtil.CurrentUser.curSpaceId = spaceId;
+                NetworkUtil.CurrentUser.curSpaceType = spaceType;
+                Properties.Settings.Default.SpaceId = spaceId;
+                Properties.Settings.Default.SpaceType = spaceType;
+                Properties.Settings.Default.Save();
+
+                //关闭原空间的面板
+                InvisiblPane(SuperDocPane);
+                HwndSuperDocPaneDic.Clear();
+                InvisiblPane(SearchPane);
+                HwndSearchPaneDic.Clear();
+                InvisiblPane(ResourcePane);
+                HwndResourcePaneDic.Clear();
+
+                _myCXContent = "";
+                await InitMyCXMenu();
+                await UserUtil.IsValidSpace();
+
+                CXTipMessage successMessage = new CXTipMessage("已切换到：" + spaceName, EMessageType.success, 5000);
+                successMessage.Show();
+                ShowSpaceMsg();
+            }
+            catch (Exception e)
+            {
+                log.Error("SwitchSpace", e);
+            }
+        }
+
+        /// <summary>
+        /// 关闭已打开的彩漩窗体
+        /// </summary>
+        private void CloseForms()
+        {
+            foreach (Form form in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList())
+            {
+                if (form is CXForm)
+                {
+                    form.Close();
+                }
+            }
         }
 
         private bool IsExpiredSpace()

@@ -6,11 +6,9 @@ using System.Security;
 using System.Text;
 using System.Windows.Forms;
 using CaldaVel.Entity;
-using CaldaVel.Extension;
 using CaldaVel.Properties;
 using CaldaVel.Utils;
 using CaldaVel.View.CXMessage;
-using CaldaVel.View.History;
 using CaldaVel.View.Login;
 using Microsoft.Office.Core;
 using Microsoft.Win32;
@@ -22,7 +20,7 @@ namespace CaldaVel
 {
     public partial class CXRibbon : IRibbonExtensibility
     {
-        private async System.Threading.Tasks.Task<bool> createLocalTeamMenu(string pptid)
+        private static async System.Threading.Tasks.Task<bool> createLocalTeamMenu(string pptid)
         {
             if (NetworkUtil.CurrentUser == null)
                 return false;
@@ -63,7 +61,7 @@ namespace CaldaVel
                     foreach (var user in slideCollection.userList)
                     {
                         var userName = SecurityElement.Escape(user.name);
-                        xmlBuilder.Append($"<button id=\"LORDAVIO{user.userId}\" label=\"{userName}\" onAction=\"tbAssignUser_Click\" getImage=\"GetAvatar\" tag=\"{userName}\"/>");
+                        xmlBuilder.Append($"<button id=\"CX{user.userId}\" label=\"{userName}\" onAction=\"tbAssignUser_Click\" getImage=\"GetAvatar\" tag=\"{userName}\"/>");
                     }
                     xmlBuilder.Append("<menuSeparator id=\"separator\"/>");
                     xmlBuilder.Append("<button id=\"CXAddMember\" label=\"文稿成员\" onAction=\"tbAddMember_Click\" getImage=\"GetImage\" getEnabled=\"GetEnabled\" tag =\"addMember\"/>");
@@ -105,7 +103,7 @@ namespace CaldaVel
             return true;
         }
 
-        private async System.Threading.Tasks.Task<bool> createTeamMenu(string pptid)
+        private static async System.Threading.Tasks.Task<bool> createTeamMenu(string pptid)
         {
             string spaceType = null;
             if (NetworkUtil.CurrentUser == null)
@@ -198,7 +196,7 @@ namespace CaldaVel
                                         isSuccess = await NetworkTool.DownloadFileAsync(pptUser.user.avatar, destPath);
                                     }
                                 }                           
-                                var str = "LORDAVIO" + pptUser.userId.ToString();
+                                var str = "CX" + pptUser.userId.ToString();
                                 if (isSuccess)
                                 {
                                     Image image = Image.FromFile(destPath);
@@ -237,7 +235,7 @@ namespace CaldaVel
                                     _teamworkerNameDic[pptUser.userId.ToString()] = pptUser.user.name;
                                 }
                                 var arry = pptUser.user == null ? "" : SecurityElement.Escape(pptUser.user.name);
-                                xmlBuilder.Append($"<button id=\"LORDAVIO{pptUser.userId}\" label=\"{arry}\" onAction=\"tbAssignUser_Click\" getImage=\"GetAvatar\" tag=\"{arry}\"/>");
+                                xmlBuilder.Append($"<button id=\"CX{pptUser.userId}\" label=\"{arry}\" onAction=\"tbAssignUser_Click\" getImage=\"GetAvatar\" tag=\"{arry}\"/>");
                         }
                         xmlBuilder.Append("<menuSeparator id=\"separator\"/>");
                         xmlBuilder.Append("<button id=\"CXAddMember\" label=\"文稿成员\" onAction=\"tbAddMember_Click\" getImage=\"GetImage\" getEnabled=\"GetEnabled\" tag =\"addMember\"/>");
@@ -264,6 +262,21 @@ namespace CaldaVel
             }
 
             return true;
+        }
+
+        /// <summary>
+        /// 刷新指派人下拉菜单：文稿已缓存时用本地成员，否则从云端获取成员
+        /// </summary>
+        /// <param name="pptid">文稿Id，为空时取当前文稿</param>
+        public static async System.Threading.Tasks.Task<bool> RefreshAssignUser(string pptid = "")
+        {
+            var docId = string.IsNullOrEmpty(pptid) ? PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTKey] : pptid;
+            if (!string.IsNullOrEmpty(docId) && CommonUtil.DocDic.ContainsKey(docId))
+            {
+                return await createLocalTeamMenu(docId);
+            }
+
+            return await createTeamMenu(pptid);
         }
     }
 

@@ -1510,6 +1510,317 @@ namespace CaldaVel.Utils
             return check;
         }
 
+        //<summary>
+        //检查当前文稿是否需要上传：-1 未登录，1 有修改需要上传，2 没有修改
+        //</summary>
+        public static PPTUploadInfo IsNeedUploadSlideAndPPT()
+        {
+            PPTUploadInfo info = new PPTUploadInfo { Code = 2 };
+            if (!NetworkUtil.CheckLogin())
+            {
+                info.Code = -1;
+                return info;
+            }
+
+            Presentation pt = CaldaVel.Entity.PPTApp.App.ActivePresentation;
+            bool isCloud = IsCXPresention(pt);
+            if (!isCloud)
+            {
+                info.Code = 1;
+            }
+
+            foreach (Slide slide in pt.Slides)
+            {
+                string md5 = slide.Tags[ConstUtil.PPTSlideMD5];
+                bool unchanged = isCloud && !string.IsNullOrEmpty(GetSlideIdByVerId(slide))
+                                 && !string.IsNullOrEmpty(md5) && md5.Equals(GetSlideMD5(slide));
+                info.Slides.Add(new SlideUploadInfo { Selected = unchanged ? MsoTriState.msoTrue : MsoTriState.msoFalse });
+                if (!unchanged)
+                {
+                    info.Code = 1;
+                }
+            }
+
+            return info;
+        }
+
+        //<summary>
+        //上传一页幻灯片到云端文稿：code 0 成功，-1 网络异常，-2 状态异常，1 失败
+        //文稿尚未上传时先将整个文稿上传为云文稿
+        //</summary>
+        public static async Task<UploadResult<CXSlideVersion>> UploadSlideToDocument(PPTUploadInfo info, int index)
+        {
+            UploadResult<CXSlideVersion> ret = new UploadResult<CXSlideVersion> { code = 1 };
+            Presentation pt = CaldaVel.Entity.PPTApp.App.ActivePresentation;
+
+            try
+            {
+                if (string.IsNullOrEmpty(info.DocBranchID) && !IsCXPresention(pt))
+                {
+                    string msg = await AddDocToCloud(pt, pt.FullName, pt.Name);
+                    if (!string.IsNullOrEmpty(msg))
+                    {
+                        return ret;
+                    }
+                    CXRibbon._isValidDoc = true;
+                    info.DocBranchID = pt.Tags[ConstUtil.PPTBranchKey];
+                    foreach (SlideUploadInfo item in info.Slides)
+                    {
+                        item.Selected = MsoTriState.msoTrue;
+                    }
+                }
+
+                Slide slide = pt.Slides[index];
+                string versionId = slide.Tags[ConstUtil.SlideVersionIdKey];
+                if (info.Slides[index - 1].Selected == MsoTriState.msoTrue && !string.IsNullOrEmpty(versionId))
+                {
+                    //没有修改，沿用云端版本
+                    ret.result = new CXSlideVersion { id = versionId };
+                    ret.code = 0;
+                    ret.success = true;
+                    return ret;
+                }
+
+                string branchId = pt.Tags[ConstUtil.PPTBranchKey];
+                await UploadFileImage(pt, slide);
+                if (slideID == null || snapImageID == null)
+                {
+                    ret.code = -1;
+                    return ret;
+                }
+
+                string slideId = GetSlideIdByVerId(slide);
+                if (string.IsNullOrEmpty(slideId))
+                {
+                    CXResponse<CXPPTSlideItem> rs = await NetworkUtil.addBranchSlideAsync(branchId, slideID, snapImageID, index);
+                    if (rs == null)
+                    {
+                        ret.code = -1;
+                    }
+                    else if (rs.result == null)
+                    {
+                        ret.code = -2;
+                    }
+                    else
+                    {
+                        ret.result = rs.result.version;
+                        slide.Tags.Add(ConstUtil.PPTSlideUpdatedTime, rs.result.branchSlide.updatedAt.ToLocalTime().ToString(ConstUtil.DateTimeLongFormat));
+                    }
+                }
+                else
+                {
+                    CXResponse<CXSlideVersion> rs = await NetworkUtil.addSlideVersionAsync(slideId, slideID, snapImageID);
+                    if (rs == null)
+                    {
+                        ret.code = -1;
+                    }
+                    else if (rs.result == null)
+                    {
+                        ret.code = -2;
+                    }
+                    else
+                    {
+                        ret.result = rs.result;
+                        await NetworkUtil.modifyAtomVersion(branchId, rs.result.id);
+                        slide.Tags.Add(ConstUtil.PPTSlideUpdatedTime, rs.result.updatedAt.ToLocalTime().ToString(ConstUtil.DateTimeLongFormat));
+                    }
+                }
+
+                if (ret.result != null)
+                {
+                    slide.Tags.Add(ConstUtil.SlideVersionIdKey, ret.result.id);
+                    SlideAddMD5Tag(slide);
+                    ret.code = 0;
+                    ret.success = true;
+                }
+            }
+            catch (Exception e)
+            {
+                log.Error("UploadSlideToDocument", e);
+            }
+
+            return ret;
+        }
+
+        //<summary>
+        //上传文稿：发布云端文稿，返回文稿ID。code 0 成功，-1 网络异常，-2 状态异常
+        //</summary>
+        public static async Task<UploadResult<string>> UploadDocument(PPTUploadInfo info)
+        {
+            UploadResult<string> ret = new UploadResult<string> { code = 1 };
+            Presentation pt = CaldaVel.Entity.PPTApp.App.ActivePresentation;
+
+            try
+            {
+                string branchId = string.IsNullOrEmpty(info.DocBranchID) ? pt.Tags[ConstUtil.PPTBranchKey] : info.DocBranchID;
+                CXResponse<CXSuperDoc> rs = await NetworkUtil.publisDocAsync(branchId, "yes");
+                if (rs == null)
+                {
+                    ret.code = -1;
+                }
+                else if (rs.result == null)
+                {
+                    ret.code = -2;
+                }
+                else
+                {
+                    ret.result = pt.Tags[ConstUtil.PPTKey];
+                    ret.code = 0;
+                    ret.success = true;
+                }
+            }
+            catch (Exception e)
+            {
+                log.Error("UploadDocument", e);
+            }
+
+            return ret;
+        }
+
+        //<summary>
+        //上传文稿：文稿未上传或有修改时上传，上传失败时删除新建的文稿分支
+        //</summary>
+        public static async Task<bool> UploadDocument_Ready()
+        {
+            PPTUploadInfo info = IsNeedUploadSlideAndPPT();
+            if (info.Code == -1)
+            {
+                return false;
+            }
+            if (info.Code == 2)
+            {
+                return true;
+            }
+
+            for (int i = 1; i <= info.Slides.Count; i++)
+            {
+                UploadResult<CXSlideVersion> slideRes = await UploadSlideToDocument(info, i);
+                if (!slideRes.success)
+                {
+                    if (info.DocBranchID != null)
+                    {
+                        await NetworkUtil.delDocumentBranchAsync(info.DocBranchID);
+                    }
+                    return false;
+                }
+            }
+
+            UploadResult<string> docRes = await UploadDocument(info);
+            if (!docRes.success)
+            {
+                if (info.DocBranchID != null)
+                {
+                    await NetworkUtil.delDocumentBranchAsync(info.DocBranchID);
+                }
+                return false;
+            }
+            return true;
+        }
+
+        //<summary>
+        //更新文稿：找出需要上传的幻灯片（新增或有修改）。code -1 没有幻灯片，-2 没有修改，0 成功，1 失败
+        //</summary>
+        public static async Task<UploadResult<List<Slide>>> UpdateDocumentAsync(bool onlySelected)
+        {
+            UploadResult<List<Slide>> ret = new UploadResult<List<Slide>> { code = 1, result = new List<Slide>() };
+            List<Slide> dealList = new List<Slide>();
+
+            try
+            {
+                if (!NetworkUtil.CheckLogin())
+                {
+                    return ret;
+                }
+
+                if (onlySelected)
+                {
+                    if (SelSlide())
+                    {
+                        foreach (Slide sd in CaldaVel.Entity.PPTApp.App.ActiveWindow.Selection.SlideRange)
+                        {
+                            dealList.Add(sd);
+                        }
+                    }
+                }
+                else
+                {
+                    foreach (Slide sd in CaldaVel.Entity.PPTApp.App.ActivePresentation.Slides)
+                    {
+                        dealList.Add(sd);
+                    }
+                }
+
+                if (dealList.Count == 0)
+                {
+                    ret.code = -1;
+                    return ret;
+                }
+
+                foreach (Slide slide in dealList)
+                {
+                    string md5 = slide.Tags[ConstUtil.PPTSlideMD5];
+                    if (string.IsNullOrEmpty(GetSlideIdByVerId(slide)) || string.IsNullOrEmpty(md5) || !md5.Equals(GetSlideMD5(slide)))
+                    {
+                        ret.result.Add(slide);
+                    }
+                }
+
+                if (ret.result.Count == 0)
+                {
+                    ret.code = -2;
+                    return ret;
+                }
+
+                ret.code = 0;
+                ret.success = true;
+            }
+            catch (Exception e)
+            {
+                log.Error("UpdateDocumentAsync", e);
+            }
+
+            return ret;
+        }
+
+        //<summary>
+        //上传需要更新的幻灯片，并按本地顺序整理云端分支。code 1 成功
+        //</summary>
+        public static async Task<UploadResult<string>> ProcessSlide(UploadResult<List<Slide>> res)
+        {
+            UploadResult<string> ret = new UploadResult<string> { code = 0 };
+            Presentation pt = CaldaVel.Entity.PPTApp.App.ActivePresentation;
+            string branchId = pt.Tags[ConstUtil.PPTBranchKey];
+
+            ret.result = await UploadSlide(res.result);
+            if (!ret.result.Equals("1"))
+            {
+                return ret;
+            }
+
+            var rs = await NetworkUtil.getBranchDetail(branchId);
+            if (rs == null || rs.result == null)
+            {
+                return ret;
+            }
+            List<string> slideVerList = rs.result.versions.Select(p => p.id).ToList();
+            List<int> dealIds = res.result.Select(p => p.SlideID).ToList();
+            List<string> orderList = new List<string>();
+            foreach (Slide slide in pt.Slides)
+            {
+                string versionId = slide.Tags[ConstUtil.SlideVersionIdKey];
+                if (dealIds.Contains(slide.SlideID) && !slideVerList.Contains(versionId))
+                {
+                    await NetworkUtil.modifyAtomVersion(branchId, versionId);
+                }
+                orderList.Add(versionId);
+            }
+            await NetworkUtil.changeBranchSlidesOrderAsync(branchId, orderList);
+
+            ret.code = 1;
+            ret.success = true;
+            return ret;
+        }
+
         public static async Task<bool> PublishDoc()
         {
             var pp = CaldaVel.Entity.PPTApp.App.ActivePresentation;
@@ -2519,5 +2830,37 @@ namespace CaldaVel.Utils
 
             return result;
         }
+    }
+
+    //<summary>
+    //文稿上传检查结果
+    //</summary>
+    public class PPTUploadInfo
+    {
+        //-1：未登录 1：有修改，需要上传 2：没有修改
+        public int Code { get; set; }
+        //文稿各页幻灯片的上传信息
+        public List<SlideUploadInfo> Slides { get; set; } = new List<SlideUploadInfo>();
+        //本次上传新建的云文稿分支
+        public string DocBranchID { get; set; }
+    }
+
+    //<summary>
+    //幻灯片上传信息
+    //</summary>
+    public class SlideUploadInfo
+    {
+        //msoTrue：已上传且没有修改
+        public MsoTriState Selected { get; set; }
+    }
+
+    //<summary>
+    //上传结果
+    //</summary>
+    public class UploadResult<T>
+    {
+        public int code { get; set; }
+        public bool success { get; set; }
+        public T result { get; set; }
     }
 }

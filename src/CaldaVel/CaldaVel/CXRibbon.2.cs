@@ -1,10 +1,8 @@
 using CaldaVel.Entity;
 using CaldaVel.Utils;
-using CaldaVel.View.Character;
 using CaldaVel.View.CXMessage;
 using CaldaVel.View.DocShare;
 using CaldaVel.View.Invite;
-using CaldaVel.View.MemberAssign;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;
 using SocketIOClient;
@@ -617,6 +615,17 @@ namespace CaldaVel
 
         private void RefreshVersionList(List<PowerPoint.Slide> list)
         {
+            // 已上传幻灯片的版本面板打开时，刷新其版本列表
+            int hwnd = PPTApp.App.ActiveWindow.HWND;
+            foreach (PowerPoint.Slide slide in list)
+            {
+                string key = hwnd.ToString() + slide.Tags[ConstUtil.SlideVersionIdKey];
+                if (HwndVersionPaneDic.ContainsKey(key))
+                {
+                    var host = (System.Windows.Forms.Integration.ElementHost)((View.SlideVersion.SlideVersionPanel)VersionPane.Control).Controls[0];
+                    ((View.SlideVersion.ucSlideVersion)host.Child).LoadVersionList();
+                }
+            }
         }
 
         #region Add-ins中补充的方法

@@ -10,37 +10,25 @@ using CaldaVel.Utils;
 using CaldaVel.View.CXMessage;
 using Microsoft.Office.Tools;
 using CaldaVel.View;
-using CaldaVel.View.Setting;
 using CaldaVel.Entity;
 using SocketIOClient;
 using System.Text.Json;
 using System.Timers;
 using CaldaVel.View.Notice;
 using Color = System.Drawing.Color;
-using CaldaVel.View.FrequentlyUse;
-using CaldaVel.View.Collaboration;
-using CaldaVel.View.ItemCard;
 using Window = System.Windows.Window;
-using StatusControl = CaldaVel.View.Slide.PPTStatusControl;
 using Process = System.Diagnostics.Process;
 using CaldaVel.View.Search;
 using System.Configuration;
 using System.Collections.Generic;
-using StatusControlV2 = CaldaVel.View.Slide.PPTStatusControlV2;
-using CaldaVelCmd;
 using CaldaVel.Properties;
 using CaldaVel.View.SuperDoc;
-using CaldaVel.View.Slide;
 using Microsoft.Office.Tools.Ribbon;
-using CaldaVel.View.MyCX;
 using System.Windows.Forms;
 using System.Threading.Tasks;
 using System.Data;
 using System.Linq;
 using Image = System.Drawing.Image;
-using RegistryUtil = CaldaVel.Utils.RegistryUtil;
-using Window1 = CaldaVel.View.CXMessage.Window1;
-using Microsoft.Office.Tools.Common;
 using Microsoft.Web.WebView2.Wpf;
 
 namespace CaldaVel
@@ -56,6 +44,35 @@ namespace CaldaVel
 
         public static string _spaceMsg = "";//团队提示消息
         public static SocketIO socket;
+
+        #region 侧边栏面板（按窗口句柄记录）
+        private Microsoft.Office.Tools.CustomTaskPane CollaPane;
+        private Microsoft.Office.Tools.CustomTaskPane SuperDocPane;
+        private Microsoft.Office.Tools.CustomTaskPane SearchPane;
+        private Microsoft.Office.Tools.CustomTaskPane NoticePane;
+        private Microsoft.Office.Tools.CustomTaskPane VersionPane;
+        private Microsoft.Office.Tools.CustomTaskPane ChatPane;
+        private Microsoft.Office.Tools.CustomTaskPane GenPPTPane;
+        private Microsoft.Office.Tools.CustomTaskPane OptimizeContentPane;
+        private Microsoft.Office.Tools.CustomTaskPane SmartPicturePane;
+        private Microsoft.Office.Tools.CustomTaskPane ResourcePane;
+        private Microsoft.Office.Tools.CustomTaskPane LayoutPane;
+
+        private static Dictionary<int, Microsoft.Office.Tools.CustomTaskPane> HwndResourcePaneDic;
+        private static Dictionary<string, Microsoft.Office.Tools.CustomTaskPane> HwndVersionPaneDic;
+        private static Dictionary<string, Microsoft.Office.Tools.CustomTaskPane> HwndChatPaneDic;
+        private static Dictionary<int, Microsoft.Office.Tools.CustomTaskPane> HwndGenPPTPaneDic;
+        private static Dictionary<int, Microsoft.Office.Tools.CustomTaskPane> HwndOptimizeContentPaneDic;
+        private static Dictionary<int, Microsoft.Office.Tools.CustomTaskPane> HwndSmartPicturePaneDic;
+        private Dictionary<int, Microsoft.Office.Tools.CustomTaskPane> HwndNoticePaneDic;
+        private Dictionary<int, Microsoft.Office.Tools.CustomTaskPane> HwndSuperDocPaneDic;
+        private Dictionary<int, Microsoft.Office.Tools.CustomTaskPane> HwndSearchPaneDic;
+        private Dictionary<int, Microsoft.Office.Tools.CustomTaskPane> HwndCollaPaneDic;
+        private Dictionary<int, Microsoft.Office.Tools.CustomTaskPane> CollaPaneDic;
+        private Dictionary<int, Microsoft.Office.Tools.CustomTaskPane> HwndAllDocPaneDic;
+        private Dictionary<int, Microsoft.Office.Tools.CustomTaskPane> HwndSharedDocPaneDic;
+        private Dictionary<int, Microsoft.Office.Tools.CustomTaskPane> HwndLayoutPaneDic = new Dictionary<int, Microsoft.Office.Tools.CustomTaskPane>();
+        #endregion
 
         /// <summary>
         /// 构造函数
@@ -215,7 +232,7 @@ namespace CaldaVel
 
         public static bool _isValidDoc { get; set; }
 
-        public static readonly string GrowlScriptToken = $"growl_{CommonUtil.GetRandomString(5)}";
+        public static readonly string GrowlScriptToken = $"growl_{CommonUtil.GetRand(5)}";
 
         public static System.Windows.Threading.Dispatcher Dispatcher { get; set; }
 
@@ -326,9 +343,37 @@ namespace CaldaVel
                 
             return true;
         }
+
+        /// <summary>
+        /// 异步加载：监听 PowerPoint 窗口与幻灯片切换，用本地保存的账号自动登录并初始化登录后的菜单
+        /// </summary>
+        private async Task<bool> Init()
+        {
+            PPTApp.App.WindowActivate += Application_WindowActivate;
+            PPTApp.App.SlideSelectionChanged += CustomVersionPane_SlideSelectionChanged;
+            PPTApp.App.SlideSelectionChanged += CustomChatPane_SlideSelectionChanged;
+
+            RefreshUpdateExe();
+            await FillUser();
+            if (NetworkUtil.CurrentUser == null)
+            {
+                return true;
+            }
+
+            UserUtil.IsLogin = true;
+            ChangeMenuEable(true);
+            InitNotice();
+            SqliteUtil.Instance.InitLogTimer();
+            InitColla();
+            await MonitorNotice();
+            return true;
+        }
        
 
-        public static void InitFeeInfo()
+        /// <summary>
+        /// 续费提醒：团队套餐即将到期或已到期时提示续费
+        /// </summary>
+        public static async void InitFeeInfo()
         {
             string strContent = "";
             var feeContent = Properties.Settings.Default.PayReminder;
@@ -338,7 +383,60 @@ namespace CaldaVel
 
             string bntUrl = ConfigurationManager.AppSettings["CXPriceUrl"] + "pricing/";
             bool isShowPayPanel = true;
-           
+
+            // 七天内到期的团队套餐
+            var response = await NetworkUtil.getSpacePackageAsync();
+            if (response == null || response.result == null || response.result.Length == 0)
+            {
+                return;
+            }
+
+            var package = response.result[0];
+            int days = (int)Math.Ceiling(package.endTime.Subtract(DateTime.Now).TotalDays);
+            payTipId = NetworkUtil.CurrentUser.curSpaceId + "_" + package.endTime.ToString("yyyyMMdd");
+            if (days > 0)
+            {
+                strContent = "团队套餐将于 " + days + " 天后到期，到期后将无法继续协作，请及时续费。";
+                isShowPayCloseBtn = true;
+            }
+            else
+            {
+                strContent = "团队套餐已到期，请续费后继续协作。";
+            }
+
+            // 用户关闭过的同一提醒不再显示，已到期则一直提醒
+            if (isShowPayCloseBtn && payTipId.Equals(feeContent))
+            {
+                isShowPayPanel = false;
+            }
+
+            if (!isShowPayPanel)
+            {
+                return;
+            }
+
+            DialogResult result = DialogResult.None;
+            if (Dispatcher.CheckAccess())
+            {
+                result = new CXMessage(EMessageType.warning, "续费提醒", strContent, isShowPayCloseBtn, payCloseBtnTip, 0, "关闭").ShowDialog(PPTApp.Instance);
+            }
+            else
+            {
+                Dispatcher.Invoke(() =>
+                {
+                    result = new CXMessage(EMessageType.warning, "续费提醒", strContent, isShowPayCloseBtn, payCloseBtnTip, 0, "关闭").ShowDialog(PPTApp.Instance);
+                }, System.Windows.Threading.DispatcherPriority.DataBind);
+            }
+
+            if (result == DialogResult.OK)
+            {
+                Process.Start(bntUrl);
+            }
+            else if (isShowPayCloseBtn)
+            {
+                Properties.Settings.Default.PayReminder = payTipId;
+                Properties.Settings.Default.Save();
+            }
         }
         private void InitDocUpgradTimer()
         {

@@ -16,50 +16,6 @@ namespace CaldaVel
 {
     public partial class CXMenu
     {
-        private async void btnUpdateDoc_Click(object sender, RibbonControlEventArgs e)
-        {
-            try
-            {
-                if (!UserUtil.IsLogin)
-                {
-                    LoginForm login = new LoginForm();
-                    login.ShowDialog();
-                    if (UserUtil.IsLogin)
-                    {
-                        ChangeMenuEable(true);
-                        mnuMyCX.Visible = true;
-                    }
-                    else
-                    {
-                        return;
-                    }
-                }
-
-                if (NeedForceUpdate())
-                {
-                    return;
-                }
-
-                //判断是否是彩漩文稿
-                if (!PPTUtil.IsCXPresention())
-                {
-                    var result = new CXMessage(EMessageType.info, "上传文稿", "将当前文稿上传到彩漩后开始协作。", true, "确定", 0, "取消").ShowDialog();
-
-                    if (result == DialogResult.Cancel) return;
-
-                    bool upRes = await NeedUpdateToCX();
-                    if (!upRes) return;
-                }
-
-                View.UpdateDoc.UpdateDocForm form = new View.UpdateDoc.UpdateDocForm();
-                form.ShowDialog(PPTApp.Instance);
-            }
-            catch (Exception ex)
-            {
-                log.Error("btnUpdateDoc_Click", ex);
-            }
-        }
-
         /// <summary>
         /// 预览文稿点击事件
         /// </summary>
@@ -156,39 +112,6 @@ namespace CaldaVel
 
             var docId = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTKey];
             Process.Start(ConfigurationManager.AppSettings["RegisterUrl"] + "preview/" + docId);
-        }
-
-        private async void btnShare_Click(object sender, RibbonControlEventArgs e)
-        {
-            if (!UserUtil.IsLogin)
-            {
-                LoginForm login = new LoginForm();
-                login.ShowDialog();
-                if (UserUtil.IsLogin)
-                {
-                    ChangeMenuEable(true);
-                    mnuMyCX.Visible = true;
-                }
-                else
-                {
-                    ((RibbonToggleButton)sender).Checked = false;
-                    return;
-                }
-            }
-
-            if (NeedForceUpdate())
-            {
-                return;
-            }
-
-            if (!PPTUtil.IsCXPresention())
-            {
-                MessageBox.Show("当前文稿不是彩漩协作文稿，无法分享。", "分享提醒", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                return;
-            }
-
-            var docId = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTKey];
-            Process.Start(ConfigurationManager.AppSettings["RegisterUrl"] + "docs/" + docId);
         }
 
         private async void btnChat_Click(object sender, RibbonControlEventArgs e)

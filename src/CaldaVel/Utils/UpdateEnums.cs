@@ -45,10 +45,17 @@ namespace CaldaVel.Utils
         owner,
         [Description("管理员")]
         admin,
-        [Description("移除成员")]
+        [Description("移除")]
         remove,
         [Description("非成员，即跟文稿没关联")]
-        none
+        none,
+        [Description("编辑者")]
+        editor,
+        [Description("阅读者")]
+        reader,
+        /// 旧写法，同 editor
+        [Description("编辑者")]
+        editer = editor,
     }
 
     public enum EUserType

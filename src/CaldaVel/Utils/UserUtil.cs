@@ -27,6 +27,14 @@ namespace CaldaVel.Utils
             set { _isLogin = value; }
         }
 
+        /// <summary>
+        /// 当前登录用户ID
+        /// </summary>
+        public static string UserId
+        {
+            get { return NetworkUtil.CurrentUser == null ? null : NetworkUtil.CurrentUser.id; }
+        }
+
         public static string AppPath
         {
             get

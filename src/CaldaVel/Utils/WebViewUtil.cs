@@ -40,7 +40,7 @@ namespace CaldaVel.Utils
 
         public static async void InsertImage(Presentation pt, CXWebView cXWebView)
         {
-            string tempFile = CommonUtil.TempPath + Guid.NewGuid().ToString("N") + ".pptx";
+            string tempFile = CommonUtil.TempPath + Guid.NewGuid().ToString("N") + ".png";
             if (await NetworkTool.DownloadFileAsync(cXWebView.file, tempFile))
             {
                 Slide slide = PPTApp.App.ActiveWindow.Selection.SlideRange[1];

@@ -1,7 +1,6 @@
 using CaldaVel.Entity;
 using CaldaVel.Utils;
 using CaldaVel.View.CXMessage;
-using HandyControl.Tools;
 using Microsoft.Office.Interop.PowerPoint;
 using NAudio.Wave;
 using System;

@@ -1,14 +1,9 @@
 using CaldaVel.Entity;
-using CaldaVel.Event;
-using CaldaVel.Service;
 using CaldaVel.Utils;
-using CaldaVel.Utils.Event;
 using CaldaVel.View;
 using CaldaVel.View.Chat;
 using CaldaVel.View.SharedDoc;
 using CaldaVel.View.SlideVersion;
-using HandyControl.Tools;
-using HandyControl.Tools.Extension;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;
 using Microsoft.Office.Tools;
@@ -56,6 +51,12 @@ namespace CaldaVel
 
                 HwndSharedDocPaneDic.Add(HwndInt, SharedDocPane);
             }
+        }
+
+        // 面板关闭时同步按钮的选中状态
+        private void SharedDocCustomPane_VisibleChanged(object sender, EventArgs e)
+        {
+            this.btnSharedDoc.Checked = SharedDocPane.Visible;
         }
 
         #endregion
@@ -193,7 +194,7 @@ namespace CaldaVel
                 ChangeSlideStatus();
 
                 // 聊天窗口需要联动
-                RefreshSlideOpenedChat();
+                RefreshOpenChatCount();
             }
             else
             {

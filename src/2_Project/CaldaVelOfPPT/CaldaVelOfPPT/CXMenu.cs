@@ -1,16 +1,11 @@
 using System;
 using System.Windows.Forms;
-using Monitor.Core.Presenter;
-using Monitor.Core.Utilities;
 using Microsoft.Office.Tools.Ribbon;
 using CaldaVel.Entity;
 using CaldaVel.View;
-using CaldaVel._2_UI_Logic;
-using CaldaVel.Tools;
 using CaldaVel.Utils;
 using CaldaVel.View.Invite;
 using CaldaVel.View.CXMessage;
-using CaldaVel.UI.Version;
 using CaldaVel.View.Login;
 using CaldaVel.View.SuperDoc;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement.Window;
@@ -55,7 +50,7 @@ namespace CaldaVel
                 }
                 else
                 {
-                    DelUserLike(tbZan.Tag.ToString());
+                    DelUserLike(tbWa.Tag.ToString());
                 }
 
                 await this.RefreshAssignUser();
@@ -102,7 +97,7 @@ namespace CaldaVel
                 }
                 else
                 {
-                    DelUserLike(tbZan.Tag.ToString());
+                    DelUserLike(tbZha.Tag.ToString());
                 }
 
                 await this.RefreshAssignUser();
@@ -146,7 +141,7 @@ namespace CaldaVel
                 }
                 else
                 {
-                    DelUserLike(tbZan.Tag.ToString());
+                    DelUserLike(tbBang.Tag.ToString());
                 }
 
                 await this.RefreshAssignUser();
@@ -157,7 +152,7 @@ namespace CaldaVel
             }
         }
 
-        private async void tbZan_Click(object sender, RibbonControlEventArgs e)
+        private async void btnNotice_Click(object sender, RibbonControlEventArgs e)
         {
             if (!UserUtil.IsLogin)
             {

@@ -1,7 +1,6 @@
 using CaldaVel.Entity;
 using CaldaVel.Utils;
 using CaldaVel.View.CXMessage;
-using CaldaVel.View.Slides.List;
 using CaldaVel.View.SuperDoc;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;

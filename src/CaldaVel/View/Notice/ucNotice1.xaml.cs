@@ -1,7 +1,5 @@
 using CaldaVel.Entity;
 using CaldaVel.Utils;
-using CaldaVel.View.Contribute;
-using HandyControl.Interactivity;
 using Microsoft.Office.Interop.PowerPoint;
 using Microsoft.Web.WebView2.Core;
 using System;

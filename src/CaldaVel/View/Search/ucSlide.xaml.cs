@@ -11,7 +11,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 
 using CaldaVel.Entity;
-using CaldaVel.Entity.PPTApp;
 using CaldaVel.Utils;
 
 using Microsoft.Office.Core;
@@ -489,18 +488,18 @@ public partial class ucSlide : UserControl
         var flag = await NetworkTool.DownloadFileAsync(slideDetail.docPath, filePath);
         if (flag)
         {
-            App.Presentations.Open(filePath, MsoTriState.msoTrue, MsoTriState.msoFalse, MsoTriState.msoTrue);
+            PPTApp.App.Presentations.Open(filePath, MsoTriState.msoTrue, MsoTriState.msoFalse, MsoTriState.msoTrue);
         }
     }
 
     private async void OpenSlide(string pptPath, bool open = false)
     {
-        var activePres = App.ActivePresentation;
+        var activePres = PPTApp.App.ActivePresentation;
 
-        string branchId = App.ActivePresentation.Tags[ConstUtil.PPTBranchKey];
+        string branchId = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTBranchKey];
         try
         {
-            int selSlideID = App.ActiveWindow.Selection.SlideRange[1].SlideIndex;
+            int selSlideID = PPTApp.App.ActiveWindow.Selection.SlideRange[1].SlideIndex;
 
             var filePath = $"{CommonUtil.TempPath}\\{Guid.NewGuid().ToString("N") + ".pptx"}";
             var flag = await NetworkTool.DownloadFileAsync(pptPath, filePath);
@@ -508,11 +507,11 @@ public partial class ucSlide : UserControl
             {
                 if (open)
                 {
-                    App.Presentations.Open(filePath, MsoTriState.msoTrue, MsoTriState.msoFalse, MsoTriState.msoTrue);
+                    PPTApp.App.Presentations.Open(filePath, MsoTriState.msoTrue, MsoTriState.msoFalse, MsoTriState.msoTrue);
                 }
                 else
                 {
-                    var pres = App.Presentations.Open(filePath, MsoTriState.msoTrue, MsoTriState.msoFalse, MsoTriState.msoFalse);
+                    var pres = PPTApp.App.Presentations.Open(filePath, MsoTriState.msoTrue, MsoTriState.msoFalse, MsoTriState.msoFalse);
 
                     pres.Slides[1].Copy();
                     activePres.Application.CommandBars.ExecuteMso("PasteSourceFormatting");

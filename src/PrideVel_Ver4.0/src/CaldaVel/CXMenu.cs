@@ -9,32 +9,24 @@ using Microsoft.VisualStudio.Tools.Applications.Runtime;
 using Microsoft.Office.Tools.Ribbon;
 using System.IO;
 using System.Windows.Forms;
-using CaldaVel.View.DrawPainting;
 using System.IO.Pipes;
 using System.Diagnostics;
 using CaldaVel.Properties;
 using System.Windows.Forms.Integration;
-using CaldaVel.View.Player;
 using CaldaVel.View.Update;
 using Microsoft.Office.Interop.PowerPoint;
 using SocketIOClient;
 using CaldaVel.View.SlideVersion;
 using CaldaVel.Entity;
-using CaldaVel.View.PermitOpen;
 using NAudio.Wave;
 using CaldaVel.View.Nofity;
-using CaldaVel.View.FreeDraw;
 using CaldaVel.View.Chat;
 using NLog;
 using System.Net;
-using CaldaVel.View.AllDoc;
 using CaldaVel.View.JoinUserGroup;
 using CaldaVel.View.Login;
 using System.Runtime.InteropServices;
-using CaldaVel.Listeners;
 using CaldaVel.View.Asignment;
-using CaldaVel.View.MyPresentation;
-using CaldaVel.View.Superpen2;
 using CaldaVel.View.SharedDoc;
 using System.Xml.Linq;
 using CaldaVel.View.SuperDoc;
@@ -72,6 +64,33 @@ namespace CaldaVel
         internal RibbonGroup gpNotice;
         internal RibbonGroup gpAccount;
 
+        // 侧边栏面板（按窗口句柄记录）
+        private Microsoft.Office.Tools.CustomTaskPane CollaPane;
+        private Microsoft.Office.Tools.CustomTaskPane SuperDocPane;
+        private Microsoft.Office.Tools.CustomTaskPane NoticePane;
+        private Microsoft.Office.Tools.CustomTaskPane VersionPane;
+        private Microsoft.Office.Tools.CustomTaskPane ChatPane;
+        private Microsoft.Office.Tools.CustomTaskPane AllDocPane;
+        private Microsoft.Office.Tools.CustomTaskPane SharedDocPane;
+        private Microsoft.Office.Tools.CustomTaskPane TeamworkerListPane;
+        private static Dictionary<string, Microsoft.Office.Tools.CustomTaskPane> HwndVersionPaneDic;
+        private static Dictionary<string, Microsoft.Office.Tools.CustomTaskPane> HwndChatPaneDic;
+        private Dictionary<int, Microsoft.Office.Tools.CustomTaskPane> HwndCollaPaneDic = new Dictionary<int, Microsoft.Office.Tools.CustomTaskPane>();
+        private Dictionary<int, Microsoft.Office.Tools.CustomTaskPane> HwndSuperDocPaneDic = new Dictionary<int, Microsoft.Office.Tools.CustomTaskPane>();
+        private Dictionary<int, Microsoft.Office.Tools.CustomTaskPane> HwndNoticePaneDic = new Dictionary<int, Microsoft.Office.Tools.CustomTaskPane>();
+        private Dictionary<int, Microsoft.Office.Tools.CustomTaskPane> HwndAllDocPaneDic = new Dictionary<int, Microsoft.Office.Tools.CustomTaskPane>();
+        private Dictionary<int, Microsoft.Office.Tools.CustomTaskPane> HwndSharedDocPaneDic = new Dictionary<int, Microsoft.Office.Tools.CustomTaskPane>();
+        private Dictionary<int, Microsoft.Office.Tools.CustomTaskPane> HwndTeamworkerListPaneDic = new Dictionary<int, Microsoft.Office.Tools.CustomTaskPane>();
+
+        // 当前用户对各幻灯片的表态
+        private Dictionary<string, List<CXLike>> SlideDataDic = new Dictionary<string, List<CXLike>>();
+
+        // 对话框的父窗口
+        private IWin32Window ParentForm;
+
+        // 文稿上传记录
+        private UploadPost post;
+
         // 静态属性，用于检查当前文档是否有效
         public static bool _isValidDoc { get; set; }
 
@@ -89,6 +108,21 @@ namespace CaldaVel
         /// </summary>
         private async void InitColla()
         {
+            // 未登录或无网络时不更新
+            if (NetworkUtil.CurrentUser == null || !CommonUtil.IsInternetAvailable())
+            {
+                return;
+            }
+
+            // 文稿未上传时显示默认文字
+            if (!PPTUtil.IsCXPresention(PPTApp.App.ActivePresentation))
+            {
+                btnColla.Label = "待办\n";
+                return;
+            }
+
+            // 刷新待办数量
+            SetCollaBtnMsg();
         }
 
         /// <summary>
@@ -112,6 +146,30 @@ namespace CaldaVel
                     // 删除旧的更新文件并移动新的文件到目标路径
                     File.Delete(dstPath);
                     File.Move(srcPreUpdatePath, dstPath);
+                }
+            }
+            catch (Exception) { }
+        }
+
+        /// <summary>
+        /// 清理更新文件：本地已是最新版本时，删除临时目录中上次下载的更新包。
+        /// </summary>
+        private void CleanUpDate()
+        {
+            try
+            {
+                string latestFile = ThisAddIn.UpdateInfo.latestVersionFile;
+                if (string.IsNullOrEmpty(latestFile)
+                    || !Version.TryParse(ThisAddIn.UpdateInfo.latestVersion, out Version latestVersion)
+                    || latestVersion > System.Reflection.Assembly.GetExecutingAssembly().GetName().Version)
+                {
+                    return;
+                }
+
+                string zipFilePath = Path.Combine(Path.GetTempPath(), latestFile);
+                if (File.Exists(zipFilePath))
+                {
+                    File.Delete(zipFilePath);
                 }
             }
             catch (Exception) { }
@@ -349,7 +407,7 @@ namespace CaldaVel
             // 初始化状态
             ParentForm = PPTApp.Instance;
 
-            if (NetworkUtil.HasNetwork())
+            if (CommonUtil.IsInternetAvailable())
             {
                 // 刷新文件状态
                 RefreshUpdateExe();
@@ -443,7 +501,7 @@ namespace CaldaVel
             var pptid = Pres.Tags[ConstUtil.PPTKey];
 
             // 刷新当前幻灯片中已打开的聊天信息
-            RefreshSlideOpenedChat();
+            RefreshOpenChatCount();
 
             // 初始化协作相关的功能
             InitColla();
@@ -540,64 +598,6 @@ namespace CaldaVel
         }
 
         /// <summary>
-        /// 异步刷新指派用户列表
-        /// </summary>
-        /// <param name="pptid">演示文稿的唯一标识符</param>
-        /// <returns>返回是否存在被指派的用户</returns>
-        private async Task<bool> RefreshAssignUser(string pptid = "")
-        {
-            // 获取当前激活窗口的句柄
-            var hwnd = PPTApp.App.ActiveWindow.HWND;
-
-            // 获取指派的用户列表
-            var assignRes = await NetworkUtil.getAssignUserAsync(hwnd, pptid);
-            string assignedUser = assignRes.result;
-
-            // 如果指派列表不为空，则更新当前窗口和全局窗口的指派信息
-            if (assignedUser != "0")
-            {
-                CXWindow winInfo = new CXWindow(hwnd, assignedUser);
-
-                // 检查当前窗口是否已有指派信息，如果没有则添加
-                int intWin = CommonUtil.ListCxWins.FindIndex(w => w.PPTID.Equals(winInfo.PPTID));
-                if (intWin < 0)
-                {
-                    CommonUtil.ListCxWins.Add(winInfo);
-                }
-                else // 更新已有的指派信息
-                {
-                    var cxWin = CommonUtil.ListCxWins[intWin];
-                    cxWin.ListAssignUserid = winInfo.ListAssignUserid;
-                    CommonUtil.ListCxWins[intWin] = cxWin;
-                }
-
-                // 更新全局窗口列表
-                CommonUtil.ListGlobalCxWindows.Clear();
-                foreach (var win in CommonUtil.ListCxWins)
-                {
-                    foreach (var assignId in win.ListAssignUserid.Split(','))
-                    {
-                        CommonUtil.ListGlobalCxWindows.Add(win);
-                        break;
-                    }
-                }
-
-                return true;
-            }
-            else // 如果没有指派用户，从全局窗口列表中移除当前窗口
-            {
-                int index =
-                    CommonUtil.ListGlobalCxWindows.FindIndex(w => w.DocumentHwnd.Equals(hwnd));
-                if (index >= 0)
-                {
-                    CommonUtil.ListGlobalCxWindows.RemoveAt(index);
-                }
-
-                return false;
-            }
-        }
-
-        /// <summary>
         /// 登录按钮点击事件处理
         /// </summary>
         private void btnLogin_Click(object sender, RibbonControlEventArgs e)
@@ -664,7 +664,7 @@ namespace CaldaVel
                             if (ehos.Child is UcCollaMessage ucCollaMessage)
                             {
                                 // 异步刷新各种状态和消息
-                                RefreshOpenedSlideColla();
+                                SetCollaBtnMsg();
                                 ucCollaMessage.AllMessage.RefreshLabel();
                                 ucCollaMessage.AllMessage.RefreshList();
                                 _ = ucCollaMessage.ToMeMessage.RefreshList(sessionId);
@@ -823,7 +823,7 @@ namespace CaldaVel
             // 如果超级文档面板为空或超级文档需要重新加载，则刷新超级文档面板
             if (SuperDocPane == null || CommonUtil.SuperDocHasReload)
             {
-                await RefreshSuperDocPane(hwnd);
+                RefreshSuperDocPane(hwnd);
             }
 
             // 隐藏其他可能显示的面板
@@ -931,7 +931,7 @@ namespace CaldaVel
                     var result = await PPTUtil.ProcessSlide(res2);
                     if (result.code == 1)
                     {
-                        RefreshVersion();
+                        RefreshVersionPane(PPTApp.App.ActiveWindow.HWND);
 
                         MessageBox.Show(PPTApp.Instance, CommonUtil.GetMsg("uploadSucc"), CommonUtil.GetMsg("tip"), MessageBoxButtons.OK);
                         return;
@@ -1000,56 +1000,6 @@ namespace CaldaVel
         }
 
         /// <summary>
-        /// 处理版本按钮点击事件，显示幻灯片版本。
-        /// </summary>
-        /// <param name="sender">事件源对象。</param>
-        /// <param name="e">Ribbon控件事件参数。</param>
-        private async void btnVersion_Click(object sender, RibbonControlEventArgs e)
-        {
-            // 检查用户是否已登录，若未登录则提示登录
-            if (!UserUtil.IsLogin)
-            {
-                // 显示登录窗口
-                LoginForm login = new LoginForm();
-                login.ShowDialog();
-
-                // 若登录成功，启用菜单项
-                if (UserUtil.IsLogin)
-                {
-                    // 启用菜单
-                    ChangeMenuEable(true);
-
-                    // 显示“我的彩漩”菜单
-                    this.mnuMyCX.Visible = true;
-                }
-                else
-                {
-                    // 登录失败或取消，取消按钮选中状态
-                    ((RibbonToggleButton)sender).Checked = false;
-                    return;
-                }
-            }
-
-            // 若有强制更新需求，则执行强制更新
-            if (NeedForceUpdate())
-            {
-                return;
-            }
-
-            // 隐藏其他面板
-            InvisiblPane(AllDocPane);
-            InvisiblPane(SharedDocPane);
-            InvisiblPane(SuperDocPane);
-
-            // 刷新版本列表
-            await RefreshVersionList(PPTApp.App.ActivePresentation.Slides, PPTApp.App.ActiveWindow.HWND);
-
-            // 根据按钮选中状态，显示或隐藏版本面板
-            VersionPane.Visible = btnVersion.Checked;
-
-        }
-
-        /// <summary>
         /// 处理更新按钮点击事件，执行插件升级逻辑。
         /// </summary>
         private void btnUpdate_Click(object sender, RibbonControlEventArgs e)
@@ -1064,6 +1014,29 @@ namespace CaldaVel
         private void btnHelp_Click(object sender, RibbonControlEventArgs e)
         {
             Process.Start("https://www.slidecloud.example/");
+        }
+
+        /// <summary>
+        /// 通过彩漩播放当前文稿（在浏览器中打开文稿预览），完成后恢复播放按钮。
+        /// </summary>
+        /// <param name="intHwnd">文稿所在窗口句柄</param>
+        private Task PlayPPT(long intHwnd)
+        {
+            try
+            {
+                string docId = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTKey];
+                Process.Start(ConfigurationManager.AppSettings["RegisterUrl"] + "docs/" + docId + "/LATEST/view");
+            }
+            catch (Exception ex)
+            {
+                log.Error("PlayPPT", ex);
+            }
+            finally
+            {
+                this.btnPlay.Enabled = true;
+            }
+
+            return Task.CompletedTask;
         }
 
         /// <summary>
@@ -1093,7 +1066,7 @@ namespace CaldaVel
                 return;
             }
 
-            Log.Instance.Debug("Plug has opened!");
+            log.Info("Plug has opened!");
             if (_isValidDoc == false || PPTApp.Instance.Height <= PPTApp.App.ActivePresentation.PageSetup.SlideHeight)
             {
                 MessageBox.Show(PPTApp.Instance, "窗口过小，无法播放（请先放大PPT窗口）", "无法播放", MessageBoxButtons.OK, MessageBoxIcon.Question);
@@ -1102,7 +1075,7 @@ namespace CaldaVel
 
             //先看有没有上传过
             long intHwnd = PPTApp.App.ActiveWindow.HWND;
-            var res = await NetworkUtil.getDocumentAllVersionInfoByHwndAsync(
+            var res = await NetworkUtil.getPPTMapAsync(
                 PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTKey]);
 
             if (Convert.ToInt64(PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTHwindSession]) != intHwnd)
@@ -1166,7 +1139,7 @@ namespace CaldaVel
                         else if (slideRes.success && slideRes.code == 0)
                         {
                             PPTApp.App.ActivePresentation.Slides[loop].Tags.Delete(CaldaVel.Utils.ConstUtil.SlideVersionIdKey);
-                            PPTApp.App.ActivePresentation.Slides[loop].Tags.Add(CaldaVel.Utils.ConstUtil.SlideVersionIdKey, slideRes._result.id);
+                            PPTApp.App.ActivePresentation.Slides[loop].Tags.Add(CaldaVel.Utils.ConstUtil.SlideVersionIdKey, slideRes.result.id);
                         }
                         else
                         {
@@ -1217,7 +1190,7 @@ namespace CaldaVel
                         //已经上传过，把数据放入tag
                         PPTApp.App.ActivePresentation.Tags.Add(CaldaVel.Utils.ConstUtil.IsUploadKey, "true");
                         PPTApp.App.ActivePresentation.Tags.Add(CaldaVel.Utils.ConstUtil.PPTKey, res.result.newId);
-                        PPTApp.App.ActivePresentation.Tags.Add(CaldaVel.Utils.ConstUtil.PPTBranchKey, res.result.branchs[0]);
+                        PPTApp.App.ActivePresentation.Tags.Add(CaldaVel.Utils.ConstUtil.PPTBranchKey, res.result.branchs.Values.FirstOrDefault());
                     }
                     else
                     {
@@ -1232,6 +1205,22 @@ namespace CaldaVel
                 this.groupShare.Visible = true;
             }
         }
+        /// <summary>
+        /// 显示上传忙碌窗口
+        /// </summary>
+        private void ShowUploadBusy()
+        {
+            LoaderUtil.ShowLoadingForm();
+        }
+
+        /// <summary>
+        /// 关闭上传忙碌窗口
+        /// </summary>
+        private void CloseUploadBusywindow()
+        {
+            LoaderUtil.CloseLoadingForm();
+        }
+
         /// <summary>
         /// 处理分享按钮点击事件
         /// </summary>
@@ -1316,46 +1305,6 @@ namespace CaldaVel
         }
 
         /// <summary>
-        /// 处理讨论按钮点击事件（异步）
-        /// </summary>
-        private async void btnChat_Click(object sender, RibbonControlEventArgs e)
-        {
-            // 检查用户是否已登录
-            if (!UserUtil.IsLogin)
-            {
-                //登录
-                LoginForm login = new LoginForm();
-                login.ShowDialog();
-                if (UserUtil.IsLogin == true)
-                {
-                    //修改菜单
-                    ChangeMenuEable(true);
-
-                    //菜单可见
-                    this.mnuMyCX.Visible = true;
-                }
-                else
-                {
-                    ((RibbonToggleButton)sender).Checked = false;
-                    return;
-                }
-            }
-
-            //如果有更新，强制更新
-            if (NeedForceUpdate())
-            {
-                return;
-            }
-
-            //关闭其他面板
-            InvisiblPane(this.VersionPane);
-
-            int intHwnd = PPTApp.App.ActiveWindow.HWND;
-            await RefreshChatPane(intHwnd);
-            ChatPane.Visible = btnChat.Checked;
-        }
-
-        /// <summary>
         /// 处理新建按钮点击事件
         /// </summary>
         private void btnDoc_Click(object sender, RibbonControlEventArgs e)
@@ -1430,7 +1379,7 @@ namespace CaldaVel
             {
                 listSlide.Add(PPTApp.App.ActivePresentation.Slides[loop]);
             }
-            string uploadFailedSlide = await PPTUtil.UploadSlide(listSlide, false);
+            string uploadFailedSlide = await PPTUtil.UploadSlide(listSlide);
             PPTUtil.EnableEvent = true;
 
             if (uploadFailedSlide.Equals("1"))
@@ -1456,7 +1405,7 @@ namespace CaldaVel
                             listSlide.Add(PPTApp.App.ActivePresentation.Slides[int.Parse(sArray[loop])]);
                         }
 
-                        uploadFailedSlide = await PPTUtil.UploadSlide(listSlide, false);
+                        uploadFailedSlide = await PPTUtil.UploadSlide(listSlide);
                         PPTUtil.EnableEvent = true;
 
                         if (uploadFailedSlide.Equals("1"))

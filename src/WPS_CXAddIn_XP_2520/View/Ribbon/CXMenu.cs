@@ -1,12 +1,8 @@
 using CaldaVel.Entity;
-using CaldaVel.Entity.SyncCmd;
-using CaldaVel.Entity.SyncCmd.PPTAPI;
-using CaldaVel.Interop;
 using CaldaVel.Utils;
 using CaldaVel.View;
 using CaldaVel.View.CXMessage;
 using CaldaVel.View.Login;
-using CaldaVel.View.PPT;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;
 using Microsoft.Office.Tools.Ribbon;
@@ -77,7 +73,7 @@ namespace CaldaVel
         /// <summary>
         /// 更新通知按钮消息
         /// </summary>
-        private static async void SetNoticeBtnMsg()
+        private async void SetNoticeBtnMsg()
         {
             var res = await NetworkUtil.getUserNoticeAsync(0, "&status=unread", "important", null);
             if (res != null && res.result != null)

@@ -1,5 +1,4 @@
 using CaldaVel.Entity;
-using CaldaVel.Net;
 using CaldaVel.Properties;
 using System;
 using System.Collections.Generic;
@@ -19,9 +18,7 @@ using CaldaVel.View.CXMessage;
 using Microsoft.Office.Tools;
 using CaldaVel.View;
 using System.Resources;
-using CaldaVel.Biz;
 using System.Threading;
-using CaldaVel.Loader;
 using CaldaVel.Utils;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;
@@ -500,8 +497,10 @@ namespace CaldaVel
             }
         }
 
-        public void RefreshDocDic(Object source, ElapsedEventArgs e,string pptId)
+        public async void RefreshDocDic(Object source, ElapsedEventArgs e,string pptId)
         {
+            // 定时刷新文稿缓存（幻灯片、成员）
+            await PPTUtil.FillDocDic(pptId);
         }
         
         private void Application_WindowActivate(Presentation Pres, DocumentWindow Wn)

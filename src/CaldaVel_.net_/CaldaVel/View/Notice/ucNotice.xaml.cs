@@ -1,5 +1,4 @@
 using CaldaVel.Entity;
-using CaldaVel.Entity.PPTApp;
 using CaldaVel.Properties;
 using CaldaVel.Utils;
 using System;

@@ -23,11 +23,12 @@ using System.Xml.Linq;
 using Resources = CaldaVel.Properties.Resources;
 using System.Net.Http;
 using CaldaVel.Entity;
+using CaldaVel.View.Asignment;
 using System.Windows.Documents;
 
 namespace CaldaVel.Utils
 {
-    public class CommonUtil
+    public static class CommonUtil
     {
         private static LogUtil log = new LogUtil("CaldaVel.Utils.CommonUtil");
         public static ObservableCollection<CXNotice> NoticeList = new ObservableCollection<CXNotice>();
@@ -45,7 +46,25 @@ namespace CaldaVel.Utils
         public static string ShareId;
         public static CXSlideVersion uploadSlide;
         public static bool CacheEnabled = false;
+        // 超级文档面板是否需要重新加载
+        public static bool SuperDocHasReload = false;
+        // 已打开的彩漩文稿窗口（含指派用户）
+        public static List<CXWindow> ListCxWins = new List<CXWindow>();
+        // 有指派用户的文稿窗口
+        public static List<CXWindow> ListGlobalCxWindows = new List<CXWindow>();
         private static string _uuid = null;
+        // 提示信息
+        private static Dictionary<string, string> _msgDic = new Dictionary<string, string>
+        {
+            { "tip", "提示" },
+            { "noOnline", "当前文稿尚未上传到彩漩，请先上传文稿。" },
+            { "noChanged", "文稿没有修改，无需更新。" },
+            { "uploadSucc", "上传成功。" },
+            { "uploadFailed", "上传失败，请稍后重试。" },
+            { "networkError", "网络异常，请检查网络后重试。" },
+            { "statusError", "文稿状态异常，请刷新后重试。" },
+            { "serverError", "服务器返回异常。" }
+        };
 
         public static string UUID
         {
@@ -67,6 +86,53 @@ namespace CaldaVel.Utils
         public static Dictionary<string, CXSlideCollection> DocDic = new Dictionary<string, CaldaVel.Entity.CXSlideCollection>();
         public static Dictionary<string, string> AvatarDic = new Dictionary<string, string>();
         public static Dictionary<string, DateTime> dicUpdateTime = new Dictionary<string, DateTime>();
+
+        /// <summary>
+        /// 获取提示信息
+        /// </summary>
+        /// <param name="key"></param>
+        /// <returns></returns>
+        public static string GetMsg(string key)
+        {
+            if (_msgDic.ContainsKey(key))
+            {
+                return _msgDic[key];
+            }
+            return key;
+        }
+
+        /// <summary>
+        /// 根据中文文本获取语言资源的 key
+        /// </summary>
+        /// <param name="text"></param>
+        /// <returns></returns>
+        public static string GetResourceKey(string text)
+        {
+            System.Windows.ResourceDictionary dict = ResourceDict;
+            if (System.Windows.Application.Current != null)
+            {
+                dict = System.Windows.Application.Current.Resources.MergedDictionaries.FirstOrDefault(d =>
+                    d.Source != null && d.Source.OriginalString.Contains("cn.xaml")) ?? ResourceDict;
+            }
+            foreach (object key in dict.Keys)
+            {
+                if (text.Equals(dict[key]?.ToString()))
+                {
+                    return key.ToString();
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// 记录错误日志并上传操作日志
+        /// </summary>
+        /// <param name="msg"></param>
+        public static void SendLog(string msg)
+        {
+            SqliteUtil.Instance.InsertLog(ERelationType.user, msg, "", EActionType.error);
+            SqliteUtil.Instance.DealLogCache(true);
+        }
 
         public static bool IsMobilePhone(string input)
         {
@@ -283,7 +349,7 @@ namespace CaldaVel.Utils
             }
         }
 
-        public static int GetStrLength(string str)
+        public static int GetStrLength(this string str)
         {
             if (string.IsNullOrEmpty(str))
                 return 0;
@@ -304,7 +370,7 @@ namespace CaldaVel.Utils
             return TotalLength;
         }
 
-        public static string GetSubStr(string stringToSub, int length)
+        public static string GetSubStr(this string stringToSub, int length)
         {
             Regex regex = new Regex("[\u4E00-\u9FA5]+", RegexOptions.Compiled);
             char[] stringChar = stringToSub.ToCharArray();
@@ -749,7 +815,7 @@ namespace CaldaVel.Utils
             return false;
         }
 
-        public static System.Drawing.Image GetImageByStatus(ESlideStatus status)
+        public static System.Drawing.Image GetImageByStatus(this ESlideStatus status)
         {
             switch (status)
             {

@@ -166,37 +166,6 @@ namespace CaldaVel
             tbAssignUser_Click(tbYwc, null);
         }
 
-        private async void tbZan_Click(object sender, RibbonControlEventArgs e)
-        {
-            ClearLikeStatus();
-            AddUserLike(ConstUtil.Good);
-
-        }
-
-        private async void tbYi_Click(object sender, RibbonControlEventArgs e)
-        {
-            ClearLikeStatus();
-            AddUserLike(ConstUtil.Applause);
-        }
-
-        private async void tbWa_Click(object sender, RibbonControlEventArgs e)
-        {
-            ClearLikeStatus();
-            AddUserLike(ConstUtil.Celebrate);
-        }
-
-        private async void tbZha_Click(object sender, RibbonControlEventArgs e)
-        {
-            ClearLikeStatus();
-            AddUserLike(ConstUtil.Like);
-        }
-
-        private async void tbBang_Click(object sender, RibbonControlEventArgs e)
-        {
-            ClearLikeStatus();
-            AddUserLike(ConstUtil.Thinking);
-        }
-
         private void ClearLikeStatus()
         {
             if (PPTApp.App.ActiveWindow.Selection.SlideRange.Count > 1)
@@ -301,12 +270,6 @@ namespace CaldaVel
                     NetworkUtil.delUserLikeAsync(sid, likeValue);
                 }
             }
-        }
-
-        private async void btnNotice_Click(object sender, RibbonControlEventArgs e)
-        {
-            var hwnd = PPTApp.App.ActiveWindow.HWND;
-            RefreshNoticePane(hwnd);
         }
 
 
@@ -671,6 +634,27 @@ namespace CaldaVel
                 HwndAllDocPaneDic.Add(HwndInt, AllDocPane);
             }
 
+        }
+
+        // 面板关闭时同步按钮的选中状态
+        private void CollaCustomPane_VisibleChanged(object sender, EventArgs e)
+        {
+            this.btnColla.Checked = CollaPane.Visible;
+        }
+
+        private void NoticeCustomPane_VisibleChanged(object sender, EventArgs e)
+        {
+            this.btnNotice.Checked = NoticePane.Visible;
+        }
+
+        private void SuperDocCustomPane_VisibleChanged(object sender, EventArgs e)
+        {
+            this.btnSuperDoc.Checked = SuperDocPane.Visible;
+        }
+
+        private void AllDocCustomPane_VisibleChanged(object sender, EventArgs e)
+        {
+            this.btnAllDoc.Checked = AllDocPane.Visible;
         }
     }
 }

@@ -1,7 +1,7 @@
 namespace CaldaVel.Entity
 {
     // 响应结果
-    public class CXResponse <T> where T : class {
+    public class CXResponse <T> {
         public CXResponse(CXError error, T result)
         {
             this.error = error;
@@ -10,5 +10,11 @@ namespace CaldaVel.Entity
 
         public CXError error;
         public T result;
+
+        /// 请求是否成功
+        public bool success
+        {
+            get { return error == null || error.code == CXError.success.code; }
+        }
     }
 }

@@ -1,0 +1,46 @@
+namespace CaldaVel.View.SuperDoc
+{
+    partial class SuperDocPanel
+    {
+        private System.ComponentModel.IContainer components = null;
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            this.elementHost1 = new System.Windows.Forms.Integration.ElementHost();
+            this.ucSuperDoc1 = new CaldaVel.View.SuperDoc.ucSuperDoc();
+            this.SuspendLayout();
+            // 
+            // elementHost1
+            // 
+            this.elementHost1.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.elementHost1.Location = new System.Drawing.Point(0, 0);
+            this.elementHost1.Name = "elementHost1";
+            this.elementHost1.Size = new System.Drawing.Size(514, 926);
+            this.elementHost1.TabIndex = 0;
+            this.elementHost1.Text = "elementHost1";
+            this.elementHost1.Child = this.ucSuperDoc1;
+            // 
+            // SuperDocPanel
+            // 
+            this.AutoScaleDimensions = new System.Drawing.SizeF(11F, 21F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.Controls.Add(this.elementHost1);
+            this.Name = "SuperDocPanel";
+            this.Size = new System.Drawing.Size(514, 926);
+            this.ResumeLayout(false);
+
+        }
+
+        private System.Windows.Forms.Integration.ElementHost elementHost1;
+        private CaldaVel.View.SuperDoc.ucSuperDoc ucSuperDoc1;
+    }
+}

@@ -1,0 +1,46 @@
+namespace CaldaVel.View.Teamworker
+{
+    partial class TeamworkerListPanel
+    {
+        private System.ComponentModel.IContainer components = null;
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            this.elementHost1 = new System.Windows.Forms.Integration.ElementHost();
+            this.ucTeamworkerList = new CaldaVel.View.Teamworker.ucTeamworkerList();
+            this.SuspendLayout();
+            // 
+            // elementHost1
+            // 
+            this.elementHost1.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.elementHost1.Location = new System.Drawing.Point(0, 0);
+            this.elementHost1.Name = "elementHost1";
+            this.elementHost1.Size = new System.Drawing.Size(514, 926);
+            this.elementHost1.TabIndex = 0;
+            this.elementHost1.Text = "elementHost1";
+            this.elementHost1.Child = this.ucTeamworkerList;
+            // 
+            // TeamworkerListPanel
+            // 
+            this.AutoScaleDimensions = new System.Drawing.SizeF(11F, 21F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.Controls.Add(this.elementHost1);
+            this.Name = "TeamworkerListPanel";
+            this.Size = new System.Drawing.Size(514, 926);
+            this.ResumeLayout(false);
+
+        }
+
+        private System.Windows.Forms.Integration.ElementHost elementHost1;
+        public CaldaVel.View.Teamworker.ucTeamworkerList ucTeamworkerList;
+    }
+}

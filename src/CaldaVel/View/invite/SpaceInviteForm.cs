@@ -1,0 +1,22 @@
+using System.Drawing;
+using CaldaVel.Utils;
+
+namespace CaldaVel.View.Invite
+{
+    /// <summary>
+    /// 添加文稿成员窗体（团队空间）
+    /// </summary>
+    public partial class SpaceInviteForm : CXForm
+    {
+        public SpaceInviteForm()
+        {
+            InitializeComponent();
+            Graphics graphic = this.CreateGraphics();
+            this.ClientSize = CommonUtil.ResizeFormSize(graphic, this.ClientSize);
+            this.elementHost1.Width = this.Width - 1;
+            this.elementHost1.Height = this.Height - 1;
+            ucSpaceInvite control = new ucSpaceInvite(this);
+            elementHost1.Child = control;
+        }
+    }
+}

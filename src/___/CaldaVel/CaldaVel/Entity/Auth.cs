@@ -1,0 +1,7 @@
+namespace CaldaVel.Entity
+{
+    /// 用户权限
+    public class Auth
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace CaldaVel.Entity
+{
+    /// 分享
+    public class CXShare
+    {
+        public string id { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace CaldaVel.Entity
+{
+    /// 分享的文稿
+    public class CXShareDoc
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace CaldaVel.Entity
+{
+    /// 模板
+    public class CXTemplate
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace CaldaVel.Entity
+{
+    /// 模板详情
+    public class CXTemplateDetail
+    {
+    }
+}

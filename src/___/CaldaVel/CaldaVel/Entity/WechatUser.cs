@@ -1,0 +1,7 @@
+namespace CaldaVel.Entity
+{
+    /// 微信用户
+    public class WechatUser
+    {
+    }
+}
