@@ -687,7 +687,7 @@ namespace CaldaVel.View.Invite
                     {
 
 
-                        CXRibbon._teamworkerAvatarDic.Remove("LORDAVIO" + item.userId);
+                        CXRibbon._teamworkerAvatarDic.Remove("CX" + item.userId);
                         CXRibbon._teamworkerNameDic.Remove(item.userId);
 
                     }
