@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using CaldaVel.Entity;
+using CaldaVel.Properties;
+using CaldaVel.Utils;
+using Microsoft.Office.Core;
+using Microsoft.Office.Interop.PowerPoint;
+using Xunit;
+
+namespace CaldaVel.Tests
+{
+    // 登录、上传云文稿、页面版本，以及网络出错时的处理：经由功能区/视图调用的 NetworkUtil、PPTUtil，对着服务器替身
+    public class NetworkTests
+    {
+        /// <summary>
+        /// 像 CXRibbon.NeedUpdateToCX 那样上传一份已保存的文稿，再像收到 docUpgraded 后那样刷新页上的版本标签、填充文稿缓存
+        /// </summary>
+        internal static async Task<Presentation> UploadDeck(params string[] texts)
+        {
+            Presentation pt = SavedDeck(texts);
+            await UserUtil.UpdateUserStatus();
+            Assert.True(UserUtil.IsEnoughSpace(pt.FullName));
+            Assert.Equal("", await PPTUtil.AddDocToCloud(pt, pt.FullName, pt.Name));
+            await PPTUtil.RefreshDocTag();
+            await PPTUtil.FillDocDic(pt.Tags[ConstUtil.PPTKey]);
+            return pt;
+        }
+
+        private static Presentation SavedDeck(string[] texts)
+        {
+            Presentation pt = StartTests.Started.Value.Presentations.Add();
+            foreach (string text in texts)
+            {
+                Slide slide = pt.Slides.Add(pt.Slides.Count + 1, PpSlideLayout.ppLayoutBlank);
+                slide.Shapes.AddTextbox(MsoTextOrientation.msoTextOrientationHorizontal, 20, 20, 400, 60).TextFrame.TextRange.Text = text;
+            }
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "CaldaVelTests")).FullName;
+            pt.SaveAs(Path.Combine(dir, "deck" + Guid.NewGuid().ToString("N").Substring(0, 8) + ".pptx"));
+            return pt;
+        }
+
+        [Fact]
+        public async Task Login_WithSmsCode_ThenInitUserFromSavedAccount()
+        {
+            CXUser user = Server.NewUser();
+            // 已注册的手机号：验证码登录（ucLogin）
+            Assert.Equal("session", (await NetworkUtil.sendIdentifyingCodeAsync(user.mobile)).result);
+            CXResponse<CXUser> login = await NetworkUtil.loginAsync(user.mobile, Server.SmsCode(user.mobile), true);
+            Assert.Equal(user.id, login.result.id);
+            Assert.Equal(login.result.token, NetworkTool.authToken);
+            UserUtil.SaveUserInfo(login.result);
+
+            // 下次启动：CXRibbon.FillUser 从保存的账号信息恢复登录
+            NetworkUtil.CurrentUser = null;
+            NetworkTool.authToken = "";
+            await NetworkUtil.InitUser(EncrypUtil.DESDecrypt(Settings.Default.accountInfo));
+            Assert.Equal(user.id, NetworkUtil.CurrentUser.id);
+            Assert.Equal(login.result.token, NetworkTool.authToken);
+            Assert.Equal(user.id, (await NetworkUtil.getUserDetailAsync()).result.id);
+        }
+
+        [Fact]
+        public async Task Login_WithWrongPassword_SaysUserNotRegistered()
+        {
+            CXUser user = Server.NewUser();
+            CXResponse<CXUser> login = await NetworkUtil.loginAsync(user.mobile, "wrong-password");
+            Assert.Null(login.result);
+            Assert.Equal("用户未注册！", login.error.message);
+        }
+
+        [Fact]
+        public async Task BadToken_IsUnauthorized()
+        {
+            Server.NewUser();
+            string token = NetworkTool.authToken;
+            NetworkTool.authToken = "expired" + token;
+            try
+            {
+                CXResponse<CXUser> res = await NetworkUtil.getUserDetailAsync();
+                Assert.Null(res.result);
+                Assert.Equal(CXError.unauthorized.code, res.error.code);
+            }
+            finally
+            {
+                NetworkTool.authToken = token;
+            }
+        }
+
+        [Fact]
+        public async Task NoServer_IsServerError()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            string url = "http://127.0.0.1:" + port + "/api/session";
+
+            Assert.Same(CXError.serverError, (await NetworkTool.getAsync<CXUser>(url)).error);
+            Assert.Same(CXError.serverError, (await NetworkTool.postAsync<CXUser>(url, new Dictionary<string, object>())).error);
+        }
+
+        [Fact]
+        public async Task UploadPresentation_MakesCloudDocWithTaggedSlides()
+        {
+            CXUser user = Server.NewUser();
+            Presentation pt = await UploadDeck("第一页", "第二页");
+            string pptId = pt.Tags[ConstUtil.PPTKey];
+
+            CXSuperDoc doc = (await NetworkUtil.getDocDetail(pptId)).result;
+            Assert.Equal(Path.GetFileNameWithoutExtension(pt.Name), doc.name);
+            Assert.Equal(user.id, doc.creatorId);
+            Assert.Equal("yes", doc.super);
+            Assert.Equal(pptId + "B1", pt.Tags[ConstUtil.PPTBranchKey]);
+            Assert.Equal(pptId + "S1," + pptId + "S2", (await NetworkUtil.getBranchDetail(pptId + "B1")).result.sortedSlideIds);
+            Assert.True(PPTUtil.IsCXPresention(pt));
+            Assert.False(PPTUtil.IsUpgradingDoc());
+            // 升级后页上是云端的版本 ID，文稿缓存里有这两页
+            Assert.Equal(new[] { pptId + "S1", pptId + "S2" }, pt.Slides.Cast<Slide>().Select(s => PPTUtil.GetSlideIdByVerId(s)));
+            Assert.Equal(2, CommonUtil.DocDic[pptId].SlideList.Count);
+            pt.Close();
+        }
+
+        [Fact]
+        public async Task UploadActivePresentation_DesignerRibbonPath_AddsDoc()
+        {
+            Server.NewUser();
+            Presentation pt = SavedDeck(new[] { "菜单上传" });
+            // CXMenu.UploadActivePresentation：大小检查后经代理上传（PPTUtil.AddDoc）
+            Assert.True(await FileUtil.IsMoreThanSizeLimit(pt.FullName));
+            string copy = CommonUtil.TempPath + pt.Name;
+            File.Copy(pt.FullName, copy, true);
+            Assert.True(await PPTUtil.AddDoc(pt, copy, pt.Name));
+
+            string pptId = pt.Tags[ConstUtil.PPTKey];
+            Assert.Equal(Path.GetFileNameWithoutExtension(pt.Name), (await NetworkUtil.getDocDetail(pptId)).result.name);
+            Assert.Equal(pptId + "S1", (await NetworkUtil.getBranchDetail(pt.Tags[ConstUtil.PPTBranchKey])).result.sortedSlideIds);
+            Assert.Equal(pptId + "S1", pt.Slides[1].Tags[ConstUtil.SlideVersionIdKey]);
+            pt.Close();
+        }
+
+        [Fact]
+        public async Task SlideVersion_UploadThenApplyOlderThenRecover()
+        {
+            Server.NewUser();
+            Presentation pt = await UploadDeck("旧版本");
+            Slide slide = pt.Slides[1];
+            string branchId = pt.Tags[ConstUtil.PPTBranchKey];
+            string slideId = PPTUtil.GetSlideIdByVerId(slide);
+            string oldVersion = slide.Tags[ConstUtil.SlideVersionIdKey];
+
+            // ucSlideVersion 上传版本：传新版本，并设为当前版本
+            slide.Shapes.Cast<Shape>().First().TextFrame.TextRange.Text = "新版本";
+            Assert.True(await PPTUtil.UploadNewLocalSlides(new List<Slide> { slide }));
+            string newVersion = slide.Tags[ConstUtil.SlideVersionIdKey];
+            Assert.NotEqual(oldVersion, newVersion);
+            Assert.Equal(slideId, PPTUtil.GetSlideIdByVerId(newVersion));
+            Assert.Null((await NetworkUtil.modifyAtomVersion(branchId, newVersion)).error);
+            Assert.Equal(2, (await NetworkUtil.getSlideVersion(slideId, 0, 8, 8)).result.Length);
+            Assert.Equal(newVersion, (await NetworkUtil.getBranchDetail(branchId)).result.versionIds);
+
+            // 应用旧版本、恢复版本
+            Assert.Null((await NetworkUtil.modifyAtomVersion(branchId, oldVersion)).error);
+            Assert.Equal(oldVersion, (await NetworkUtil.getBranchDetail(branchId)).result.versionIds);
+            Assert.Equal(oldVersion, (await NetworkUtil.recoverVersionAsync(oldVersion)).result.id);
+            pt.Close();
+        }
+    }
+}
