@@ -1417,6 +1417,7 @@ namespace CaldaVel.Utils
         public static bool SlideAddMD5Tag(Slide slide)
         {
             bool result = true;
+            slide.Tags.Add(ConstUtil.PPTSlideMD5, GetSlideMD5(slide));
             return result;
         }
 

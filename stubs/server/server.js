@@ -604,10 +604,12 @@ routes.push(
   ['PUT', '/branchs/:id/preview', ({ user, params }) => { const doc = docOfBranch(user(), params.id); buildPreview(doc); return branchView(doc); }],
   ['PUT', '/branchs/:id/publish', ({ user, params }) => { const doc = docOfBranch(user(), params.id); canEdit(user(), doc); doc.publishedAt = now(); buildPreview(doc); return docView(doc); }],
   ['GET', '/branchs/:id/slides', ({ user, params, q }) => {
-    const doc = docOfBranch(user(), params.id), ids = q.get('ids') ? q.get('ids').split(',') : null, vid = q.get('id');
-    let slides = docSlides(doc).filter((s) => (ids ? ids.includes(s.id) || ids.includes(s.versionId) : true) && (!vid || s.versionId === vid || s.id === vid));
+    // ids：幻灯片ID、版本ID或分支幻灯片ID（分支ID + 页号，即列表项的 id）；deletedAt= .null. 只要分支内的页，deletedAt!=.null. 只要已删除的页
+    const doc = docOfBranch(user(), params.id), b = branchId(doc), ids = q.get('ids') ? q.get('ids').split(',') : null, vid = q.get('versionId');
+    let slides = docSlides(doc).filter((s) => (ids ? [s.id, s.versionId, b + s.id.slice(12)].some((x) => ids.includes(x)) : true) && (!vid || s.versionId === vid));
     if (isNullParam(q.get('deletedAt'))) slides = slides.filter((s) => s.inBranch);
-    return list(q, slides, slideItemView);
+    if (isNullParam(q.get('deletedAt!'))) slides = slides.filter((s) => !s.inBranch);
+    return list(q, slides, (s) => ({ ...slideItemView(s), id: b + s.id.slice(12) }));
   }],
   // 新增一页：fileId 为该页的 pptx，snapImage 为缩略图，positionIndex 从 1 开始
   ['POST', '/branchs/:id/slides', ({ user, params, body }) => {

@@ -379,6 +379,8 @@ namespace CaldaVel.Tests
         {
             Server.NewUser();
             Presentation pt = Job.CloudDoc("甲", "乙", "丙");
+            pt.Slides[2].Shapes.Cast<Shape>().Single().TextFrame.TextRange.Text = "乙（改）";
+            Assert.Equal("1", PPTUtil.UploadSlide(new List<Slide> { pt.Slides[2] }).Result); // 上传后即与云端一致（SlideAddMD5Tag）
             pt.Slides[1].Shapes.Cast<Shape>().Single().TextFrame.TextRange.Text = "甲（改）";
             pt.Slides[3].Delete();
             pt.Slides.Add(3, PpSlideLayout.ppLayoutBlank);
@@ -393,6 +395,7 @@ namespace CaldaVel.Tests
             Assert.True(File.Exists(cloudOnly.cloudImage) && string.IsNullOrEmpty(cloudOnly.localImage));
             Assert.True(File.Exists(changed.cloudImage) && File.Exists(changed.localImage));
             Assert.True(localOnly.slideIndex == 3 && string.IsNullOrEmpty(localOnly.cloudImage));
+            Assert.DoesNotContain(conflicts, c => c.slideIndex == 2);
 
             // 保留本地（ucUpdateDoc.btnDone_Click）：删云端页、上传改过的页、上传新页 → 云端分支与本地各页的版本一致
             string branchId = pt.Tags[ConstUtil.PPTBranchKey];
@@ -401,6 +404,25 @@ namespace CaldaVel.Tests
             Assert.True(PPTUtil.UploadNewLocalSlides(new List<Slide> { pt.Slides[localOnly.slideIndex] }, false).Result);
             var cloud = NetworkUtil.getBranchDetail(branchId).Result.result.versions.Select(v => v.id).OrderBy(x => x);
             Assert.Equal(pt.Slides.Cast<Slide>().Select(sl => sl.Tags[ConstUtil.SlideVersionIdKey]).OrderBy(x => x), cloud);
+            pt.Close();
+        }
+
+        // 同步窗口取云端已删除的页（ucSyncDoc.CompareLocalCloud）与按版本刷新缓存（RefreshCache）；“替换为此版本”按分支幻灯片ID查（ucSlideVersion）
+        [Fact]
+        public void BranchSlideFilters_DeletedOnly_ByVersion_ByBranchSlideId()
+        {
+            Server.NewUser();
+            Presentation pt = Job.CloudDoc("甲", "乙");
+            string branchId = pt.Tags[ConstUtil.PPTBranchKey], versionId = pt.Slides[2].Tags[ConstUtil.SlideVersionIdKey];
+            string slideId = PPTUtil.GetSlideIdByVerId(pt.Slides[1]);
+            Assert.Null(NetworkUtil.delBranchSlideAsync(branchId, slideId).Result.error);
+
+            CXPPTSlideItem deleted = NetworkUtil.getDocBranchSlides(branchId, "&deletedAt!=.null.", 0, 100).Result.result.Single();
+            Assert.True(deleted.version.slideId == slideId && deleted.deletedAt != null);
+            Assert.NotEqual(slideId, NetworkUtil.getDocBranchSlides(branchId, "&deletedAt= .null.", 0, 100).Result.result.Single().slideId);
+            Assert.Equal(versionId, NetworkUtil.getBranchSlideDetail(branchId, "&versionId=" + versionId).Result.result.Single().versionId);
+            string branchSlideId = PPTUtil.GetSlideIdByVerId(versionId).Replace(pt.Tags[ConstUtil.PPTKey], branchId);
+            Assert.Equal(branchSlideId, NetworkUtil.getDocBranchSlideIds(branchId, branchSlideId).Result.result.Single().id);
             pt.Close();
         }
     }
