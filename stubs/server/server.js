@@ -174,7 +174,7 @@ function userView(u, token) {
 function spaceEntryView(u, spaceId) {
   const sp = spaceOf(spaceId), tm = sp.type === 'team' ? teamMember(spaceId, u.id) : null;
   return {
-    id: sp.id, name: sp.name, wholeName: sp.name, type: sp.type, avatar: sp.type === 'user' ? avatarUrl(u) : null,
+    id: sp.id, name: sp.name, wholeName: sp.name, type: sp.type, avatar: avatarUrl(sp.type === 'user' ? u : sp),
     memberName: u.name, memberAvatar: avatarUrl(u), memberStatus: tm ? tm.status : 'activated', status: tm ? tm.status : 'activated',
     role: tm ? tm.role : 'owner', isOwner: tm ? tm.role === 'owner' : true, selected: u.selectedSpaceId === spaceId, userId: u.id,
     createdAt: tm ? tm.createdAt : u.createdAt, invitee: personView(u),
@@ -837,7 +837,8 @@ routes.push(
     const u = user(), doc = findDoc(u, params.id); canEdit(u, doc);
     if (!['yes', 'no'].includes(params.status)) fail(400, 'invalidParam', '状态不正确');
     if (params.status === 'yes' && !doc.shareId) fail(400, 'invalidParam', '尚未开启分享');
-    doc.shared = params.status; return docView(doc);
+    doc.shared = params.status; if (params.status === 'no') doc.shareId = null; // 关闭分享：默认分享随之取消
+    return docView(doc);
   }],
   // 发布分享的最新内容；expectedReleaseUpdatedAt 是调用方看到的分支更新时间
   ['PUT', '/shares/:id/release', ({ user, params, body }) => {

@@ -148,6 +148,7 @@ namespace CaldaVel.Tests
             DateTime updatedAt = (await NetworkUtil.getBranchDetail(pt.Tags[ConstUtil.PPTBranchKey])).result.updatedAt;
             Assert.Equal(docId, (await NetworkUtil.updateReleaseAsync(shareId, updatedAt)).result.id);
             Assert.Equal(docId, (await NetworkUtil.setShareAsync(docId, "no")).result.id);
+            Assert.False(await PPTUtil.CheckDocSharedStatus()); // 关闭后分享按钮重新打开 DocShareForm
             pt.Close();
         }
 

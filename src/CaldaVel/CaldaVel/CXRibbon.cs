@@ -366,6 +366,11 @@ namespace CaldaVel
             SqliteUtil.Instance.InitLogTimer();
             InitColla();
             await MonitorNotice();
+            // 启动时已打开的文稿：与窗口激活时一样加载
+            if (PPTApp.App.Windows.Count > 0)
+            {
+                await ApplicationActivate(PPTApp.App.ActivePresentation);
+            }
             return true;
         }
        

@@ -57,7 +57,12 @@ namespace CaldaVel
             socket.On("notice", response =>
             {
                 Console.WriteLine(response);
-                
+                try
+                {
+                    CXNotice[] vals = System.Text.Json.JsonSerializer.Deserialize<CXNotice[]>(response.ToString());
+                    RefreshNotice(vals[0]);
+                }
+                catch (Exception) { }
             });
 
             socket.On("currentUserUpdated", response =>
@@ -542,6 +547,7 @@ namespace CaldaVel
                         return;
                     }
                     var pptid = Pres.Tags[ConstUtil.PPTKey];
+                    CommonUtil.ActiveDocId = pptid;
                     await PPTUtil.RefreshDocTag();
                     
                         PPTUtil.FillDocDic(pptid);
