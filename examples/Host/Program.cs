@@ -199,11 +199,6 @@ namespace CaldaVel.Host
         /// </summary>
         private sealed class HostRibbonUI : IRibbonUI
         {
-            public void Invalidate()
-            {
-                Console.WriteLine("Invalidate");
-            }
-
             public void InvalidateControl(string ControlID)
             {
                 Console.WriteLine("InvalidateControl " + ControlID);

@@ -18,7 +18,6 @@ namespace Microsoft.Office.Interop.PowerPoint
 {
     public delegate void EApplication_WindowActivateEventHandler(Presentation Pres, DocumentWindow Wn);
 
-    public delegate void EApplication_WindowDeactivateEventHandler(Presentation Pres, DocumentWindow Wn);
 
     public delegate void EApplication_SlideSelectionChangedEventHandler(SlideRange SldRange);
 
@@ -83,8 +82,6 @@ namespace Microsoft.Office.Interop.PowerPoint
 
         public event EApplication_WindowActivateEventHandler WindowActivate;
 
-        public event EApplication_WindowDeactivateEventHandler WindowDeactivate;
-
         public event EApplication_SlideSelectionChangedEventHandler SlideSelectionChanged;
 
         public Presentations Presentations { get; private set; }
@@ -127,12 +124,7 @@ namespace Microsoft.Office.Interop.PowerPoint
             {
                 return;
             }
-            DocumentWindow old = _activeWindow;
             _activeWindow = window;
-            if (old != null)
-            {
-                WindowDeactivate?.Invoke(old.Presentation, old);
-            }
             if (window != null)
             {
                 WindowActivate?.Invoke(window.Presentation, window);
@@ -638,7 +630,6 @@ namespace Microsoft.Office.Interop.PowerPoint
 
         internal Presentation Presentation { get { return _presentation; } }
 
-        public Application Application { get { return _presentation.Application; } }
 
         public int SlideID { get; private set; }
 
@@ -696,7 +687,7 @@ namespace Microsoft.Office.Interop.PowerPoint
 
         public void Copy()
         {
-            Application.CopyToClipboard(this);
+            _presentation.Application.CopyToClipboard(this);
         }
 
         /// <summary>
@@ -720,7 +711,7 @@ namespace Microsoft.Office.Interop.PowerPoint
             string filter = FilterName.TrimStart('.').ToLowerInvariant();
             if (filter == "pptx")
             {
-                var single = new Presentation(Application);
+                var single = new Presentation(_presentation.Application);
                 single.PageSetup.SlideWidth = _presentation.PageSetup.SlideWidth;
                 single.PageSetup.SlideHeight = _presentation.PageSetup.SlideHeight;
                 CloneTo(single, 1);
@@ -963,21 +954,6 @@ namespace Microsoft.Office.Interop.PowerPoint
             _slide.Presentation.Changed();
         }
 
-        /// <summary>
-        /// 在窗口中选中本形状（及其所在幻灯片）；Replace 为 msoFalse 时加入已有选择
-        /// </summary>
-        public void Select(MsoTriState Replace = MsoTriState.msoTrue)
-        {
-            if (_slide.Presentation.Window == null)
-            {
-                throw new COMException("演示文稿没有窗口。");
-            }
-            Selection selection = _slide.Presentation.Window.Selection;
-            var shapes = Replace == MsoTriState.msoTrue ? new List<Shape>() : selection.ShapeRange.Cast<Shape>().ToList();
-            shapes.Add(this);
-            selection.Select(new List<Slide> { _slide }, shapes);
-        }
-
         internal void Draw(Graphics g)
         {
             var bounds = new RectangleF(Left, Top, Width, Height);
@@ -1155,7 +1131,6 @@ namespace Microsoft.Office.Interop.PowerPoint
             View = new View(this);
         }
 
-        public Application Application { get { return Presentation.Application; } }
 
         public Presentation Presentation { get; private set; }
 
@@ -1172,7 +1147,7 @@ namespace Microsoft.Office.Interop.PowerPoint
 
         public void Activate()
         {
-            Application.Activate(this);
+            Presentation.Application.Activate(this);
         }
     }
 
@@ -1232,7 +1207,7 @@ namespace Microsoft.Office.Interop.PowerPoint
         {
             _slides = slides;
             _shapes = shapes;
-            _window.Application.OnSlideSelectionChanged(SlideRange);
+            _window.Presentation.Application.OnSlideSelectionChanged(SlideRange);
         }
     }
 

@@ -1,5 +1,5 @@
 // 宿主替身：VSTO 功能区设计器 Microsoft.Office.Tools.Ribbon（CXMenu 继承的 RibbonBase 及其控件）。
-// 控件由 RibbonFactory 创建；宿主用 PerformClick 模拟点击（切换按钮先切换 Checked），引发 Click。
+// 控件由 RibbonFactory 创建。
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -12,12 +12,9 @@ namespace Microsoft.Office.Tools.Ribbon
 
     public class RibbonControlEventArgs : EventArgs
     {
-        internal RibbonControlEventArgs(RibbonControl control)
+        internal RibbonControlEventArgs()
         {
-            Control = control;
         }
-
-        public RibbonControl Control { get; private set; }
     }
 
     public enum RibbonControlSize
@@ -152,11 +149,6 @@ namespace Microsoft.Office.Tools.Ribbon
         public string ScreenTip { get; set; }
 
         public RibbonControlSize ControlSize { get; set; }
-
-        public void PerformClick()
-        {
-            Click?.Invoke(this, new RibbonControlEventArgs(this));
-        }
     }
 
     public class RibbonToggleButton : RibbonControl
@@ -173,17 +165,9 @@ namespace Microsoft.Office.Tools.Ribbon
 
         public bool ShowImage { get; set; }
 
-        public string SuperTip { get; set; }
-
         public RibbonControlSize ControlSize { get; set; }
 
         public bool Checked { get; set; }
-
-        public void PerformClick()
-        {
-            Checked = !Checked;
-            Click?.Invoke(this, new RibbonControlEventArgs(this));
-        }
     }
 
     public class RibbonMenu : RibbonControl

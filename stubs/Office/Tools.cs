@@ -116,20 +116,11 @@ namespace Microsoft.Office.Tools
         {
         }
 
-        public int Count { get { return _panes.Count; } }
-
-        public CustomTaskPane this[int index] { get { return _panes[index]; } }
-
         public CustomTaskPane Add(UserControl control, string title)
         {
             var pane = new CustomTaskPane(control, title);
             _panes.Add(pane);
             return pane;
-        }
-
-        public bool Remove(CustomTaskPane customTaskPane)
-        {
-            return _panes.Remove(customTaskPane);
         }
 
         public void Dispose()

@@ -14,8 +14,7 @@ namespace CaldaVel.Utils
         {
             return new UploadPost
             {
-                status = UploadPost.Uploading,
-                UploadStartTime = DateTime.Now.ToString()
+                status = UploadPost.Uploading
             };
         }
     }
@@ -29,7 +28,6 @@ namespace CaldaVel.Utils
         public const string Uploading = "1";
 
         public string status { get; set; }
-        public string UploadStartTime { get; set; }
         public string UploadEndTime { get; set; }
     }
 }

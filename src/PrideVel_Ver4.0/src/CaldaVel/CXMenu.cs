@@ -26,7 +26,6 @@ using System.Net;
 using CaldaVel.View.JoinUserGroup;
 using CaldaVel.View.Login;
 using System.Runtime.InteropServices;
-using CaldaVel.View.Asignment;
 using CaldaVel.View.SharedDoc;
 using System.Xml.Linq;
 using CaldaVel.View.SuperDoc;

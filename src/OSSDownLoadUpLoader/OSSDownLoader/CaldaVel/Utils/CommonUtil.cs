@@ -23,7 +23,6 @@ using System.Xml.Linq;
 using Resources = CaldaVel.Properties.Resources;
 using System.Net.Http;
 using CaldaVel.Entity;
-using CaldaVel.View.Asignment;
 using System.Windows.Documents;
 
 namespace CaldaVel.Utils
@@ -48,10 +47,6 @@ namespace CaldaVel.Utils
         public static bool CacheEnabled = false;
         // 超级文档面板是否需要重新加载
         public static bool SuperDocHasReload = false;
-        // 已打开的彩漩文稿窗口（含指派用户）
-        public static List<CXWindow> ListCxWins = new List<CXWindow>();
-        // 有指派用户的文稿窗口
-        public static List<CXWindow> ListGlobalCxWindows = new List<CXWindow>();
         private static string _uuid = null;
         // 提示信息
         private static Dictionary<string, string> _msgDic = new Dictionary<string, string>
