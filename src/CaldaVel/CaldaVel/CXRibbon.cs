@@ -366,7 +366,11 @@ namespace CaldaVel
             SqliteUtil.Instance.InitLogTimer();
             InitColla();
             await MonitorNotice();
-            // 启动时已打开的文稿：与窗口激活时一样加载
+            // 启动时已打开的文稿：连上后与窗口激活时一样加载（JoinDocRoom 要求已连接）
+            for (int i = 0; i < 10 && !socket.Connected; i++)
+            {
+                await Task.Delay(500);
+            }
             if (PPTApp.App.Windows.Count > 0)
             {
                 await ApplicationActivate(PPTApp.App.ActivePresentation);
