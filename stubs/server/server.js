@@ -190,6 +190,8 @@ function memberView(m) {
 }
 const aiTimes = (spaceId) => (spaceAI.has(spaceId) ? spaceAI.get(spaceId) : FREE.aiTimes);
 const branchId = (doc) => doc.id + 'B1';
+// 分支幻灯片ID：分支ID + 页号（幻灯片ID 去掉前 12 位的文稿ID）
+const branchSlideId = (slide) => branchId(db.docs.get(slide.docId)) + slide.id.slice(12);
 function docView(doc) {
   const creator = db.users.get(doc.creatorId);
   return {
@@ -226,7 +228,7 @@ function slideItemView(slide) {
     id: slide.id, slideId: slide.id, branchId: b, pptId: doc.id, versionId: v.id, version: slideVersionView(v), versionNum: v.num,
     status: slide.status, userId: slide.userId, notes: slide.notes, hidden: slide.hidden, isDeleted: slide.inBranch ? 'no' : 'yes',
     slideOrder: doc.order.indexOf(slide.id) + 1, deletedAt: slide.inBranch ? null : slide.deletedAt, createdAt: slide.createdAt, updatedAt: slide.updatedAt,
-    branchSlide: { id: b + slide.id.slice(12), branchId: b, slideId: slide.id, versionId: v.id, status: slide.status, userId: slide.userId, createdAt: slide.createdAt, updatedAt: slide.updatedAt },
+    branchSlide: { id: branchSlideId(slide), branchId: b, slideId: slide.id, versionId: v.id, status: slide.status, userId: slide.userId, createdAt: slide.createdAt, updatedAt: slide.updatedAt },
   };
 }
 function branchView(doc) {
@@ -605,11 +607,11 @@ routes.push(
   ['PUT', '/branchs/:id/publish', ({ user, params }) => { const doc = docOfBranch(user(), params.id); canEdit(user(), doc); doc.publishedAt = now(); buildPreview(doc); return docView(doc); }],
   ['GET', '/branchs/:id/slides', ({ user, params, q }) => {
     // ids：幻灯片ID、版本ID或分支幻灯片ID（分支ID + 页号，即列表项的 id）；deletedAt= .null. 只要分支内的页，deletedAt!=.null. 只要已删除的页
-    const doc = docOfBranch(user(), params.id), b = branchId(doc), ids = q.get('ids') ? q.get('ids').split(',') : null, vid = q.get('versionId');
-    let slides = docSlides(doc).filter((s) => (ids ? [s.id, s.versionId, b + s.id.slice(12)].some((x) => ids.includes(x)) : true) && (!vid || s.versionId === vid));
+    const doc = docOfBranch(user(), params.id), ids = q.get('ids') ? q.get('ids').split(',') : null, vid = q.get('versionId');
+    let slides = docSlides(doc).filter((s) => (ids ? [s.id, s.versionId, branchSlideId(s)].some((x) => ids.includes(x)) : true) && (!vid || s.versionId === vid));
     if (isNullParam(q.get('deletedAt'))) slides = slides.filter((s) => s.inBranch);
     if (isNullParam(q.get('deletedAt!'))) slides = slides.filter((s) => !s.inBranch);
-    return list(q, slides, (s) => ({ ...slideItemView(s), id: b + s.id.slice(12) }));
+    return list(q, slides, (s) => ({ ...slideItemView(s), id: branchSlideId(s) }));
   }],
   // 新增一页：fileId 为该页的 pptx，snapImage 为缩略图，positionIndex 从 1 开始
   ['POST', '/branchs/:id/slides', ({ user, params, body }) => {
