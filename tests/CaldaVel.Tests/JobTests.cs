@@ -234,6 +234,7 @@ namespace CaldaVel.Tests
         [Fact]
         public void SendLog_WithoutSignedInUser_KeepsLogLocally()
         {
+            StartTests.Started.Value.ToString();
             NetworkUtil.CurrentUser = null;
             long before = Job.LogCount("");
             CommonUtil.SendLog("单元测试：未登录");
