@@ -234,7 +234,8 @@ namespace CaldaVel.Tests
         [Fact]
         public void SendLog_WithoutSignedInUser_KeepsLogLocally()
         {
-            StartTests.Started.Value.ToString();
+            // 与登录后的 CXRibbon.Init 一样先启动本地日志库（建表）
+            SqliteUtil.Instance.InitLogTimer();
             NetworkUtil.CurrentUser = null;
             long before = Job.LogCount("");
             CommonUtil.SendLog("单元测试：未登录");

@@ -39,6 +39,8 @@ namespace CaldaVel.Tests
 
             // 窗口激活时 CXRibbon 先以 MonitorNotice 建立连接，连上后再次激活时记下活动文稿、以 JoinDocRoom 进入文稿房间
             // （ApplicationActivate 经 WPF 的 Dispatcher 判断文稿，在此的 Mono 下不能运行）
+            // 登录后的 Init：先启动本地库（cx_notice 等表），再以 MonitorNotice 连接
+            SqliteUtil.Instance.InitLogTimer();
             CXRibbon.socket = null;
             await (Task<bool>)typeof(CXRibbon).GetMethod("MonitorNotice", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(CXRibbon.Instance, null);
             await Until(() => CXRibbon.socket.Connected, () => Task.CompletedTask);
