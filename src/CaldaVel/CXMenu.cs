@@ -32,7 +32,7 @@ namespace CaldaVel
                 return false;
             }
 
-            if (!await FileUtil.IsMoreThanSizeLimit(presentation.FullName))
+            if (await FileUtil.IsMoreThanSizeLimit(presentation.FullName))
             {
                 string strMsg = ConstUtil.SizeMoreThanLimitMsg.Replace("#", NetworkUtil.CurrentUser.maxPerDocSizeMB.ToString());
                 MessageBox.Show(PPTApp.Instance, strMsg, "上传提示", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);

@@ -131,7 +131,7 @@ namespace CaldaVel.Tests
             Server.NewUser();
             Presentation pt = SavedDeck(new[] { "菜单上传" });
             // CXMenu.UploadActivePresentation：大小检查后经代理上传（PPTUtil.AddDoc）
-            Assert.True(await FileUtil.IsMoreThanSizeLimit(pt.FullName));
+            Assert.False(await FileUtil.IsMoreThanSizeLimit(pt.FullName)); // 未超过单文稿上限
             string copy = CommonUtil.TempPath + pt.Name;
             File.Copy(pt.FullName, copy, true);
             Assert.True(await PPTUtil.AddDoc(pt, copy, pt.Name));

@@ -24,13 +24,13 @@ namespace CaldaVel.Utils
 
         /// <summary>
         /// 上传前检查文稿大小：先刷新当前用户的单文稿上限，
-        /// 未超过上限返回 true，超过返回 false（调用处据此提示 SizeMoreThanLimitMsg）
+        /// 超过上限返回 true（调用处据此提示 SizeMoreThanLimitMsg），未超过返回 false
         /// </summary>
         public static async Task<bool> IsMoreThanSizeLimit(string filePath)
         {
             await UserUtil.UpdateUserStatus();
             long sizeMB = new FileInfo(filePath).Length / 1024 / 1024;
-            return sizeMB <= NetworkUtil.CurrentUser.maxPerDocSizeMB;
+            return sizeMB > NetworkUtil.CurrentUser.maxPerDocSizeMB;
         }
     }
 }
