@@ -465,7 +465,7 @@ namespace CaldaVel
         /// <param name="HwndInt"></param>
         private void AddNewColla(int HwndInt)
         {
-            foreach (var k in HwndCollaPaneDic.Keys)
+            foreach (var k in HwndCollaPaneDic.Keys.ToList())
             {
                 HwndCollaPaneDic[k].Visible = false;
             }
@@ -566,7 +566,7 @@ namespace CaldaVel
         {
             try
             {
-                foreach (var k in HwndSuperDocPaneDic.Keys)
+                foreach (var k in HwndSuperDocPaneDic.Keys.ToList())
                 {
                     HwndSuperDocPaneDic[k].Visible = false;
                 }
@@ -667,7 +667,7 @@ namespace CaldaVel
         /// <param name="HwndInt"></param>
         private void AddNewSearch(int HwndInt)
         {
-            foreach (var k in HwndSearchPaneDic.Keys)
+            foreach (var k in HwndSearchPaneDic.Keys.ToList())
             {
                 HwndSearchPaneDic[k].Visible = false;
             }
@@ -761,7 +761,7 @@ namespace CaldaVel
         /// <param name="HwndInt"></param>
         private void AddNewGentPPT(int HwndInt)
         {
-            foreach (var k in HwndGenPPTPaneDic.Keys)
+            foreach (var k in HwndGenPPTPaneDic.Keys.ToList())
             {
                 HwndGenPPTPaneDic[k].Visible = false;
             }
@@ -908,7 +908,7 @@ namespace CaldaVel
         /// <param name="HwndInt"></param>
         private void AddNewSmartPicture(int HwndInt)
         {
-            foreach (var k in HwndSmartPicturePaneDic.Keys)
+            foreach (var k in HwndSmartPicturePaneDic.Keys.ToList())
             {
                 HwndSmartPicturePaneDic[k].Visible = false;
             }
