@@ -2026,6 +2026,7 @@ namespace CaldaVel.Utils
                 }
                 HttpWebRequest webRequest = (HttpWebRequest)HttpWebRequest.Create(ft.multipartPartAuths.url);
                 _eTagDic.Clear();
+                _sliceFailed = false;
                 List<string> eTags = new List<string>();
                 Dictionary<int, string> dicTags = new Dictionary<int, string>();
                 ThreadPool.SetMaxThreads(5, 5);//多线程设置方式
@@ -2051,8 +2052,12 @@ namespace CaldaVel.Utils
                         }
                         do
                         {
-                            ;
-                        } while (_eTagDic.Count != partCount);//设置线程资源随机访问问题
+                            await Task.Delay(100);
+                        } while (_eTagDic.Count != partCount && !_sliceFailed);//设置线程资源随机访问问题
+                        if (_sliceFailed)
+                        {
+                            return ret;
+                        }
                         string compleateSlice = "<CompleteMultipartUpload>";
                         foreach (int key in _eTagDic.Keys)//设置线程资源随机访问问题
                         {
@@ -2097,15 +2102,25 @@ namespace CaldaVel.Utils
             {
                 return;
             }
-            HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(item.ft.multipartPartAuths.url);
-            request.Method = "PUT";
-            CommonUtil.SetHeaderValue(request.Headers, "Content-Type", item.ft.multipartPartAuths.headers.Content_Type);
-            CommonUtil.SetHeaderValue(request.Headers, "x-oss-date", item.ft.multipartPartAuths.headers.x_oss_date);
-            CommonUtil.SetHeaderValue(request.Headers, "Authorization", item.ft.multipartPartAuths.Authorization);
-            await request.GetRequestStream().WriteAsync(item.data, 0, item.data.Length);
-            using (HttpWebResponse response = (HttpWebResponse)(await request.GetResponseAsync()))
+            try
             {
-                _eTagDic.Add(item.index, response.Headers["ETag"].ToString());
+                HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(item.ft.multipartPartAuths.url);
+                request.Method = "PUT";
+                CommonUtil.SetHeaderValue(request.Headers, "Content-Type", item.ft.multipartPartAuths.headers.Content_Type);
+                CommonUtil.SetHeaderValue(request.Headers, "x-oss-date", item.ft.multipartPartAuths.headers.x_oss_date);
+                CommonUtil.SetHeaderValue(request.Headers, "Authorization", item.ft.multipartPartAuths.Authorization);
+                await request.GetRequestStream().WriteAsync(item.data, 0, item.data.Length);
+                using (HttpWebResponse response = (HttpWebResponse)(await request.GetResponseAsync()))
+                {
+                    lock (_eTagDic)
+                    {
+                        _eTagDic.Add(item.index, response.Headers["ETag"].ToString());
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                _sliceFailed = true;
             }
         }
 
@@ -3482,6 +3497,10 @@ namespace CaldaVel.Utils
         /// ETag 保存字典
         /// </summary>
         private static SortedDictionary<int, string> _eTagDic = new SortedDictionary<int, string>();
+        /// <summary>
+        /// 有分片上传失败
+        /// </summary>
+        private static bool _sliceFailed;
 
         //日志对象
         private static LogUtil log = new LogUtil("CaldaVel.Utils.NetworkUtil");
