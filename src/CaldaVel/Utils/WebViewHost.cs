@@ -53,12 +53,15 @@ namespace CaldaVel.Utils
             }
             catch (Exception e)
             {
-                content = System.Text.Json.JsonSerializer.Serialize(new OptimizeContent
+                if (CommonUtil.IsSlideSelected())
                 {
-                    slideId = PPTApp.App.ActiveWindow.Selection.SlideRange[1].SlideID.ToString(),
-                    content = "",
-                    shapeId = "0"
-                });
+                    content = System.Text.Json.JsonSerializer.Serialize(new OptimizeContent
+                    {
+                        slideId = PPTApp.App.ActiveWindow.Selection.SlideRange[1].SlideID.ToString(),
+                        content = "",
+                        shapeId = "0"
+                    });
+                }
             }
 
 
