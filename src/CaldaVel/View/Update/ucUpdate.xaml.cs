@@ -57,15 +57,18 @@ namespace CaldaVel.View.Update {
             }
             latestFileName = String.Format("{0}\\{1}", System.IO.Path.GetTempPath(), ThisAddIn.UpdateInfo.latestVersionFile);
             if (System.IO.File.Exists(latestFileName)) {
-                while (true) {
-                    long fileSize = new System.IO.FileInfo(latestFileName).Length;
-                    if (fileSize == ThisAddIn.UpdateInfo.latestVersionFileSize) {
-                        break;
-                    }
+                long fileSize = new System.IO.FileInfo(latestFileName).Length, lastSize = -1;
+                //安装包仍在下载时稍候再看；不再变大（下载中断或损坏）时不再等待
+                while (fileSize != ThisAddIn.UpdateInfo.latestVersionFileSize && fileSize != lastSize) {
+                    System.Threading.Thread.Sleep(3000);
+                    lastSize = fileSize;
+                    fileSize = new System.IO.FileInfo(latestFileName).Length;
                 }
                 //1.UpdateCaldaVel文件路径 2.下载下来的安装包路径 
-                System.Diagnostics.Process.Start(AppDomain.CurrentDomain.BaseDirectory + "UpdateCaldaVel.exe",
-                    $"\"{latestFileName}\" {pid}");
+                if (fileSize == ThisAddIn.UpdateInfo.latestVersionFileSize) {
+                    System.Diagnostics.Process.Start(AppDomain.CurrentDomain.BaseDirectory + "UpdateCaldaVel.exe",
+                        $"\"{latestFileName}\" {pid}");
+                }
             }
             if (Entity.PPTApp.IsPowerPoint == true) {
                 Process.GetProcessesByName("POWERPNT").ToList()[0].Kill();

@@ -358,16 +358,21 @@ namespace CaldaVel
 
                     if (File.Exists(zipFilePath))
                     {
-                        long fileSize;
+                        long fileSize = new FileInfo(zipFilePath).Length, lastSize = -1;
 
-                        do
+                        // 安装包仍在下载时稍候再看；不再变大（下载中断或损坏）时不再等待
+                        while (fileSize != ThisAddIn.UpdateInfo.latestVersionFileSize && fileSize != lastSize)
                         {
+                            System.Threading.Thread.Sleep(3000);
+                            lastSize = fileSize;
                             fileSize = new FileInfo(zipFilePath).Length;
                         }
-                        while (fileSize != ThisAddIn.UpdateInfo.latestVersionFileSize);
 
-                        Process.Start(AppDomain.CurrentDomain.BaseDirectory + "UpdateCaldaVel.exe",
-                            zipFilePath + " " + isppt);
+                        if (fileSize == ThisAddIn.UpdateInfo.latestVersionFileSize)
+                        {
+                            Process.Start(AppDomain.CurrentDomain.BaseDirectory + "UpdateCaldaVel.exe",
+                                zipFilePath + " " + isppt);
+                        }
                     }
                     
                     if (PPTApp.IsPowerPoint == true)

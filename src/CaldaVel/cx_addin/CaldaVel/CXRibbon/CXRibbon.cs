@@ -125,14 +125,19 @@ namespace CaldaVel
                 var localFile = string.Format("{0}\\{1}", Path.GetTempPath(), ThisAddIn.UpdateInfo.latestVersionFile);
                 if (File.Exists(localFile))
                 {
-                    long curLen = 0;
-                    do
+                    long curLen = new FileInfo(localFile).Length, lastLen = -1;
+                    // 安装包仍在下载时稍候再看；不再变大（下载中断或损坏）时不再等待
+                    while (curLen != ThisAddIn.UpdateInfo.latestVersionFileSize && curLen != lastLen)
                     {
-                        var fileInfo = new FileInfo(localFile);
-                        curLen = fileInfo.Length;
-                    } while (curLen != ThisAddIn.UpdateInfo.latestVersionFileSize);
+                        await Task.Delay(3000);
+                        lastLen = curLen;
+                        curLen = new FileInfo(localFile).Length;
+                    }
 
-                    ZipUtil.UnZip(localFile, AppDomain.CurrentDomain.BaseDirectory);
+                    if (curLen == ThisAddIn.UpdateInfo.latestVersionFileSize)
+                    {
+                        ZipUtil.UnZip(localFile, AppDomain.CurrentDomain.BaseDirectory);
+                    }
                 }
             }
         }
