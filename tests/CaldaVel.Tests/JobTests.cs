@@ -265,6 +265,24 @@ namespace CaldaVel.Tests
             ThisAddIn.Upgrade();
             Assert.False(info.IsUpdate);
             Assert.True(PPTUtil.ForceUpdated);
+            // 强制更新时临时目录的安装包停在不对的大小（下载中断）：不再无休止地等待，也不启动更新程序
+            info.latestVersionFile = Guid.NewGuid().ToString("N") + ".zip";
+            info.latestVersionFileSize = 20;
+            File.WriteAllBytes($"{Path.GetTempPath()}\\{info.latestVersionFile}", new byte[10]);
+            Application app = PPTApp.App;
+            PPTApp.App = new Application(); // 没有打开的文稿
+            object forced = null;
+            var update = new Thread(() =>
+            {
+                Job.WhenShown(form => { });
+                forced = Job.Call(Globals.Ribbons.CXMenu, "NeedForceUpdate");
+            }) { IsBackground = true };
+            update.SetApartmentState(ApartmentState.STA);
+            update.Start();
+            bool ended = update.Join(TimeSpan.FromSeconds(30));
+            PPTApp.App = app;
+            Assert.True(ended);
+            Assert.Equal(true, forced);
             info.forceVersion = null;
             info.latestVersion = null; // 未取到说明
             ThisAddIn.Upgrade();
@@ -479,6 +497,18 @@ namespace CaldaVel.Tests
             Assert.True(NetworkUtil.getSpacePackageAsync().Result.result.Single().endTime <= DateTime.Now);
             plain.Close();
             pt.Close();
+
+            // 智能配图网页取选中文字（WebViewHost.GetSlideShape）：没有活动窗口时返回空，异常不抛给网页
+            Application app = PPTApp.App;
+            PPTApp.App = new Application();
+            try
+            {
+                Assert.Equal("", new WebViewHost().GetSlideShape());
+            }
+            finally
+            {
+                PPTApp.App = app;
+            }
         }
     }
 
