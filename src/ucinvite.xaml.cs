@@ -182,7 +182,7 @@ namespace CaldaVel.View.Invite
                         {
                             cXUser.selIndex = 1;
                         }
-                        if (pptUser.id.Equals(NetworkUtil.CurrentUser.id))
+                        if (pptUser.userId.Equals(NetworkUtil.CurrentUser.id))
                         {
                             cXUser.name = cXUser.name + "(" + CommonUtil.ResourceDict["key117"] + ")";
                             cXUser.isOwner = true;

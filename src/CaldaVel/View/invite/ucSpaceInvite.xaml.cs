@@ -179,7 +179,7 @@ namespace CaldaVel.View.Invite
                         CXUser user = new CXUser();
 
                         user.id = member.id;
-                        user.userId = member.id;
+                        user.userId = member.userId;
 
 
                         string avatarpath = string.Format(@"{0}\{1}", CommonUtil.TempPath, Guid.NewGuid().ToString("N") + ".jpg");
@@ -231,7 +231,7 @@ namespace CaldaVel.View.Invite
                             user.selIndex = 1;
                         }
 
-                        if (member.id.Equals(NetworkUtil.CurrentUser.id))
+                        if (member.userId.Equals(NetworkUtil.CurrentUser.id))
                         {
 
                             user.name = user.name + "(" + CommonUtil.ResourceDict["key117"].ToString() + ")";
