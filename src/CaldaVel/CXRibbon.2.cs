@@ -341,6 +341,7 @@ namespace CaldaVel
             }
             catch (Exception ex)
             {
+                LoaderUtil.CloseLoadingForm();
                 log.Error("btnVersion_Click", ex);
             }
         }

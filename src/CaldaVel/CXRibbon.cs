@@ -142,7 +142,7 @@ namespace CaldaVel
                     }
 
                     //刷新
-                    var wf = (System.Windows.Forms.Integration.ElementHost)((SlideVersionPanel)VersionPane.Control).Controls[0];
+                    var wf = (System.Windows.Forms.Integration.ElementHost)((SlideVersionPanel)HwndVersionPaneDic[HwndInt + slideVerId].Control).Controls[0];
                     var uc = (ucSlideVersion)wf.Child;
                     uc.LoadVersionList();
                 }
@@ -150,7 +150,7 @@ namespace CaldaVel
                 {
                     var clo = HwndVersionPaneDic[key];
 
-                    var wf = (System.Windows.Forms.Integration.ElementHost)((SlideVersionPanel)VersionPane.Control).Controls[0];
+                    var wf = (System.Windows.Forms.Integration.ElementHost)((SlideVersionPanel)clo.Control).Controls[0];
                     var uc = (ucSlideVersion)wf.Child;
                     uc.LoadVersionList();
 
@@ -191,10 +191,10 @@ namespace CaldaVel
         /// </summary>
         private void CustomVersionPane_VisibleChanged(object sender, EventArgs e)
         {
-            var slideVerId = PPTApp.App.ActiveWindow.Selection.SlideRange.Tags[ConstUtil.SlideVersionIdKey];
             var hWnd = PPTApp.App.ActiveWindow.HWND;
             try
             {
+                var slideVerId = PPTApp.App.ActiveWindow.Selection.SlideRange.Tags[ConstUtil.SlideVersionIdKey];
                 if (PPTUtil.EnableEvent)
                 {
                     foreach (var k in HwndVersionPaneDic.Keys.ToList())
@@ -816,7 +816,8 @@ namespace CaldaVel
                 {
                     if (PPTApp.IsPowerPoint == false && (this.OptimizeContentPane != null || HwndOptimizeContentPaneDic.ContainsKey(HwndInt)))
                     {
-                        this.OptimizeContentPane = HwndOptimizeContentPaneDic[HwndInt];
+                        // 非 PowerPoint 宿主：该窗口还没有窗格时沿用已有的窗格
+                        this.OptimizeContentPane = HwndOptimizeContentPaneDic.ContainsKey(HwndInt) ? HwndOptimizeContentPaneDic[HwndInt] : this.OptimizeContentPane;
                     }
                     else
                     {

@@ -117,6 +117,11 @@ namespace CaldaVel
                         pptid = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTKey];
                         spaceType = PPTApp.App.ActivePresentation.Tags[ConstUtil.SpaceType];
                     }
+                    else
+                    {
+                        // 未缓存的文稿：空间类型取云端的文稿详情
+                        spaceType = (await NetworkUtil.getDocDetail(pptid))?.result?.spaceType;
+                    }
                     // 动态构建 XML 字符串
                     StringBuilder xmlBuilder = new StringBuilder();
                     xmlBuilder.Append("<menu xmlns=\"http://schemas.microsoft.com/office/2006/01/customui\" >");

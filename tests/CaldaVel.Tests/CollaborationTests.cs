@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using CaldaVel.Entity;
 using CaldaVel.Utils;
@@ -96,6 +97,14 @@ namespace CaldaVel.Tests
             Assert.Equal(me.id, (await NetworkUtil.getSlideDetail(slideId)).result.userId);
             await NetworkUtil.delSlideAssignUser(branchId, slideId);
             Assert.Null((await NetworkUtil.getSlideDetail(slideId)).result.userId);
+
+            // 指派菜单：文稿不在本地缓存时从云端取成员
+            CommonUtil.DocDic.Remove(pt.Tags[ConstUtil.PPTKey]);
+            typeof(CXRibbon).GetField("_teamworkerContent", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            CXRibbon._isValidDoc = true;
+            await CXRibbon.RefreshAssignUser(pt.Tags[ConstUtil.PPTKey]);
+            CXRibbon._isValidDoc = false;
+            Assert.Contains("id=\"CX" + me.id + "\"", (string)Job.Call(Job.Ribbon(), "GetContent", Job.Control(ConstUtil.MenuTeamworker, "teamworker")));
             pt.Close();
         }
 

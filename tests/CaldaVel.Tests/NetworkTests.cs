@@ -168,6 +168,11 @@ namespace CaldaVel.Tests
             Assert.Equal(oldVersion, (await NetworkUtil.getBranchDetail(branchId)).result.versionIds);
             Assert.Equal(oldVersion, (await NetworkUtil.recoverVersionAsync(oldVersion)).result.id);
             pt.Close();
+
+            // 没有选中的幻灯片时关掉版本窗格：窗格的 VisibleChanged 不抛出
+            Presentation empty = StartTests.Started.Value.Presentations.Add();
+            Job.Call(Job.Ribbon(), "CustomVersionPane_VisibleChanged", null, EventArgs.Empty);
+            empty.Close();
         }
     }
 }

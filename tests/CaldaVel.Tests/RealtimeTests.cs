@@ -32,6 +32,7 @@ namespace CaldaVel.Tests
         {
             CXUser member = Server.NewUser();
             CXUser owner = Server.NewUser();
+            Presentation other = await NetworkTests.UploadDeck("另一份");
             Presentation pt = await NetworkTests.UploadDeck("实时");
             string pptId = pt.Tags[ConstUtil.PPTKey];
             string slideId = PPTUtil.GetSlideIdByVerId(pt.Slides[1]);
@@ -65,7 +66,8 @@ namespace CaldaVel.Tests
             await Until(() => cached.status == "done", () => NetworkUtil.modifySlideStatus(pptId + "B1", slideId, ESlideStatus.done.ToString()));
             Assert.Equal("done", cached.status);
 
-            // 成员上传第一页的新版本：slide.addVersion → 缓存的版本列表里有它
+            // 我转到另一份云文稿；成员上传第一页的新版本：slide.addVersion → 事件所在文稿的缓存版本列表里有它
+            CommonUtil.ActiveDocId = other.Tags[ConstUtil.PPTKey];
             pt.Slides[1].Shapes.Cast<Shape>().Single().TextFrame.TextRange.Text = "实时（新版）";
             Assert.Equal("1", await PPTUtil.UploadSlide(new[] { pt.Slides[1] }.ToList()));
             string versionId = pt.Slides[1].Tags[ConstUtil.SlideVersionIdKey];
@@ -75,6 +77,7 @@ namespace CaldaVel.Tests
             await CXRibbon.socket.DisconnectAsync();
             CXRibbon.socket = null;
             pt.Close();
+            other.Close();
         }
 
         private static bool StoredNotice(string id)

@@ -622,7 +622,7 @@ namespace CaldaVel
                 string key = hwnd.ToString() + slide.Tags[ConstUtil.SlideVersionIdKey];
                 if (HwndVersionPaneDic.ContainsKey(key))
                 {
-                    var host = (System.Windows.Forms.Integration.ElementHost)((View.SlideVersion.SlideVersionPanel)VersionPane.Control).Controls[0];
+                    var host = (System.Windows.Forms.Integration.ElementHost)((View.SlideVersion.SlideVersionPanel)HwndVersionPaneDic[key].Control).Controls[0];
                     ((View.SlideVersion.ucSlideVersion)host.Child).LoadVersionList();
                 }
             }

@@ -642,7 +642,6 @@ namespace CaldaVel
         private static async Task<bool> RefreshDocCache(CXEvent cxEvent)
         {
             var versionIds = "";
-            var pptId = CommonUtil.ActiveDocId;
             CXPPTSlideItem slide;
             string targetId;
             if (CommonUtil.DocDic.ContainsKey(cxEvent.docId))
@@ -690,14 +689,14 @@ namespace CaldaVel
                 case "slide.addVersion":
                     var item = JsonSerializer.Deserialize<itemStatus>(cxEvent.value);
                     versionIds = "";
-                    var rsp = await NetworkUtil.getBranchDetail(pptId + "B1");
+                    var rsp = await NetworkUtil.getBranchDetail(cxEvent.docId + "B1");
                     if (rsp != null && rsp.result != null)
                     {
                         foreach (var ver in rsp.result.versions)
                         {
                             versionIds += ver.id;
                         }
-                        if (CommonUtil.DocDic[cxEvent.docId].SlideList.Where(p => p.slideId.Equals(targetId)).FirstOrDefault().versionList.Where(p => p.versionId.Equals(item.versionId)).FirstOrDefault() == null)
+                        if (slide != null && slide.versionList.Where(p => p.versionId.Equals(item.versionId)).FirstOrDefault() == null)
                         {
                             slide = CommonUtil.DocDic[cxEvent.docId].SlideList.Where(p => p.slideId.Equals(targetId)).FirstOrDefault();
                             await PPTUtil.FillSlideVersionList(cxEvent.docId, slide, versionIds, "&id=" + item.versionId);
@@ -709,7 +708,7 @@ namespace CaldaVel
                     item = JsonSerializer.Deserialize<itemStatus>(cxEvent.value);
                     if (item.value.Equals("closed"))
                     {
-                        var userChat = CommonUtil.DocDic[cxEvent.docId].SlideList.Where(p => p.slideId.Equals(targetId)).FirstOrDefault().unresolvedList.Where(p => p.id.Equals(cxEvent.targetId)).FirstOrDefault();
+                        var userChat = slide?.unresolvedList.Where(p => p.id.Equals(cxEvent.targetId)).FirstOrDefault();
                         if (userChat != null)
                         {
                             userChat.status = "closed";
@@ -719,7 +718,7 @@ namespace CaldaVel
                     }
                     else
                     {
-                        var userChat = CommonUtil.DocDic[cxEvent.docId].SlideList.Where(p => p.slideId.Equals(targetId)).FirstOrDefault().resolvedList.Where(p => p.id.Equals(cxEvent.targetId)).FirstOrDefault();
+                        var userChat = slide?.resolvedList.Where(p => p.id.Equals(cxEvent.targetId)).FirstOrDefault();
                         if (userChat != null)
                         {
                             userChat.status = "opened";
@@ -730,7 +729,7 @@ namespace CaldaVel
                     break;
 
                 case "branch.includeSlide":
-                    var branchDetail = await NetworkUtil.getBranchDetail(PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTBranchKey]);
+                    var branchDetail = await NetworkUtil.getBranchDetail(cxEvent.docId + "B1");
                     versionIds = "";
                     item = JsonSerializer.Deserialize<itemStatus>(cxEvent.value);
                     slide = new CXPPTSlideItem() { slideId = item.slideId };
@@ -744,11 +743,11 @@ namespace CaldaVel
                     }
                     break;
                 case "ChatRemoved":
-                    var chat = CommonUtil.DocDic[cxEvent.docId].SlideList.Where(p => p.slideId.Equals(targetId)).FirstOrDefault().unresolvedList.Where(p => p.id.Equals(cxEvent.value)).FirstOrDefault();
+                    var chat = slide?.unresolvedList.Where(p => p.id.Equals(cxEvent.value)).FirstOrDefault();
                     if (chat == null)
                     {
-                        chat = CommonUtil.DocDic[cxEvent.docId].SlideList.Where(p => p.slideId.Equals(targetId)).FirstOrDefault().resolvedList.Where(p => p.id.Equals(cxEvent.value)).FirstOrDefault();
-                        CommonUtil.DocDic[cxEvent.docId].SlideList.Where(p => p.slideId.Equals(targetId)).FirstOrDefault().resolvedList.Remove(chat);
+                        chat = slide?.resolvedList.Where(p => p.id.Equals(cxEvent.value)).FirstOrDefault();
+                        slide?.resolvedList.Remove(chat);
                     }
                     else
                     {
@@ -758,16 +757,25 @@ namespace CaldaVel
 
                 case "slide.assignUser":
                     item = JsonSerializer.Deserialize<itemStatus>(cxEvent.value);
-                    CommonUtil.DocDic[cxEvent.docId].SlideList.Where(p => p.slideId.Equals(targetId)).FirstOrDefault().userId = item.value;
+                    if (slide != null)
+                    {
+                        slide.userId = item.value;
+                    }
                     break;
 
                 case "slide.removeAssignUser":
-                    CommonUtil.DocDic[cxEvent.docId].SlideList.Where(p => p.slideId.Equals(targetId)).FirstOrDefault().userId = null;
+                    if (slide != null)
+                    {
+                        slide.userId = null;
+                    }
                     break;
 
                 case "slide.changeStatus":
                     item = JsonSerializer.Deserialize<itemStatus>(cxEvent.value);
-                    CommonUtil.DocDic[cxEvent.docId].SlideList.Where(p => p.slideId.Equals(targetId)).FirstOrDefault().status = item.value;
+                    if (slide != null)
+                    {
+                        slide.status = item.value;
+                    }
                     break;
 
                 case "version.trash":

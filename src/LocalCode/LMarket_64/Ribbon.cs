@@ -61,12 +61,12 @@ namespace CaldaVel
                     {
                         HwndChatPaneDic[HwndInt + slideVersionId].Visible = true;
                     }
-                    ((ucChat)((ElementHost)ChatPane.Control.Controls[0]).Child).InitData();
+                    ((ucChat)((ElementHost)HwndChatPaneDic[HwndInt + slideVersionId].Control.Controls[0]).Child).InitData();
                 }
                 else if (haskey)
                 {
                     var pane = HwndChatPaneDic[ckey];
-                    ((ucChat)((ElementHost)ChatPane.Control.Controls[0]).Child).InitData();
+                    ((ucChat)((ElementHost)pane.Control.Controls[0]).Child).InitData();
                     pane.Visible = true;
                 }
                 else if (flag)
@@ -97,11 +97,11 @@ namespace CaldaVel
         /// </summary>
         private void CustomChatPane_VisibleChanged(object sender, EventArgs e)
         {
-            var curSlide = Entity.PPTApp.App.ActiveWindow.Selection.SlideRange;
-            String slideVersionId = curSlide.Tags[ConstUtil.SlideVersionIdKey];
             Int32 hwnd = Entity.PPTApp.App.ActiveWindow.HWND;
             try
             {
+                var curSlide = Entity.PPTApp.App.ActiveWindow.Selection.SlideRange;
+                String slideVersionId = curSlide.Tags[ConstUtil.SlideVersionIdKey];
                 if (PPTUtil.EnableEvent)
                 {
                     foreach (String key in HwndChatPaneDic.Keys.ToList())

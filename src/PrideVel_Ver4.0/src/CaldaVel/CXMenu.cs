@@ -1446,7 +1446,7 @@ namespace CaldaVel
                 key = intHwnd.ToString() + versionId;
                 if (HwndVersionPaneDic.ContainsKey(key))
                 {
-                    var panel = (SlideVersionPanel)VersionPane.Control;
+                    var panel = (SlideVersionPanel)HwndVersionPaneDic[key].Control;
                     var host = (ElementHost)panel.Controls[0];
                     ((ucSlideVersion)host.Child).LoadVersionList();
                 }

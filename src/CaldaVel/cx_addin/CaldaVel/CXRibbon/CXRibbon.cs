@@ -8,6 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
+using System.Security;
 using System.Security.Policy;
 using System.Text;
 using System.Threading.Tasks;
@@ -321,6 +322,7 @@ namespace CaldaVel
                                 spaceLabel = pptUser.memberName.Replace("&", " ") + " - " + pptUser.name.Replace("&", " ");
                             }
 
+                            spaceLabel = SecurityElement.Escape(spaceLabel);
                             sb.Append("<button id=\"" + spaceKey + "\" label=\"" + spaceLabel + "\" screentip=\"" + spaceTip + "\"\r\n                                     onAction=\"tbSpace_Click\"  supertip=\"" + spaceLabel + "\" getImage=\"GetAvatar\" tag=\"" + spaceLabel + "\"/>");
                         }
 
@@ -507,6 +509,8 @@ namespace CaldaVel
             }
         }
 
+        private System.Timers.Timer _docDicTimer;
+
         public async void RefreshDocDic(Object source, ElapsedEventArgs e,string pptId)
         {
             // 定时刷新文稿缓存（幻灯片、成员）
@@ -556,7 +560,8 @@ namespace CaldaVel
                     await PPTUtil.RefreshDocTag();
                     
                         PPTUtil.FillDocDic(pptid);
-                        System.Timers.Timer timer = new System.Timers.Timer(5 * 60 * 1000);
+                        _docDicTimer?.Dispose(); // 只定时刷新最后激活的文稿，之前的计时器停掉
+                        System.Timers.Timer timer = _docDicTimer = new System.Timers.Timer(5 * 60 * 1000);
                         timer.Elapsed += ( s, e) => RefreshDocDic(s,e,pptid); // everytime is biger than 5 minute
                         timer.AutoReset = true;
                         timer.Enabled = true;
