@@ -178,6 +178,8 @@ namespace CaldaVel.View.Login
             bool encrypt = true;
             CXResponse<CXUser> users = null;
             bool isLogin = true;
+            //失败时恢复验证码面板原来的显示状态（绑定手机号时它本就不显示）
+            Visibility codeVisibility = this.spCode.Visibility;
             if (VerifyLoginData(accountText, passwordText))
             {
                 try
@@ -200,7 +202,7 @@ namespace CaldaVel.View.Login
                         else
                         {
                             isLogin = false;
-                            this.spCode.Visibility = Visibility.Visible;
+                            this.spCode.Visibility = codeVisibility;
                             this.spLoad.Visibility = Visibility.Hidden;
                             MessageBox.Show(users.error.message, "登录提示", MessageBoxButton.OK, MessageBoxImage.Error);
                             DllUtil.SetForegroundWindow(PPTApp.Handle);
@@ -222,11 +224,32 @@ namespace CaldaVel.View.Login
                             SqliteUtil.Instance.InsertLog(ERelationType.user, "登录成功", "", EActionType.finishLogin);
                             CommonUtil.CloseWindowForm();
                         }
+                        else if (users != null && users.result != null)
+                        {
+                            //注册成功但账号未激活，转到激活码验证
+                            isLogin = false;
+                            userId = users.result.id;
+                            this.spLoad.Visibility = Visibility.Hidden;
+                            this.spBindPhone.Visibility = Visibility.Collapsed;
+                            this.spActiveCode.Visibility = Visibility.Visible;
+                        }
+                        else
+                        {
+                            isLogin = false;
+                            this.spCode.Visibility = codeVisibility;
+                            this.spLoad.Visibility = Visibility.Hidden;
+                            MessageBox.Show(users != null && users.error != null ? users.error.message : "注册失败，请稍后重试。", "登录提示", MessageBoxButton.OK, MessageBoxImage.Error);
+                            DllUtil.SetForegroundWindow(PPTApp.Handle);
+                        }
                     }
 
                 }
                 catch (Exception e)
                 {
+                    isLogin = false;
+                    this.spCode.Visibility = codeVisibility;
+                    this.spLoad.Visibility = Visibility.Hidden;
+                    MessageBox.Show("登录失败，请稍后重试。", "登录提示", MessageBoxButton.OK, MessageBoxImage.Error);
                     SqliteUtil.Instance.InsertLog(ERelationType.user, "登录-手机号登录错误：" + e.StackTrace, "", EActionType.error);
                 }
             }
