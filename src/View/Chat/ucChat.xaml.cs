@@ -323,7 +323,9 @@ namespace CaldaVel.View.Chat
             }
             catch (Exception ex)
             {
-                MessageBox.Show("请选中一个幻灯片添加讨论。", "讨论提示", MessageBoxButton.OK, MessageBoxImage.Information);
+                tbLoading.Visibility = Visibility.Hidden;
+                btnChat.IsEnabled = true;
+                MessageBox.Show("发表讨论失败，请选中一个幻灯片后重试。", "讨论提示", MessageBoxButton.OK, MessageBoxImage.Information);
             }
         }
         /// <summary>
@@ -362,7 +364,7 @@ namespace CaldaVel.View.Chat
                         creatorId = response.result.creatorId,
                         createdAt = response.result.createdAt,
                         notReplied = true,
-                        avatar = CommonUtil.DocDic[pptid].userList.Where(p => p.userId.Equals(NetworkUtil.CurrentUser.id)).First().avatar,
+                        avatar = CommonUtil.DocDic[pptid].userList.Where(p => p.userId.Equals(NetworkUtil.CurrentUser.id)).FirstOrDefault()?.avatar,
                     };
 
                     EUserRole role = await PPTUtil.GetUserRole(NetworkUtil.CurrentUser.id);
@@ -728,11 +730,11 @@ namespace CaldaVel.View.Chat
             {
                 if (status.Equals(ESlideChatStatus.opened.ToString()))
                 {
-                    userChat.status = ESlideChatStatus.closed.ToString();
+                    userChat.status = ESlideChatStatus.opened.ToString();
                 }
                 else
                 {
-                    userChat.status = ESlideChatStatus.opened.ToString();
+                    userChat.status = ESlideChatStatus.closed.ToString();
                 }
                 list2.Insert(0, userChat);
                 list1.Remove(userChat);
@@ -1039,7 +1041,7 @@ namespace CaldaVel.View.Chat
                     uc.createdAt = response.result.createdAt;
                     uc.content = GetContent(response.result.content, response.result.mentionUsers);
                     string filePath = String.Format("{0}\\{1}", CommonUtil.TempPath, Guid.NewGuid().ToString("N") + ".jpg");
-                    filePath = CommonUtil.DocDic[pptid].userList.Where(p => p.userId.Equals(response.result.creatorId)).FirstOrDefault().avatar;
+                    filePath = CommonUtil.DocDic[pptid].userList.Where(p => p.userId.Equals(response.result.creatorId)).FirstOrDefault()?.avatar;
                     uc.avatar = filePath;
                     uc.creator = NetworkUtil.CurrentUser.name;
                     uc.isOwner = true;
@@ -1323,10 +1325,13 @@ namespace CaldaVel.View.Chat
         {
             String path = ((Border)sender).Tag.ToString();
             String id = ((Border)sender).Uid.ToString();
-            UserChat uc = unresolvedList.Where(p => p.id == id).FirstOrDefault();
+            //讨论列表绑定的是当前页面的列表
+            String slideId = PPTUtil.GetSlideIdByVerId(PPTApp.App.ActiveWindow.Selection.SlideRange[1]);
+            CXPPTSlideItem slideItem = CommonUtil.DocDic[pptid].SlideList.Where(p => p.slideId.Equals(slideId)).First();
+            UserChat uc = slideItem.unresolvedList.Where(p => p.id == id).FirstOrDefault();
             if (uc == null)
             {
-                uc = resolvedList.Where(p => p.id == id).FirstOrDefault();
+                uc = slideItem.resolvedList.Where(p => p.id == id).FirstOrDefault();
             }
 
             if (_device == null || _device.PlaybackState == PlaybackState.Stopped)
@@ -1396,7 +1401,9 @@ namespace CaldaVel.View.Chat
             }
             catch (Exception ex)
             {
-                MessageBox.Show("请选中一个幻灯片添加讨论。", "讨论提示", MessageBoxButton.OK, MessageBoxImage.Information);
+                tbLoading.Visibility = Visibility.Hidden;
+                btnChat.IsEnabled = true;
+                MessageBox.Show("发表讨论失败，请选中一个幻灯片后重试。", "讨论提示", MessageBoxButton.OK, MessageBoxImage.Information);
             }
         }
     }
