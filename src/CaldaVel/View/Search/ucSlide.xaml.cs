@@ -256,7 +256,10 @@ public partial class ucSlide : UserControl
                     {
                         doc.imagePath = path;
                     }
-                    doc.imagePath = version.smallImage;
+                    else
+                    {
+                        doc.imagePath = version.smallImage;
+                    }
                     doc.versionId = version.id;
                     doc.docId = version.docId;
                     slide.versionId = version.id;
@@ -264,7 +267,7 @@ public partial class ucSlide : UserControl
                     slide.docName = version.docName;
                     slide.creator = CommonUtil.ResourceDict["key187"]?.ToString() + ": " + version.creator.name;
                     slide.createdAt = version.createdAt;
-                    slide.imagePath = version.smallImage;
+                    slide.imagePath = doc.imagePath;
                     slide.docId = version.docId;
                     doc.slideDetail = slide;
 
@@ -404,6 +407,10 @@ public partial class ucSlide : UserControl
                 if (branchDetailRes.result.previewedAt == null || (branchDetailRes.result.previewedAt != null && (DateTime)branchDetailRes.result.previewedAt < branchDetailRes.result.updatedAt))
                 {
                     branchDetailRes = await NetworkUtil.callBranchPreviewAsync(branchId);
+                    if (branchDetailRes == null || branchDetailRes.result == null)
+                    {
+                        return;
+                    }
                 }
                 slideDetail.docPath = branchDetailRes.result.previewPath;
             }
