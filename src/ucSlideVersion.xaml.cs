@@ -440,12 +440,9 @@ namespace CaldaVel.View.SlideVersion
                             foreach (Slide item in slides)
                             {
                                 var result2 = await NetworkUtil.modifyAtomVersion(branchId, item.Tags[ConstUtil.SlideVersionIdKey]);
-                                if (result2 != null && result2.error != null)
+                                if (result2 == null || result2.error != null)
                                 {
-                                    if (result2.error.code.Equals("notFound"))
-                                    {
-                                        flag = false;
-                                    }
+                                    flag = false;
                                 }
                             }
 
@@ -483,6 +480,7 @@ namespace CaldaVel.View.SlideVersion
             catch (Exception ex)
             {
                 log.Error("btnUpload_Click", ex);
+                PPTUtil.EnableEvent = true;
             }
         }
 
@@ -568,7 +566,7 @@ namespace CaldaVel.View.SlideVersion
 
                 CommonUtil.uploadSlide = null;
 
-                if (sv.Visibility == Visibility.Collapsed)
+                if (sv.Visibility != Visibility.Visible)
                 {
                     Dispatcher.Invoke(new Action(() =>
                     {
@@ -646,13 +644,12 @@ namespace CaldaVel.View.SlideVersion
                 Presentation activePres = PPTApp.App.ActivePresentation;
                 branchId = activePres.Tags[ConstUtil.PPTBranchKey];
                 var result = await NetworkUtil.modifyAtomVersion(branchId, versionId);
-                if (result != null && result.error != null)
+                if (result == null || result.error != null)
                 {
-                    if (result.error.code.Equals("notFound"))
-                    {
-                        CXMessage.CXMessage message3 = new CXMessage.CXMessage(EMessageType.warning, title, fail, false, btn);
-                        message3.ShowDialog(PPTApp.Instance);
-                    }
+                    //版本已被删除时提示已删除，其余错误或无响应时提示应用失败
+                    var tip = result != null && result.error.code.Equals("notFound") ? fail : "应用失败，请稍后重试。";
+                    CXMessage.CXMessage message3 = new CXMessage.CXMessage(EMessageType.warning, title, tip, false, btn);
+                    message3.ShowDialog(PPTApp.Instance);
                 }
                 else
                 {
@@ -737,7 +734,7 @@ namespace CaldaVel.View.SlideVersion
                     var slideId = versionId.Substring(0, versionId.Length - 6);
                     slideId = slideId.Replace(docId, branchId);
                     var response = await NetworkUtil.getDocBranchSlideIds(branchId, slideId);
-                    if (response.result[0].versionId.Equals(versionId))
+                    if (response != null && response.result != null && response.result.Length > 0 && response.result[0].versionId.Equals(versionId))
                     {
                         foreach (CXPPTSlideItem cx in response.result)
                         {
@@ -818,8 +815,11 @@ namespace CaldaVel.View.SlideVersion
             if (result != null && result.result != null)
             {
                 CXDoc doc = _versionList.Where(p => p.versionId.Equals(versionId)).FirstOrDefault();
-                doc.isDelVersion = true;
-                doc.deletedAt = null;
+                if (doc != null)
+                {
+                    doc.isDelVersion = true;
+                    doc.deletedAt = null;
+                }
 
                 #region 把子页面中的版本恢复
                 string activeDocId = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTKey];

@@ -64,7 +64,10 @@ namespace CaldaVel.View.SynDoc
                 var slideId = PPTUtil.GetSlideIdByVerId(sl);
                 localSlides += slideId + ",";
             }
-            localSlides = localSlides.Substring(0, localSlides.Length - 1);
+            if (localSlides.Length > 0)
+            {
+                localSlides = localSlides.Substring(0, localSlides.Length - 1);
+            }
 
             var resp = await NetworkUtil.getBranchDetail(presentation.Tags[ConstUtil.PPTBranchKey]);
             if (resp != null && resp.result != null)
@@ -508,7 +511,9 @@ namespace CaldaVel.View.SynDoc
                 pbing.Maximum = _localNewList.Count + _localList.Count + _cloudList.Count + _recoverCloudList.Count + _delLocalList.Count + _cloudNewList.Count + _delCloudList.Count;
 
                 PerformUtil.BeginAction(EPerform.compareVer, docid);
-                await Task.WhenAll(UploadLocalNewSlides(), RecoverRecycleSlides(), CoverCloudByLocal(), CoverLocalByCloud(), DelCloudSlides(), DelLocalSlides());
+                await Task.WhenAll(UploadLocalNewSlides(), RecoverRecycleSlides(), CoverCloudByLocal(), CoverLocalByCloud(), DelCloudSlides());
+                //本地删除放在按页码上传、覆盖之后，避免删除后页码前移
+                await DelLocalSlides();
                 response = await NetworkUtil.getBranchDetail(pt.Tags[ConstUtil.PPTBranchKey]);
                 if (response != null && response.result != null)
                 {
@@ -601,7 +606,9 @@ namespace CaldaVel.View.SynDoc
                 pb.Maximum = _localNewList.Count + _localList.Count + _cloudList.Count + _recoverCloudList.Count + _delLocalList.Count + _cloudNewList.Count +_delCloudList.Count + 1;
 
                 PerformUtil.BeginAction(EPerform.compareVer, docid);
-                await Task.WhenAll(UploadLocalNewSlides(), RecoverRecycleSlides(), CoverCloudByLocal(), CoverLocalByCloud(), DelCloudSlides(), DelLocalSlides());
+                await Task.WhenAll(UploadLocalNewSlides(), RecoverRecycleSlides(), CoverCloudByLocal(), CoverLocalByCloud(), DelCloudSlides());
+                //本地删除放在按页码上传、覆盖之后，避免删除后页码前移
+                await DelLocalSlides();
                 response = await NetworkUtil.getBranchDetail(pt.Tags[ConstUtil.PPTBranchKey]);
                 if (response != null && response.result != null)
                 {
@@ -710,7 +717,8 @@ namespace CaldaVel.View.SynDoc
         private async Task<bool> DelLocalSlides()
         {
             var presentation = PPTApp.App.ActivePresentation;
-            _delLocalList.Reverse();
+            //按页码从大到小删除，避免前面的删除使后面的页码前移
+            _delLocalList.Sort((a, b) => _localSlideDic[b].CompareTo(_localSlideDic[a]));
             foreach (var item in _delLocalList)
             {
                 pbing.Value += 1;
@@ -1041,6 +1049,7 @@ namespace CaldaVel.View.SynDoc
             }
             catch (Exception e)
             {
+                PPTUtil.EnableEvent = true;
             }
             return true;
         }

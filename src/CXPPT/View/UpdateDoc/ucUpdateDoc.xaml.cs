@@ -210,6 +210,8 @@ namespace CaldaVel.View.UpdateDoc
                 bdLoader.Visibility = Visibility.Visible;
                 foreach (var item in _list)
                 {
+                    //前面已删除的本地页使后面的页码前移
+                    item.slideIndex -= delCnt;
                     if (item.isLocalSel)
                     {
                         if (item.isNewLocal && !string.IsNullOrEmpty(item.cloudImage))
@@ -239,7 +241,7 @@ namespace CaldaVel.View.UpdateDoc
                         }
                         else
                         {
-                            pt.Slides[item.slideIndex - delCnt].Delete();
+                            pt.Slides[item.slideIndex].Delete();
                             delCnt++;
                         }
                     }
@@ -251,10 +253,12 @@ namespace CaldaVel.View.UpdateDoc
                 MessageBox.Show("更新完成。", "更新提示", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 CommonUtil.CloseWindowForm();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                PPTUtil.EnableEvent = true;
                 bdLoader.Visibility = Visibility.Hidden;
                 vb.IsEnabled = true;
+                MessageBox.Show("更新失败：" + ex.Message, "更新提示", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
         }
 
@@ -262,6 +266,7 @@ namespace CaldaVel.View.UpdateDoc
         {
             Presentation pt = PPTApp.App.ActivePresentation;
             Slide curSlide;
+            Presentation tempPt = null;
             try
             {
                 curSlide = pt.Slides[slide.slideIndex];
@@ -271,10 +276,11 @@ namespace CaldaVel.View.UpdateDoc
                     PPTUtil.EnableEvent = false;
                     pt.Slides[slide.slideIndex].Select();
                     
-                    Presentation tempPt = PPTApp.App.Presentations.Open(filePath, MsoTriState.msoTrue, MsoTriState.msoFalse, MsoTriState.msoFalse);
+                    tempPt = PPTApp.App.Presentations.Open(filePath, MsoTriState.msoTrue, MsoTriState.msoFalse, MsoTriState.msoFalse);
                     tempPt.Slides[1].Copy();
                     pt.Application.CommandBars.ExecuteMso("PasteSourceFormatting");
                     tempPt.Close();
+                    tempPt = null;
                     pt.Slides[1].Export(CommonUtil.TempPath + "\\temp.jpg", "jpg", 10, 10);
                     PPTUtil.SlideAddMD5Tag(pt.Slides[slide.slideIndex+1]);
 
@@ -283,7 +289,16 @@ namespace CaldaVel.View.UpdateDoc
                     PPTUtil.EnableEvent = true;
                 }
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                //打开、复制或粘贴失败时恢复事件处理，关闭临时文稿，并交给调用处提示
+                PPTUtil.EnableEvent = true;
+                if (tempPt != null)
+                {
+                    tempPt.Close();
+                }
+                throw;
+            }
             return true;
         }
 

@@ -48,6 +48,12 @@ namespace CaldaVel.View.Update {
             if (MessageBox.Show(msg, title, MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.Cancel) {
                 return;
             }
+            latestFileName = String.Format("{0}\\{1}", System.IO.Path.GetTempPath(), ThisAddIn.UpdateInfo.latestVersionFile);
+            //安装包不在临时目录时不关闭文稿，也不结束程序
+            if (!System.IO.File.Exists(latestFileName)) {
+                MessageBox.Show("未找到更新安装包，请稍后重试。", title, MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
             foreach (Microsoft.Office.Interop.PowerPoint.Presentation p in Entity.PPTApp.App.Presentations) {
 
                 if (!String.IsNullOrEmpty(p.Path)) {
@@ -55,7 +61,6 @@ namespace CaldaVel.View.Update {
                     p.Close();
                 }
             }
-            latestFileName = String.Format("{0}\\{1}", System.IO.Path.GetTempPath(), ThisAddIn.UpdateInfo.latestVersionFile);
             if (System.IO.File.Exists(latestFileName)) {
                 long fileSize = new System.IO.FileInfo(latestFileName).Length, lastSize = -1;
                 //安装包仍在下载时稍候再看；不再变大（下载中断或损坏）时不再等待
@@ -68,6 +73,11 @@ namespace CaldaVel.View.Update {
                 if (fileSize == ThisAddIn.UpdateInfo.latestVersionFileSize) {
                     System.Diagnostics.Process.Start(AppDomain.CurrentDomain.BaseDirectory + "UpdateCaldaVel.exe",
                         $"\"{latestFileName}\" {pid}");
+                }
+                else {
+                    //安装包不完整时没有启动更新，不结束程序
+                    MessageBox.Show("更新安装包不完整，请稍后重试。", title, MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
                 }
             }
             if (Entity.PPTApp.IsPowerPoint == true) {
