@@ -142,7 +142,7 @@ namespace CaldaVel.View.Invite
                         bool dResult;
                         if (string.IsNullOrEmpty(dlpath))
                         {
-                            dResult = await NetworkTool.DownloadFileAsync(pptUser.user.avatar, avatarPath);
+                            dResult = await NetworkTool.DownloadFileAsync(pptUser.user?.avatar, avatarPath);
                         }
                         else
                         {
@@ -1468,6 +1468,10 @@ namespace CaldaVel.View.Invite
             var pptId = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTKey];
             var url = ConfigurationManager.AppSettings["RegisterUrl"];
             CXResponse<CXInvite> res = await NetworkUtil.openInviteAsync(userId, role, duration);
+            if (res == null || res.result == null)
+            {
+                return;
+            }
             _invite = res.result;
             tbLinkTxt.Text = url + "invite/" + _invite.code + "?id=" + _invite.id;
             GenerateQrCode();

@@ -592,7 +592,8 @@ namespace CaldaVel.View.Invite
                         if (currUser == null)
                         {
                             this.userList.Insert(0, user);
-                            CommonUtil.DocDic[pptId].userList.Add(user);
+                            //缓存按成员记录保存：角色取枚举名，状态为已激活的文档成员
+                            CommonUtil.DocDic[pptId].userList.Add(new CXUser() { id = user.id, userId = user.userId, name = user.wholeName, avatar = user.avatar, mobile = user.mobile, type = item.type, role = cbi.Tag.ToString(), status = ETeamMemberStatus.activated.ToString(), memberStatus = "member" });
 
                         }
                         else
@@ -655,9 +656,8 @@ namespace CaldaVel.View.Invite
 
                 ComboBoxItem cbi = (ComboBoxItem)cb.SelectedItem;
 
-                string mobile = cb.Tag.ToString();
-
-                CXUser item = userList.Where(p => p.mobile.Equals(mobile)).FirstOrDefault();
+                //取下拉框所在行绑定的成员，不按手机号查找（公开文档项及部分成员没有手机号）
+                CXUser item = (CXUser)cb.DataContext;
 
                 if (cbi == null)
                 {
