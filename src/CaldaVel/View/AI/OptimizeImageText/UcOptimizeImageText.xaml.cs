@@ -290,7 +290,11 @@ namespace CaldaVel.View.AI.OptimizeImageText
 
                 tbTyperResult.Text = "";
                 tbTyperTip.Text = loadTip;
-                await GetAITxtAsync(txtQuestion.Text, tipType);
+                if (!await GetAITxtAsync(txtQuestion.Text, tipType))
+                {
+                    new CXTipMessage(prompt + "失败，请重试！", EMessageType.error, 5000).Show(Entity.PPTApp.Instance);
+                    return;
+                }
                 bdTyper.Visibility = Visibility.Collapsed;
                 tbResult.Text = tbTyperResult.Text;
                 mainUI = (UIElement)XamlReader.Parse(XamlWriter.Save(bdResult).Replace("Collapsed", "Visible").
@@ -303,9 +307,14 @@ namespace CaldaVel.View.AI.OptimizeImageText
             }
             catch (Exception)
             {
+                new CXTipMessage("处理失败，请重试！", EMessageType.error, 5000).Show(Entity.PPTApp.Instance);
             }
             finally
             {
+                //失败时也要恢复选中文本的轮询并隐藏加载框
+                _event = false;
+                bdLoading.Visibility = Visibility.Collapsed;
+                bdTyper.Visibility = Visibility.Collapsed;
                 bdCommand.IsEnabled = true;
                 cvEnable.Visibility = Visibility.Visible;
                 cvDisable.Visibility = Visibility.Collapsed;
@@ -353,6 +362,7 @@ namespace CaldaVel.View.AI.OptimizeImageText
             }
             catch (Exception)
             {
+                return false;
             }
             return true;
         }
@@ -548,9 +558,13 @@ namespace CaldaVel.View.AI.OptimizeImageText
             }
             catch (Exception)
             {
+                new CXTipMessage(errorTip, EMessageType.error, 5000).Show(Entity.PPTApp.Instance);
             }
             finally
             {
+                //失败时也要恢复选中文本的轮询并隐藏加载框
+                _event = false;
+                bdLoading.Visibility = Visibility.Collapsed;
                 bdCommand.IsEnabled = true;
                 cvEnable.Visibility = Visibility.Visible;
                 cvDisable.Visibility = Visibility.Collapsed;
