@@ -559,6 +559,10 @@ namespace CaldaVel.Utils
                         return false;
                     }
                 }
+                else
+                {
+                    result = false;
+                }
 
             }
             catch (Exception e)
@@ -725,10 +729,7 @@ namespace CaldaVel.Utils
             {
                 CXResponse<CXPPTBranchDetail> response =
                     await NetworkUtil.getBranchDetail(pt.Tags[ConstUtil.PPTBranchKey]);
-                if (response != null && response.result != null && response.result.pptId.Equals(pt.Tags[ConstUtil.PPTKey]))
-                {
-                    result = true;
-                }
+                result = response != null && response.result != null && pt.Tags[ConstUtil.PPTKey].Equals(response.result.pptId);
             }
             return result;
         }
@@ -866,6 +867,7 @@ namespace CaldaVel.Utils
                             {
                                 await UploadFileImage(activePres, slide);
 
+                                addResponse = null;
                                 if (slideID != null && snapImageID != null)
                                 {
                                     addResponse = await NetworkUtil.addSlideVersionAsync(slideName, slideID, snapImageID);
@@ -878,8 +880,6 @@ namespace CaldaVel.Utils
                                     SlideAddMD5Tag(slide);
                                     slide.Tags.Add(ConstUtil.PPTCurSlideTime, DateTime.Now.ToString(ConstUtil.DateTimeLongFormat));
                                     slide.Tags.Add(ConstUtil.PPTSlideUpdatedTime, addResponse.result.updatedAt.ToLocalTime().ToString(ConstUtil.DateTimeLongFormat));
-
-                                    result = "1";
                                 }
                                 else
                                 {
@@ -990,6 +990,7 @@ namespace CaldaVel.Utils
 
         private static async Task<bool> UploadSlide(Slide slide)
         {
+            slideID = null;
             String tempPath = CommonUtil.TempPath;
             string imageName = Guid.NewGuid().ToString("N") + ".pptx";
             slide.Export(tempPath + imageName, "pptx", 0, 0);
@@ -1006,6 +1007,7 @@ namespace CaldaVel.Utils
 
         private static async Task<bool> UploadImage(Slide slide)
         {
+            snapImageID = null;
             int imageHeight;
             String tempPath = CommonUtil.TempPath;
             string imageName = Guid.NewGuid().ToString("N") + ".jpg";
@@ -1083,6 +1085,7 @@ namespace CaldaVel.Utils
                                 {
                                     sld = new CXPPTSlideItem { slideId = item.id, status = item.status, versionId = item.version.id };
                                     sld.versionList = new List<CXDoc>();
+                                    cxDoc = new CXDoc();
                                     string filePath = string.Format(@"{0}\{1}", CommonUtil.TempPath, Guid.NewGuid().ToString("N") + ".jpg");
                                     bool suc = await NetworkTool.DownloadFileAsync(item.version.smallSnapImage, filePath);
                                     if (suc)
@@ -1126,6 +1129,10 @@ namespace CaldaVel.Utils
                                 SlideAddMD5Tag(slide);
                                 slide.Tags.Add(ConstUtil.PPTSlideUpdatedTime, addResponse.result.branchSlide.updatedAt.ToLocalTime().ToString(ConstUtil.DateTimeLongFormat));
                             }
+                            else
+                            {
+                                return false;
+                            }
                         }
                         else
                         {
@@ -1145,7 +1152,15 @@ namespace CaldaVel.Utils
                                 slide.Tags.Add(ConstUtil.PPTCurSlideTime, DateTime.Now.ToString(ConstUtil.DateTimeLongFormat));
                                 slide.Tags.Add(ConstUtil.PPTSlideUpdatedTime, verResponse.result.updatedAt.ToLocalTime().ToString(ConstUtil.DateTimeLongFormat));
                             }
+                            else
+                            {
+                                return false;
+                            }
                         }
+                    }
+                    else
+                    {
+                        return false;
                     }
                 }
                 result = true;
@@ -1878,7 +1893,10 @@ namespace CaldaVel.Utils
                     if (repeatedList.Contains(versionId) || !versionId.Contains(docId))
                     {
                         PPTUtil.ClearAllTags(slide.Tags);
-                        await UploadSlide(new List<Slide>() { slide });
+                        if (!(await UploadSlide(new List<Slide>() { slide })).Equals("1"))
+                        {
+                            return false;
+                        }
                         NetworkUtil.ModifySlideNotesAsync(slideId, notes);
                         versionId = slide.Tags[ConstUtil.SlideVersionIdKey];
                         if (versionId.Contains(docId))
@@ -1893,7 +1911,10 @@ namespace CaldaVel.Utils
                         var slideMd5msg = GetSlideMD5(slide);
                         if (!md5msg.Equals(slideMd5msg))//内容有更新，需要处理slideid
                         {
-                            await UploadSlide(new List<Slide>() { slide });
+                            if (!(await UploadSlide(new List<Slide>() { slide })).Equals("1"))
+                            {
+                                return false;
+                            }
                             NetworkUtil.ModifySlideNotesAsync(slideId, notes);
                             versionId = slide.Tags[ConstUtil.SlideVersionIdKey];
                         }
@@ -1929,6 +1950,7 @@ namespace CaldaVel.Utils
             catch (Exception e)
             {
                 log.Error("CheckDiff", e);
+                return false;
             }
 
             return true;
