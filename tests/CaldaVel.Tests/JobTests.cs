@@ -326,6 +326,15 @@ namespace CaldaVel.Tests
             ex = Record.Exception(() => Job.Call(Job.Ribbon(), "btnPlay_Click", Job.Control("PlayButton", "play")));
             // 这里没有浏览器：Process.Start(网页预览地址) 报错，说明已通过登录、强制更新与云文稿检查
             Assert.True(ex is System.ComponentModel.Win32Exception, ex?.ToString());
+            Assert.True(PPTUtil.IsCXPPT(pt).Result);
+            // 两个标记都在，但分支是另一份文稿的或云端查不到：不是有效的云文稿
+            Presentation other = StartTests.Started.Value.Presentations.Add();
+            other.Tags.Add(ConstUtil.PPTKey, "Dmissing0000");
+            other.Tags.Add(ConstUtil.PPTBranchKey, pt.Tags[ConstUtil.PPTBranchKey]);
+            Assert.False(PPTUtil.IsCXPPT(other).Result);
+            other.Tags.Add(ConstUtil.PPTBranchKey, "Dmissing0000B1");
+            Assert.False(PPTUtil.IsCXPPT(other).Result);
+            other.Close();
             pt.Close();
         }
     }
@@ -424,6 +433,37 @@ namespace CaldaVel.Tests
             Assert.True(PPTUtil.UploadNewLocalSlides(new List<Slide> { pt.Slides[localOnly.slideIndex] }, false).Result);
             var cloud = NetworkUtil.getBranchDetail(branchId).Result.result.versions.Select(v => v.id).OrderBy(x => x);
             Assert.Equal(pt.Slides.Cast<Slide>().Select(sl => sl.Tags[ConstUtil.SlideVersionIdKey]).OrderBy(x => x), cloud);
+
+            // 一次上传几页新页：文稿缓存中每页的版本列表是它自己的
+            string pptId = pt.Tags[ConstUtil.PPTKey];
+            List<Slide> added = new[] { "丁", "戊" }.Select(text =>
+            {
+                Slide sl = pt.Slides.Add(pt.Slides.Count + 1, PpSlideLayout.ppLayoutBlank);
+                sl.Shapes.AddTextbox(MsoTextOrientation.msoTextOrientationHorizontal, 50, 50, 400, 100).TextFrame.TextRange.Text = text;
+                return sl;
+            }).ToList();
+            Assert.True(PPTUtil.UploadNewLocalSlides(added, false).Result);
+            foreach (Slide sl in added)
+            {
+                string id = PPTUtil.GetSlideIdByVerId(sl);
+                Assert.Equal(id, CommonUtil.DocDic[pptId].SlideList.Single(s => s.slideId == id).versionList.Single().versionId);
+            }
+
+            // 覆盖云端（ucSyncDoc → CoverCloudByClient → CheckDiff）：中途上传失败或服务器拒绝时报告失败
+            MethodInfo checkDiff = typeof(PPTUtil).GetMethod("CheckDiff", BindingFlags.NonPublic | BindingFlags.Static);
+            Func<bool> coverCloud = () => ((System.Threading.Tasks.Task<bool>)checkDiff.Invoke(null, null)).Result;
+            pt.Slides[2].Shapes.Cast<Shape>().Single().TextFrame.TextRange.Text = "乙（再改）";
+            string space = NetworkUtil.CurrentUser.curSpaceId;
+            NetworkUtil.CurrentUser.curSpaceId = "t-removed"; // 取不到上传令牌
+            Assert.False(coverCloud());
+            NetworkUtil.CurrentUser.curSpaceId = space;
+            Assert.True(coverCloud());
+            CXUser owner = NetworkUtil.CurrentUser, reader = Server.NewUser();
+            CollaborationTests.SignInAs(owner);
+            NetworkUtil.addDocMemberAsync(pptId, reader.id, EUserRole.reader.ToString()).Wait();
+            Assert.Null(NetworkUtil.delBranchSlideAsync(branchId, PPTUtil.GetSlideIdByVerId(pt.Slides[1])).Result.error);
+            CollaborationTests.SignInAs(reader); // 只读成员：云端已删的页放不回分支
+            Assert.False(coverCloud());
             pt.Close();
         }
 
@@ -541,6 +581,18 @@ namespace CaldaVel.Tests
             Assert.Equal(PPTUtil.GetSlideIdByVerId(old), PPTUtil.GetSlideIdByVerId(now)); // 同一页的新版本
             string branchId = pt.Tags[ConstUtil.PPTBranchKey];
             Assert.Contains(now, NetworkUtil.getBranchDetail(branchId).Result.result.versions.Select(v => v.id)); // 已应用为当前版本
+
+            // 一次上传几页：前面的页失败（云端查不到它的版本）、后面的页成功时，仍报告失败的页
+            pt.Slides[1].Tags.Add(ConstUtil.SlideVersionIdKey, "Dmissing0000S1V00001");
+            Assert.Equal("0#1、", PPTUtil.UploadSlide(new List<Slide> { pt.Slides[1], pt.Slides[2] }).Result);
+            // 上一次上传成功后，这一页的文件上传失败（当前空间已不可用，取不到上传令牌）：不把上一页的文件当作这一页的新版本
+            now = pt.Slides[2].Tags[ConstUtil.SlideVersionIdKey];
+            string space = NetworkUtil.CurrentUser.curSpaceId;
+            NetworkUtil.CurrentUser.curSpaceId = "t-removed";
+            Assert.Equal("0#2、", PPTUtil.UploadSlide(new List<Slide> { pt.Slides[2] }).Result);
+            Assert.Equal(now, pt.Slides[2].Tags[ConstUtil.SlideVersionIdKey]);
+            Assert.Equal(now, NetworkUtil.getBranchDetail(branchId).Result.result.versions.Single(v => PPTUtil.GetSlideIdByVerId(v.id) == PPTUtil.GetSlideIdByVerId(now)).id);
+            NetworkUtil.CurrentUser.curSpaceId = space;
             pt.Close();
         }
     }

@@ -141,6 +141,12 @@ namespace CaldaVel.Tests
             Assert.Equal(pptId + "S1", (await NetworkUtil.getBranchDetail(pt.Tags[ConstUtil.PPTBranchKey])).result.sortedSlideIds);
             Assert.Equal(pptId + "S1", pt.Slides[1].Tags[ConstUtil.SlideVersionIdKey]);
             pt.Close();
+
+            // 分片上传（PPTUtil.AddPPTBySlice）：报告成功时云端才有这份文稿
+            Presentation sliced = SavedDeck(new[] { "分片上传" });
+            int docs = (await NetworkUtil.getSuperDocs()).result.Length;
+            Assert.Equal(await PPTUtil.AddPPTBySlice(sliced, sliced.FullName, sliced.Name), (await NetworkUtil.getSuperDocs()).result.Length > docs);
+            sliced.Close();
         }
 
         [Fact]
@@ -167,6 +173,8 @@ namespace CaldaVel.Tests
             Assert.Null((await NetworkUtil.modifyAtomVersion(branchId, oldVersion)).error);
             Assert.Equal(oldVersion, (await NetworkUtil.getBranchDetail(branchId)).result.versionIds);
             Assert.Equal(oldVersion, (await NetworkUtil.recoverVersionAsync(oldVersion)).result.id);
+            NetworkUtil.CurrentUser.curSpaceId = "t-removed"; // 取不到上传令牌：上传版本失败，不报告成功
+            Assert.False(await PPTUtil.UploadNewLocalSlides(new List<Slide> { slide }));
             pt.Close();
 
             // 没有选中的幻灯片时关掉版本窗格：窗格的 VisibleChanged 不抛出
