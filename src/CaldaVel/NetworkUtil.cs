@@ -149,7 +149,8 @@ namespace CaldaVel.Utils
             }
             catch (Exception ex)
             {
-
+                log.Error("InitUser", ex);
+                return false;
             }
             return true;
         }
@@ -503,13 +504,13 @@ namespace CaldaVel.Utils
             {
                 if (docSpaceType.Equals(ESpaceType.user.ToString()))
                 {
-                    spaceId = CurrentUser.id;
+                    spaceId = CurrentUser?.id;
                 } else {
-                    spaceId = CurrentUser.curSpaceId;
+                    spaceId = CurrentUser?.curSpaceId;
                 }
             }
             if (string.IsNullOrEmpty(spaceId)) {
-                spaceId = CurrentUser.curSpaceId;
+                spaceId = CurrentUser?.curSpaceId;
             }
             
             try
@@ -517,6 +518,7 @@ namespace CaldaVel.Utils
                 if (CurrentUser == null)
                 {
                     ret = new CXResponse<CXSpaceDetail>(CXError.notLogin, null);
+                    return ret;
                 }
                 ret = await NetworkTool.getAsync<CXSpaceDetail>(string.Format(SpaceDetailUrl, spaceId));
             }
@@ -533,21 +535,22 @@ namespace CaldaVel.Utils
         public static async Task<CXResponse<CXSpacePackage[]>> getSpacePackageAsync()
         {
             CXResponse<CXSpacePackage[]> ret = null;
-            Presentation doc = PPTApp.App.ActivePresentation;
+            Presentation doc = PPTApp.App.Windows.Count > 0 ? PPTApp.App.ActivePresentation : null;
             string spaceId = null;
-            if (CXRibbon._isValidDoc)
+            if (CXRibbon._isValidDoc && doc != null)
             {
                 spaceId = doc.Tags[ConstUtil.SpaceId];
             }
             if (string.IsNullOrEmpty(spaceId))
             {
-                spaceId = CurrentUser.curSpaceId;
+                spaceId = CurrentUser?.curSpaceId;
             }
             try
             {
                 if (CurrentUser == null)
                 {
                     ret = new CXResponse<CXSpacePackage[]>(CXError.notLogin, null);
+                    return ret;
                 }
                 string url = string.Format(SpacePackageUrl, spaceId);
                 url = url + "?endTime_gte="+ DateTime.Now.ToString("yyyy-MM-dd") + "&endTime_lte=" + DateTime.Now.AddDays(7).ToString("yyyy-MM-dd");
@@ -1335,7 +1338,7 @@ namespace CaldaVel.Utils
             CXResponse<CXNotice[]> ret = null;
             string docParam = "";
             bool readType = true;
-            string spaceId = CurrentUser.curSpaceId;
+            string spaceId = CurrentUser?.curSpaceId;
             try
             {
                 if (CurrentUser == null)
@@ -1975,8 +1978,11 @@ namespace CaldaVel.Utils
                 {
                     ret = new CXResponse<CXUploadedInfo>(CXError.notLogin, null);
                 }
-                await NetworkTool.UploadFileAsync(path, ft);
-                ret = new CXResponse<CXUploadedInfo>(null, new CXUploadedInfo { id = ft.id });
+                ret = await NetworkTool.UploadFileAsync(path, ft);
+                if (ret.error == null)
+                {
+                    ret = new CXResponse<CXUploadedInfo>(null, new CXUploadedInfo { id = ft.id });
+                }
             }
             catch (Exception ex)
             {
@@ -2033,9 +2039,7 @@ namespace CaldaVel.Utils
                 List<object> dataArray = new List<object>();
                 try
                 {
-                    string dumpPath = CommonUtil.TempPath +  Guid.NewGuid().ToString("N") + ".pptx";
-                    PPTApp.App.ActivePresentation.SaveCopyAs(dumpPath);
-                    using (FileStream fs = File.Open(dumpPath, FileMode.Open))
+                    using (FileStream fs = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     {
                         for (int i = 0; i < partCount; i++)
                         {

@@ -47,21 +47,40 @@ namespace CaldaVel.Tests
         [Fact]
         public async Task Login_WithSmsCode_ThenInitUserFromSavedAccount()
         {
+            Assert.NotNull(StartTests.Started.Value.ActivePresentation); // 插件已启动，开着一份文稿
             CXUser user = Server.NewUser();
             // 已注册的手机号：验证码登录（ucLogin）
             Assert.Equal("session", (await NetworkUtil.sendIdentifyingCodeAsync(user.mobile)).result);
             CXResponse<CXUser> login = await NetworkUtil.loginAsync(user.mobile, Server.SmsCode(user.mobile), true);
             Assert.Equal(user.id, login.result.id);
             Assert.Equal(login.result.token, NetworkTool.authToken);
+            // 没有打开的文稿时（功能区刷新 → CXRibbon.InitFeeInfo）按当前空间查团队套餐，不抛出
+            Application app = PPTApp.App;
+            PPTApp.App = new Application();
+            try
+            {
+                Assert.Null((await NetworkUtil.getSpacePackageAsync()).error);
+            }
+            finally
+            {
+                PPTApp.App = app;
+            }
             UserUtil.SaveUserInfo(login.result);
 
             // 下次启动：CXRibbon.FillUser 从保存的账号信息恢复登录
             NetworkUtil.CurrentUser = null;
             NetworkTool.authToken = "";
+            // 恢复之前还没有登录用户：空间、套餐、消息都答“未登录”
+            Assert.Same(CXError.notLogin, (await NetworkUtil.getSpaceDetailAsync()).error);
+            Assert.Same(CXError.notLogin, (await NetworkUtil.getSpacePackageAsync()).error);
+            Assert.Same(CXError.notLogin, (await NetworkUtil.getUserNoticeAsync(0, "&status=unread", "important")).error);
             await NetworkUtil.InitUser(EncrypUtil.DESDecrypt(Settings.Default.accountInfo));
             Assert.Equal(user.id, NetworkUtil.CurrentUser.id);
             Assert.Equal(login.result.token, NetworkTool.authToken);
             Assert.Equal(user.id, (await NetworkUtil.getUserDetailAsync()).result.id);
+            // 保存的账号信息坏了：不算初始化成功
+            Assert.False(await NetworkUtil.InitUser("{\"id\":"));
+            Assert.Equal(user.id, NetworkUtil.CurrentUser.id);
         }
 
         [Fact]
@@ -102,6 +121,13 @@ namespace CaldaVel.Tests
 
             Assert.Same(CXError.serverError, (await NetworkTool.getAsync<CXUser>(url)).error);
             Assert.Same(CXError.serverError, (await NetworkTool.postAsync<CXUser>(url, new Dictionary<string, object>())).error);
+
+            // 服务器回错误状态且内容不是 JSON（对象存储的 XML 错误）：返回未知错误，不抛出
+            string xmlUrl = NetworkUtil.CXAPIUrl.Replace("/api", "/oss/none");
+            Assert.Equal("未知错误", (await NetworkTool.getAsync<CXUser>(xmlUrl)).error.message);
+            Assert.Equal("未知错误", (await NetworkTool.delAsync<CXUser>(xmlUrl)).error.message);
+            Assert.Equal("未知错误", (await NetworkTool.postAsync<CXUser>(xmlUrl, new Dictionary<string, object>())).error.message);
+            Assert.Equal("未知错误", (await NetworkTool.putAsync<CXUser>(xmlUrl, new Dictionary<string, object>())).error.message);
         }
 
         [Fact]
@@ -140,6 +166,16 @@ namespace CaldaVel.Tests
             Assert.Equal(Path.GetFileNameWithoutExtension(pt.Name), (await NetworkUtil.getDocDetail(pptId)).result.name);
             Assert.Equal(pptId + "S1", (await NetworkUtil.getBranchDetail(pt.Tags[ConstUtil.PPTBranchKey])).result.sortedSlideIds);
             Assert.Equal(pptId + "S1", pt.Slides[1].Tags[ConstUtil.SlideVersionIdKey]);
+
+            // 分片上传给定的文件（两片）：云端保存的就是这个文件的字节
+            byte[] bytes = new byte[5 * 1024 * 1024 + 100];
+            new Random(7).NextBytes(bytes);
+            string big = CommonUtil.TempPath + Guid.NewGuid().ToString("N") + ".pptx";
+            File.WriteAllBytes(big, bytes);
+            string id = (await new NetworkUtil().uploadFileBySlice(big, "分片.pptx")).result.id;
+            string back = big + ".down";
+            Assert.True(await NetworkTool.DownloadFileAsync(NetworkUtil.CXAPIUrl + "/clips/url?id=" + id, back));
+            Assert.Equal(bytes, File.ReadAllBytes(back));
             pt.Close();
 
             // 分片上传（PPTUtil.AddPPTBySlice）：报告成功时云端才有这份文稿

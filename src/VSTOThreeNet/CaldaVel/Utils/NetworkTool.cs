@@ -49,7 +49,9 @@ namespace CaldaVel.Utils
             {
                 if (!(new HashSet<HttpStatusCode> { HttpStatusCode.OK, HttpStatusCode.Created, HttpStatusCode.Accepted, HttpStatusCode.NoContent }).Contains(response.StatusCode))
                 {
-                    CXError? error = await JsonSerializer.DeserializeAsync<CXError?>(responseStream);
+                    //错误内容不是 JSON（如网关返回的网页）时按未知错误返回
+                    string errorSrc = new StreamReader(responseStream, Encoding.UTF8).ReadToEnd();
+                    CXError? error = CommonUtil.IsJson(errorSrc) ? JsonSerializer.Deserialize<CXError?>(errorSrc) : null;
                     if (error != null)
                     {
                         return new CXResponse<T>((CXError)error!, null);
@@ -270,7 +272,7 @@ namespace CaldaVel.Utils
                     Stream stream = ex.Response.GetResponseStream();
                     StreamReader sr = new StreamReader(stream, Encoding.UTF8);
                     string returnSrc = sr.ReadToEnd();
-                    return new CXResponse<T>(JsonSerializer.Deserialize<CXError>(returnSrc), null);
+                    return new CXResponse<T>(CommonUtil.IsJson(returnSrc) ? JsonSerializer.Deserialize<CXError>(returnSrc) : CXError.unkownError("未知错误"), null);
                 }
                 return new CXResponse<T>(CXError.serverError, null);
             }
@@ -312,7 +314,7 @@ namespace CaldaVel.Utils
                     Stream stream = ex.Response.GetResponseStream();
                     StreamReader sr = new StreamReader(stream, Encoding.UTF8);
                     string returnSrc = sr.ReadToEnd();
-                    return new CXResponse<T>(JsonSerializer.Deserialize<CXError>(returnSrc), null);
+                    return new CXResponse<T>(CommonUtil.IsJson(returnSrc) ? JsonSerializer.Deserialize<CXError>(returnSrc) : CXError.unkownError("未知错误"), null);
                 }
                 return new CXResponse<T>(CXError.serverError, null);
             }
@@ -381,7 +383,7 @@ namespace CaldaVel.Utils
                     Stream stream = ex.Response.GetResponseStream();
                     StreamReader sr = new StreamReader(stream, Encoding.UTF8);
                     string returnSrc = sr.ReadToEnd();
-                    return new CXResponse<T>(JsonSerializer.Deserialize<CXError>(returnSrc), null);
+                    return new CXResponse<T>(CommonUtil.IsJson(returnSrc) ? JsonSerializer.Deserialize<CXError>(returnSrc) : CXError.unkownError("未知错误"), null);
                 }
                 return new CXResponse<T>(CXError.serverError, null);
             }
@@ -468,7 +470,7 @@ namespace CaldaVel.Utils
                     StreamReader sr = new StreamReader(stream, Encoding.UTF8);
                     string returnSrc = sr.ReadToEnd();
                     log.Info("UploadFileAsync" + returnSrc);
-                    return new CXResponse<CXUploadedInfo>(JsonSerializer.Deserialize<CXError>(returnSrc), null);
+                    return new CXResponse<CXUploadedInfo>(CommonUtil.IsJson(returnSrc) ? JsonSerializer.Deserialize<CXError>(returnSrc) : CXError.unkownError("未知错误"), null);
                 }
                 log.Error("WebExceptionurl=" + url + ",path=" + path, ex);
                 return new CXResponse<CXUploadedInfo>(CXError.serverError, null);
@@ -512,7 +514,7 @@ namespace CaldaVel.Utils
                     Stream stream = ex.Response!.GetResponseStream();
                     StreamReader sr = new StreamReader(stream, Encoding.UTF8);
                     string returnSrc = sr.ReadToEnd();
-                    return new CXResponse<CXUploadedInfo>(JsonSerializer.Deserialize<CXError>(returnSrc), null);
+                    return new CXResponse<CXUploadedInfo>(CommonUtil.IsJson(returnSrc) ? JsonSerializer.Deserialize<CXError>(returnSrc) : CXError.unkownError("未知错误"), null);
                 }
                 return new CXResponse<CXUploadedInfo>(CXError.serverError, null);
             }
