@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading.Tasks;
 using CaldaVel.Entity;
 using CaldaVel.Properties;
@@ -66,6 +68,18 @@ namespace CaldaVel.Tests
                 PPTApp.App = app;
             }
             UserUtil.SaveUserInfo(login.result);
+            // 保存的账号信息（含令牌）不能用程序里写死的 DES 密钥解开
+            string opened = null;
+            try
+            {
+                byte[] saved = Convert.FromBase64String(Settings.Default.accountInfo);
+                using (var des = new DESCryptoServiceProvider())
+                    opened = Encoding.UTF8.GetString(des.CreateDecryptor(Encoding.UTF8.GetBytes("CaldaVel"), Encoding.UTF8.GetBytes("CXPPT@20")).TransformFinalBlock(saved, 0, saved.Length));
+            }
+            catch (CryptographicException)
+            {
+            }
+            Assert.DoesNotContain(user.id, opened ?? "");
 
             // 下次启动：CXRibbon.FillUser 从保存的账号信息恢复登录
             NetworkUtil.CurrentUser = null;

@@ -6,14 +6,10 @@ using System.Text;
 namespace CaldaVel.Utils
 {
     /// <summary>
-    /// 加密工具：MD5 摘要、DES 加解密
+    /// 加密工具：MD5 摘要、按当前用户加解密
     /// </summary>
     public class EncrypUtil
     {
-        // DES 密钥与向量（8 字节）
-        private const string DESKey = "CaldaVel";
-        private const string DESIV = "CXPPT@20";
-
         /// <summary>
         /// 32 位 MD5（小写十六进制），登录密码用
         /// </summary>
@@ -56,29 +52,21 @@ namespace CaldaVel.Utils
         }
 
         /// <summary>
-        /// DES 加密，返回 Base64
+        /// 按当前 Windows 用户加密（DPAPI，密钥不在程序中），返回 Base64；保存的账号信息用
         /// </summary>
         public static string DESEncrypt(string value)
         {
-            using (DESCryptoServiceProvider des = new DESCryptoServiceProvider())
-            using (ICryptoTransform encryptor = des.CreateEncryptor(Encoding.UTF8.GetBytes(DESKey), Encoding.UTF8.GetBytes(DESIV)))
-            {
-                byte[] input = Encoding.UTF8.GetBytes(value);
-                return Convert.ToBase64String(encryptor.TransformFinalBlock(input, 0, input.Length));
-            }
+            byte[] input = Encoding.UTF8.GetBytes(value);
+            return Convert.ToBase64String(ProtectedData.Protect(input, null, DataProtectionScope.CurrentUser));
         }
 
         /// <summary>
-        /// DES 解密（Base64 密文）
+        /// 按当前 Windows 用户解密（Base64 密文）
         /// </summary>
         public static string DESDecrypt(string value)
         {
-            using (DESCryptoServiceProvider des = new DESCryptoServiceProvider())
-            using (ICryptoTransform decryptor = des.CreateDecryptor(Encoding.UTF8.GetBytes(DESKey), Encoding.UTF8.GetBytes(DESIV)))
-            {
-                byte[] input = Convert.FromBase64String(value);
-                return Encoding.UTF8.GetString(decryptor.TransformFinalBlock(input, 0, input.Length));
-            }
+            byte[] input = Convert.FromBase64String(value);
+            return Encoding.UTF8.GetString(ProtectedData.Unprotect(input, null, DataProtectionScope.CurrentUser));
         }
 
         private static string ToHex(byte[] hash)
