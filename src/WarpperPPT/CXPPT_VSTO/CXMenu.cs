@@ -36,7 +36,11 @@ namespace CaldaVel
             else if (PPTApp.IsPowerPoint == false &&
                 (SharedDocPane != null || HwndSharedDocPaneDic.ContainsKey(HwndInt)))
             {
-                SharedDocPane = HwndSharedDocPaneDic[HwndInt];
+                // 非 PowerPoint 时各窗口共用已有窗格：当前窗口未登记时沿用它
+                if (HwndSharedDocPaneDic.ContainsKey(HwndInt))
+                {
+                    SharedDocPane = HwndSharedDocPaneDic[HwndInt];
+                }
             }
             else
             {

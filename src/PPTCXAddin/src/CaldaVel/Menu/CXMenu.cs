@@ -129,7 +129,8 @@ namespace CaldaVel
             tbDcl.Checked = false;
             tbJxz.Checked = false;
             tbYwc.Checked = false;
-            tbAssignUser_Click(tbWzt, null);
+            mnuStatus.Label = "无状态\n";
+            mnuStatus.Image = Properties.Resources.status;
 
         }
 
@@ -141,7 +142,8 @@ namespace CaldaVel
             btnDcl.Visible = true;
             tbJxz.Checked = false;
             tbYwc.Checked = false;
-            tbAssignUser_Click(tbDcl, null);
+            mnuStatus.Label = "待处理\n";
+            mnuStatus.Image = Properties.Resources.todo;
         }
 
         private async void tbJxz_Click(object sender, RibbonControlEventArgs e)
@@ -152,7 +154,8 @@ namespace CaldaVel
             tbJxz.Checked = true;
             btnJxz.Visible = true;
             tbYwc.Checked = false;
-            tbAssignUser_Click(tbJxz, null);
+            mnuStatus.Label = "进行中\n";
+            mnuStatus.Image = Properties.Resources.doing;
         }
 
         private async void tbYwc_Click(object sender, RibbonControlEventArgs e)
@@ -163,7 +166,8 @@ namespace CaldaVel
             tbJxz.Checked = false;
             tbYwc.Checked = true;
             btnYwc.Visible = true;
-            tbAssignUser_Click(tbYwc, null);
+            mnuStatus.Label = "已完成\n";
+            mnuStatus.Image = Properties.Resources.done;
         }
 
         private void ClearLikeStatus()
@@ -525,11 +529,12 @@ namespace CaldaVel
             }
             else if (PPTApp.IsPowerPoint == false && (NoticePane != null || HwndNoticePaneDic.ContainsKey(HwndInt)))
             {
-                NoticePane = HwndNoticePaneDic[HwndInt];
+                // 非 PowerPoint 时各窗口共用已有窗格：当前窗口未登记时沿用它
                 if (HwndNoticePaneDic.ContainsKey(HwndInt))
                 {
-                    ((ucNotice)((ElementHost)HwndNoticePaneDic[HwndInt].Control.Controls[0]).Child).Init();
+                    NoticePane = HwndNoticePaneDic[HwndInt];
                 }
+                ((ucNotice)((ElementHost)NoticePane.Control.Controls[0]).Child).Init();
             }
             else
             {
@@ -555,11 +560,12 @@ namespace CaldaVel
             }
             else if (PPTApp.IsPowerPoint == false && (CollaPane != null || HwndCollaPaneDic.ContainsKey(HwndInt)))
             {
-                CollaPane = HwndCollaPaneDic[HwndInt];
+                // 非 PowerPoint 时各窗口共用已有窗格：当前窗口未登记时沿用它
                 if (HwndCollaPaneDic.ContainsKey(HwndInt))
                 {
-                    ((ucColla)((ElementHost)HwndCollaPaneDic[HwndInt].Control.Controls[0]).Child).Init();
+                    CollaPane = HwndCollaPaneDic[HwndInt];
                 }
+                ((ucColla)((ElementHost)CollaPane.Control.Controls[0]).Child).Init();
             }
             else
             {
@@ -586,11 +592,12 @@ namespace CaldaVel
             }
             else if (PPTApp.IsPowerPoint == false && (SuperDocPane != null || HwndSuperDocPaneDic.ContainsKey(HwndInt)))
             {
-                SuperDocPane = HwndSuperDocPaneDic[HwndInt];
+                // 非 PowerPoint 时各窗口共用已有窗格：当前窗口未登记时沿用它
                 if (HwndSuperDocPaneDic.ContainsKey(HwndInt))
                 {
-                    ((ucSuperDoc)((ElementHost)HwndSuperDocPaneDic[HwndInt].Control.Controls[0]).Child).LoadDocList(0);
+                    SuperDocPane = HwndSuperDocPaneDic[HwndInt];
                 }
+                ((ucSuperDoc)((ElementHost)SuperDocPane.Control.Controls[0]).Child).LoadDocList(0);
             }
             else
             {
@@ -617,11 +624,12 @@ namespace CaldaVel
             }
             else if (PPTApp.IsPowerPoint == false && (AllDocPane != null || HwndAllDocPaneDic.ContainsKey(HwndInt)))
             {
-                AllDocPane = HwndAllDocPaneDic[HwndInt];
+                // 非 PowerPoint 时各窗口共用已有窗格：当前窗口未登记时沿用它
                 if (HwndAllDocPaneDic.ContainsKey(HwndInt))
                 {
-                    ((ucMyDoc)((ElementHost)HwndAllDocPaneDic[HwndInt].Control.Controls[0]).Child).LoadDocList(0, 8);
+                    AllDocPane = HwndAllDocPaneDic[HwndInt];
                 }
+                ((ucMyDoc)((ElementHost)AllDocPane.Control.Controls[0]).Child).LoadDocList(0, 8);
             }
             else
             {
