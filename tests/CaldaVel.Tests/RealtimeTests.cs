@@ -76,6 +76,17 @@ namespace CaldaVel.Tests
 
             await CXRibbon.socket.DisconnectAsync();
             CXRibbon.socket = null;
+
+            // 设计器功能区（CXMenu）每次登录都以 MonitorNotice 连接：再次登录时上一次的连接先断开
+            MethodInfo monitor = typeof(CXMenu).GetMethod("MonitorNotice", BindingFlags.Instance | BindingFlags.NonPublic);
+            monitor.Invoke(Globals.Ribbons.CXMenu, null);
+            await Until(() => CXMenu.socket.Connected, () => Task.CompletedTask);
+            var first = CXMenu.socket;
+            monitor.Invoke(Globals.Ribbons.CXMenu, null);
+            await Until(() => CXMenu.socket != first && CXMenu.socket.Connected, () => Task.CompletedTask);
+            Assert.False(first.Connected);
+            await CXMenu.socket.DisconnectAsync();
+            CXMenu.socket = null;
             pt.Close();
             other.Close();
         }

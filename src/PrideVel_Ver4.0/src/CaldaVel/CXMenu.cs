@@ -268,6 +268,12 @@ namespace CaldaVel
         /// </summary>
         private async void MonitorNotice()
         {
+            // 再次登录时先断开上一次的连接
+            if (socket != null)
+            {
+                await socket.DisconnectAsync();
+            }
+
             socket = new SocketIO(new Uri(ConfigurationManager.AppSettings["RegisterUrl"]), new SocketIOOptions()
             {
                 Transport = SocketIOClient.Transport.TransportProtocol.WebSocket,
@@ -277,12 +283,13 @@ namespace CaldaVel
                 Path = "/api/socket.io",
             });
 
-            await socket.ConnectAsync();
-
+            // 连上前先挂上连接事件，首次连上时也发送 init
             socket.OnConnected += async (sender, e) =>
             {
                 await socket.EmitAsync("init", "user", NetworkUtil.CurrentUser.token);
             };
+
+            await socket.ConnectAsync();
 
             socket.On("internalError", data =>
             {
@@ -1082,7 +1089,7 @@ namespace CaldaVel
             var res = await NetworkUtil.getPPTMapAsync(
                 PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTKey]);
 
-            if (Convert.ToInt64(PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTHwindSession]) != intHwnd)
+            if (PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTHwindSession] != intHwnd + "")
             {
                 PPTApp.App.ActivePresentation.Tags.Add(ConstUtil.PPTHwindSession, intHwnd + "");
             }
@@ -1187,7 +1194,7 @@ namespace CaldaVel
                 }
                 else if (pResultPPT.Code == 2)
                 {
-                    //没有修改，查询已有版本
+                    //没有修改，查询已有版本；没有映射时沿用文稿已有的文稿ID播放
 
                     if (res.success && res.result.newId != null)
                     {
@@ -1196,7 +1203,7 @@ namespace CaldaVel
                         PPTApp.App.ActivePresentation.Tags.Add(CaldaVel.Utils.ConstUtil.PPTKey, res.result.newId);
                         PPTApp.App.ActivePresentation.Tags.Add(CaldaVel.Utils.ConstUtil.PPTBranchKey, res.result.branchs.Values.FirstOrDefault());
                     }
-                    else
+                    else if (string.IsNullOrEmpty(PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTKey]))
                     {
                         MessageBox.Show(PPTApp.Instance, CommonUtil.GetMsg("serverError"), CommonUtil.GetMsg("tip"), MessageBoxButtons.OK);
                         return;
