@@ -74,11 +74,14 @@ namespace CaldaVel
                         LoaderUtil.CloseLoadingForm();
                         PPTUtil.ClearPreSign(PPTApp.App.ActivePresentation);
                         MessageBox.Show(PPTApp.Instance, "上传失败，请重新上传。", "上传提示", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                        return false;
                     }
                 }
                 catch (Exception)
                 {
                     LoaderUtil.CloseLoadingForm();
+                    MessageBox.Show(PPTApp.Instance, "上传失败，请重新上传。", "上传提示", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    return false;
                 }
             }
             return true;

@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using CaldaVel.Entity;
 using CaldaVel.Properties;
@@ -197,6 +198,22 @@ namespace CaldaVel.Tests
             int docs = (await NetworkUtil.getSuperDocs()).result.Length;
             Assert.Equal(await PPTUtil.AddPPTBySlice(sliced, sliced.FullName, sliced.Name), (await NetworkUtil.getSuperDocs()).result.Length > docs);
             sliced.Close();
+            // 上传失败（没有幻灯片的文稿）时提示并返回 false，不当作已上传
+            Presentation empty = SavedDeck(new string[0]);
+            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = false;
+            Task<bool> upload;
+            using (Job.WhenShown(form => { }, true))
+            {
+                upload = (Task<bool>)Job.Call(Globals.Ribbons.CXMenu, "UploadActivePresentation");
+                Job.Until(() => upload.IsCompleted);
+            }
+            System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = true;
+            SynchronizationContext.SetSynchronizationContext(context);
+            Assert.False(upload.Result);
+            Assert.False(PPTUtil.IsCXPresention(empty));
+            empty.Close();
         }
 
         [Fact]

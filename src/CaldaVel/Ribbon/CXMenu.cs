@@ -293,9 +293,12 @@ namespace CaldaVel
                 }
                 sliList = null;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 LoaderUtil.CloseLoadingForm();
+                PPTUtil.EnableEvent = true;
+                log.Error("btnUploadSlides_Click", ex);
+                MessageBox.Show((PPTApp.Instance), "幻灯片上传失败，请重新上传。", "上传提示", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
         }
         #endregion
