@@ -2880,10 +2880,10 @@ namespace CaldaVel.Utils
         /// 分片上传 之前是先创建临时文件，然后在临时文件上上传，这种方式在插件内存限制的情况下会崩溃
         /// 现在改成这种，对接口进行了改造
         /// </summary>
-        public static async Task<CXResponse<CXNoContent>> uploadePPTSlice(int index, int total, object buffer, string hash, Int64 size)
+        public static async Task<CXResponse<CXUploadedInfo>> uploadePPTSlice(int index, int total, object buffer, string hash, Int64 size)
         {
             Dictionary<string, object> parm = new Dictionary<string, object>();
-            CXResponse<CXNoContent> ret = null;
+            CXResponse<CXUploadedInfo> ret = null;
             try
             {
                 parm.Add("index", index);
@@ -2891,7 +2891,7 @@ namespace CaldaVel.Utils
                 parm.Add("hash", hash);
                 parm.Add("size", size);
                 parm.Add("file", buffer);
-                ret = await NetworkTool.putAsync<CXNoContent>(string.Format(uploadFileBySliceUrl, CurrentUser.id), parm);
+                ret = await NetworkTool.putAsync<CXUploadedInfo>(string.Format(uploadFileBySliceUrl, CurrentUser.id), parm);
             }
             catch (Exception ex)
             {

@@ -515,7 +515,8 @@ namespace CaldaVel.Utils
                             byte[] bytes = new byte[theChunkSize];
                             fileStream.Read(bytes, 0, (int)theChunkSize);
 
-                            await NetworkUtil.uploadePPTSlice(iPkgIdx, PkgList.Count, bytes, EncrypUtil.MD5Encrypt32(bytes), theChunkSize);
+                            // 最后一片收齐后返回合成文件的 ID
+                            pptID = (await NetworkUtil.uploadePPTSlice(iPkgIdx, PkgList.Count, bytes, EncrypUtil.MD5Encrypt32(bytes), theChunkSize))?.result?.id;
                         }
                         break;
                     }

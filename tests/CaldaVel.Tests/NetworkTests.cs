@@ -81,6 +81,10 @@ namespace CaldaVel.Tests
             {
             }
             Assert.DoesNotContain(user.id, opened ?? "");
+            // 之前以 DES 保存的账号信息仍能读出
+            byte[] json = Encoding.UTF8.GetBytes(user.id);
+            using (var des = new DESCryptoServiceProvider())
+                Assert.Equal(user.id, EncrypUtil.DESDecrypt(Convert.ToBase64String(des.CreateEncryptor(Encoding.UTF8.GetBytes("CaldaVel"), Encoding.UTF8.GetBytes("CXPPT@20")).TransformFinalBlock(json, 0, json.Length))));
 
             // 下次启动：CXRibbon.FillUser 从保存的账号信息恢复登录
             NetworkUtil.CurrentUser = null;
@@ -196,7 +200,8 @@ namespace CaldaVel.Tests
             // 分片上传（PPTUtil.AddPPTBySlice）：报告成功时云端才有这份文稿
             Presentation sliced = SavedDeck(new[] { "分片上传" });
             int docs = (await NetworkUtil.getSuperDocs()).result.Length;
-            Assert.Equal(await PPTUtil.AddPPTBySlice(sliced, sliced.FullName, sliced.Name), (await NetworkUtil.getSuperDocs()).result.Length > docs);
+            Assert.True(await PPTUtil.AddPPTBySlice(sliced, sliced.FullName, sliced.Name));
+            Assert.True((await NetworkUtil.getSuperDocs()).result.Length > docs);
             sliced.Close();
             // 上传失败（没有幻灯片的文稿）时提示并返回 false，不当作已上传
             Presentation empty = SavedDeck(new string[0]);

@@ -10,6 +10,10 @@ namespace CaldaVel.Utils
     /// </summary>
     public class EncrypUtil
     {
+        // 旧版 DES 密钥与向量（8 字节）：只用来读出之前保存的账号信息
+        private const string DESKey = "CaldaVel";
+        private const string DESIV = "CXPPT@20";
+
         /// <summary>
         /// 32 位 MD5（小写十六进制），登录密码用
         /// </summary>
@@ -61,12 +65,23 @@ namespace CaldaVel.Utils
         }
 
         /// <summary>
-        /// 按当前 Windows 用户解密（Base64 密文）
+        /// 按当前 Windows 用户解密（Base64 密文）；之前以 DES 保存的仍按 DES 读出，下次保存时改为按用户加密
         /// </summary>
         public static string DESDecrypt(string value)
         {
             byte[] input = Convert.FromBase64String(value);
-            return Encoding.UTF8.GetString(ProtectedData.Unprotect(input, null, DataProtectionScope.CurrentUser));
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(input, null, DataProtectionScope.CurrentUser));
+            }
+            catch (CryptographicException)
+            {
+                using (DESCryptoServiceProvider des = new DESCryptoServiceProvider())
+                using (ICryptoTransform decryptor = des.CreateDecryptor(Encoding.UTF8.GetBytes(DESKey), Encoding.UTF8.GetBytes(DESIV)))
+                {
+                    return Encoding.UTF8.GetString(decryptor.TransformFinalBlock(input, 0, input.Length));
+                }
+            }
         }
 
         private static string ToHex(byte[] hash)
