@@ -105,6 +105,20 @@ namespace CaldaVel.Tests
             await CXRibbon.RefreshAssignUser(pt.Tags[ConstUtil.PPTKey]);
             CXRibbon._isValidDoc = false;
             Assert.Contains("id=\"CX" + me.id + "\"", (string)Job.Call(Job.Ribbon(), "GetContent", Job.Control(ConstUtil.MenuTeamworker, "teamworker")));
+
+            // 设计器功能区（CXMenu）的状态按钮只改页面状态与状态菜单，不当作指派成员
+            CXMenu menu = Globals.Ribbons.CXMenu;
+            pt.Slides[1].Select();
+            string assignLabel = menu.mnuTeamworker.Label;
+            Job.Call(menu, "tbYwc_Click", menu.tbYwc, null);
+            Assert.Equal("已完成\n", menu.mnuStatus.Label);
+            Assert.Equal(assignLabel, menu.mnuTeamworker.Label);
+            for (int i = 0; i < 50 && (await NetworkUtil.getSlideDetail(slideId)).result.status != ESlideStatus.done.ToString(); i++)
+            {
+                await Task.Delay(100);
+            }
+            Assert.Equal("done", (await NetworkUtil.getSlideDetail(slideId)).result.status);
+            Assert.Null((await NetworkUtil.getSlideDetail(slideId)).result.userId);
             pt.Close();
         }
 

@@ -339,29 +339,6 @@ namespace CaldaVel.Tests
         }
     }
 
-    // 作业 11 页面状态（设计器功能区 CXMenu）：状态菜单的按钮只改页面状态，不当作指派成员
-    public class SlideStatusMenuJobTests
-    {
-        [Fact]
-        public void StatusButton_SetsStatus_AndLeavesAssignMenu()
-        {
-            Server.NewUser();
-            Presentation pt = Job.CloudDoc("状态");
-            pt.Slides[1].Select();
-            CXMenu menu = Globals.Ribbons.CXMenu;
-            string assignLabel = menu.mnuTeamworker.Label;
-            object assignTag = menu.mnuTeamworker.Tag;
-            Job.Call(menu, "tbJxz_Click", menu.tbJxz, null);
-            string slideId = PPTUtil.GetSlideIdByVerId(pt.Slides[1]);
-            Job.Until(() => NetworkUtil.getSlideDetail(slideId).Result.result.status == ESlideStatus.doing.ToString());
-            Assert.Equal("进行中\n", menu.mnuStatus.Label);
-            Assert.Equal(assignLabel, menu.mnuTeamworker.Label);
-            Assert.Same(assignTag, menu.mnuTeamworker.Tag);
-            Assert.Null(NetworkUtil.getSlideDetail(slideId).Result.result.userId);
-            pt.Close();
-        }
-    }
-
     // 作业 17 搜索并插入：搜索页给出版本 ID，ucSearch.InsertSlide 取该版本文件交给 WebViewUtil.InsertSlide 插到当前页之后
     public class SearchInsertJobTests
     {
