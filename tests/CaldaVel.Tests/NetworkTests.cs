@@ -208,12 +208,16 @@ namespace CaldaVel.Tests
             SynchronizationContext context = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(null);
             System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = false;
-            Task<bool> upload;
-            using (Job.WhenShown(form => { }, true))
+            // 提示框在线程池线程上弹出：在它自己的线程上关掉
+            Task<bool> upload = (Task<bool>)Job.Call(Globals.Ribbons.CXMenu, "UploadActivePresentation");
+            Job.Until(() =>
             {
-                upload = (Task<bool>)Job.Call(Globals.Ribbons.CXMenu, "UploadActivePresentation");
-                Job.Until(() => upload.IsCompleted);
-            }
+                foreach (System.Windows.Forms.Form form in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Where(f => f.Modal && f.Visible).ToList())
+                {
+                    form.BeginInvoke(new Action(form.Close));
+                }
+                return upload.IsCompleted;
+            });
             System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = true;
             SynchronizationContext.SetSynchronizationContext(context);
             Assert.False(upload.Result);
