@@ -42,6 +42,14 @@ namespace CaldaVel.Utils
             request.Referer = "vsto://pridevel.ppt";
             return request;
         }
+        /// <summary>
+        /// 读出错误内容：不是 JSON（如网关返回的网页）时按未知错误
+        /// </summary>
+        private static CXError ReadError(string src)
+        {
+            return CommonUtil.IsJson(src) ? JsonSerializer.Deserialize<CXError>(src) : CXError.unkownError("未知错误");
+        }
+
         static public async Task<CXResponse<T>> processResponse<T>(HttpWebResponse response) where T : class
         {
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls13;
@@ -49,9 +57,7 @@ namespace CaldaVel.Utils
             {
                 if (!(new HashSet<HttpStatusCode> { HttpStatusCode.OK, HttpStatusCode.Created, HttpStatusCode.Accepted, HttpStatusCode.NoContent }).Contains(response.StatusCode))
                 {
-                    //错误内容不是 JSON（如网关返回的网页）时按未知错误返回
-                    string errorSrc = new StreamReader(responseStream, Encoding.UTF8).ReadToEnd();
-                    CXError? error = CommonUtil.IsJson(errorSrc) ? JsonSerializer.Deserialize<CXError?>(errorSrc) : null;
+                    CXError? error = ReadError(new StreamReader(responseStream, Encoding.UTF8).ReadToEnd());
                     if (error != null)
                     {
                         return new CXResponse<T>((CXError)error!, null);
@@ -272,7 +278,7 @@ namespace CaldaVel.Utils
                     Stream stream = ex.Response.GetResponseStream();
                     StreamReader sr = new StreamReader(stream, Encoding.UTF8);
                     string returnSrc = sr.ReadToEnd();
-                    return new CXResponse<T>(CommonUtil.IsJson(returnSrc) ? JsonSerializer.Deserialize<CXError>(returnSrc) : CXError.unkownError("未知错误"), null);
+                    return new CXResponse<T>(ReadError(returnSrc), null);
                 }
                 return new CXResponse<T>(CXError.serverError, null);
             }
@@ -314,7 +320,7 @@ namespace CaldaVel.Utils
                     Stream stream = ex.Response.GetResponseStream();
                     StreamReader sr = new StreamReader(stream, Encoding.UTF8);
                     string returnSrc = sr.ReadToEnd();
-                    return new CXResponse<T>(CommonUtil.IsJson(returnSrc) ? JsonSerializer.Deserialize<CXError>(returnSrc) : CXError.unkownError("未知错误"), null);
+                    return new CXResponse<T>(ReadError(returnSrc), null);
                 }
                 return new CXResponse<T>(CXError.serverError, null);
             }
@@ -383,7 +389,7 @@ namespace CaldaVel.Utils
                     Stream stream = ex.Response.GetResponseStream();
                     StreamReader sr = new StreamReader(stream, Encoding.UTF8);
                     string returnSrc = sr.ReadToEnd();
-                    return new CXResponse<T>(CommonUtil.IsJson(returnSrc) ? JsonSerializer.Deserialize<CXError>(returnSrc) : CXError.unkownError("未知错误"), null);
+                    return new CXResponse<T>(ReadError(returnSrc), null);
                 }
                 return new CXResponse<T>(CXError.serverError, null);
             }
@@ -470,7 +476,7 @@ namespace CaldaVel.Utils
                     StreamReader sr = new StreamReader(stream, Encoding.UTF8);
                     string returnSrc = sr.ReadToEnd();
                     log.Info("UploadFileAsync" + returnSrc);
-                    return new CXResponse<CXUploadedInfo>(CommonUtil.IsJson(returnSrc) ? JsonSerializer.Deserialize<CXError>(returnSrc) : CXError.unkownError("未知错误"), null);
+                    return new CXResponse<CXUploadedInfo>(ReadError(returnSrc), null);
                 }
                 log.Error("WebExceptionurl=" + url + ",path=" + path, ex);
                 return new CXResponse<CXUploadedInfo>(CXError.serverError, null);
@@ -514,7 +520,7 @@ namespace CaldaVel.Utils
                     Stream stream = ex.Response!.GetResponseStream();
                     StreamReader sr = new StreamReader(stream, Encoding.UTF8);
                     string returnSrc = sr.ReadToEnd();
-                    return new CXResponse<CXUploadedInfo>(CommonUtil.IsJson(returnSrc) ? JsonSerializer.Deserialize<CXError>(returnSrc) : CXError.unkownError("未知错误"), null);
+                    return new CXResponse<CXUploadedInfo>(ReadError(returnSrc), null);
                 }
                 return new CXResponse<CXUploadedInfo>(CXError.serverError, null);
             }
