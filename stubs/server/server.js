@@ -157,7 +157,7 @@ function canAccess(u, doc) {
 const docSlides = (doc) => doc.order.map((id) => db.slides.get(id));
 const slideVersions = (slide) => [...db.versions.values()].filter((v) => v.slideId === slide.id).sort((a, b) => b.num - a.num);
 
-// ---------- 实体视图（字段名即 src/___/CaldaVel/CaldaVel/Entity 中的属性名） ----------
+// ---------- 实体视图（字段名即 src/CaldaVel/Entity 中的属性名） ----------
 const creatorView = (u) => (u ? { id: u.id, name: u.name, avatar: avatarUrl(u), type: u.type } : null);
 const personView = (u) => (u ? { id: u.id, userId: u.id, name: u.name, avatar: avatarUrl(u), mobile: u.mobile, type: u.type } : null);
 function userView(u, token) {
