@@ -120,8 +120,8 @@ namespace CaldaVel
 
         private async void CheckVersion()
         {
-            var isLatestVersion = await CommonUtil.NeedUpdate(true);
-            if (isLatestVersion)
+            var needUpdate = await CommonUtil.NeedUpdate(true);
+            if (needUpdate)
             {
                 var localFile = string.Format("{0}\\{1}", Path.GetTempPath(), ThisAddIn.UpdateInfo.latestVersionFile);
                 if (File.Exists(localFile))
@@ -474,11 +474,11 @@ namespace CaldaVel
 
         private async Task<bool> FillUser()
         {   
-            string web4 = Settings.Default.accountInfo;
-            if (web4 != null && web4.Length > 0)
+            string accountInfo = Settings.Default.accountInfo;
+            if (accountInfo != null && accountInfo.Length > 0)
             {
-                web4 = EncrypUtil.DESDecrypt(web4);
-                await NetworkUtil.InitUser(web4);
+                accountInfo = EncrypUtil.DESDecrypt(accountInfo);
+                await NetworkUtil.InitUser(accountInfo);
                 LoadUserInfo();
                 await IsValidDoc();
                 await InitMyCXMenu();
@@ -546,10 +546,10 @@ namespace CaldaVel
                         Pres.Tags.Add(ConstUtil.SpaceType, NetworkUtil.CurrentUser.curSpaceType);
                     }
                     
-                    int hwd = Entity.PPTApp.App.ActiveWindow.HWND;
-                    RefreshNoticePane(hwd,false);
-                    RefreshSuperDocPane(hwd,false);
-                    RefreshVersionPane(hwd,false);
+                    int hwnd = Entity.PPTApp.App.ActiveWindow.HWND;
+                    RefreshNoticePane(hwnd,false);
+                    RefreshSuperDocPane(hwnd,false);
+                    RefreshVersionPane(hwnd,false);
                     if (!_isValidDoc)
                     {
                         ClearData();

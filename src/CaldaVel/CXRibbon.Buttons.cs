@@ -84,12 +84,12 @@ namespace CaldaVel
                     s.Export(subFolder + "\\" + subFolderTitle + "_" + index.ToString() + ".pptx", ".pptx", 0, 0);
                     index++;
                 }
-                ProcessStartInfo openFilePath = new ProcessStartInfo();
-                openFilePath.FileName = subFolder;
-                openFilePath.WindowStyle = ProcessWindowStyle.Maximized;
+                ProcessStartInfo startInfo = new ProcessStartInfo();
+                startInfo.FileName = subFolder;
+                startInfo.WindowStyle = ProcessWindowStyle.Maximized;
                 Process proc = new Process
                 {
-                    StartInfo = openFilePath
+                    StartInfo = startInfo
                 };
                 proc.Start();
             }
@@ -381,8 +381,8 @@ namespace CaldaVel
                 HwndResourcePaneDic.Clear();
 
 
-                int window = PPTApp.App.ActiveWindow.HWND;
-                RefreshSuperDocPane(window, true);
+                int hwnd = PPTApp.App.ActiveWindow.HWND;
+                RefreshSuperDocPane(hwnd, true);
 
                 ShowSpaceMsg(_superDocChecked);
             }
@@ -442,8 +442,8 @@ namespace CaldaVel
                 InvisiblPane(ResourcePane);
                 HwndResourcePaneDic.Clear();
 
-                int window = PPTApp.App.ActiveWindow.HWND;
-                RefreshGenPPTPane(window, true);
+                int hwnd = PPTApp.App.ActiveWindow.HWND;
+                RefreshGenPPTPane(hwnd, true);
 
                 ShowSpaceMsg(_genPPTChecked);
 
@@ -511,10 +511,10 @@ namespace CaldaVel
             InvisiblPane(SearchPane);
             HwndSearchPaneDic.Clear();
 
-            int window = PPTApp.App.ActiveWindow.HWND;
+            int hwnd = PPTApp.App.ActiveWindow.HWND;
             if (_optimizeContentChecked)
             {
-                RefreshOptimizeContentPane(window);
+                RefreshOptimizeContentPane(hwnd);
                 OptimizeContentPane.Visible = _optimizeContentChecked;
                 if (!OptimizeContentPane.Visible)
                 {
@@ -587,8 +587,8 @@ namespace CaldaVel
                 InvisiblPane(ResourcePane);
                 HwndResourcePaneDic.Clear();
 
-                int window = PPTApp.App.ActiveWindow.HWND;
-                RefreshSmartPicturePane(window, true);
+                int hwnd = PPTApp.App.ActiveWindow.HWND;
+                RefreshSmartPicturePane(hwnd, true);
 
                 ShowSpaceMsg(_smartPictureChecked);
             }
@@ -618,7 +618,7 @@ namespace CaldaVel
         {
             try
             {
-                int window;
+                int hwnd;
 
 
                 if (!CommonUtil.IsInternetAvailable())
@@ -667,8 +667,8 @@ namespace CaldaVel
                 InvisiblPane(ResourcePane);
                 HwndResourcePaneDic.Clear();
 
-                window = PPTApp.App.ActiveWindow.HWND;
-                RefreshVersionPane(window, true);
+                hwnd = PPTApp.App.ActiveWindow.HWND;
+                RefreshVersionPane(hwnd, true);
             }
             catch (Exception ex)
             {
@@ -727,8 +727,8 @@ namespace CaldaVel
                 InvisiblPane(SearchPane);
                 HwndSearchPaneDic.Clear();
 
-                int window = PPTApp.App.ActiveWindow.HWND;
-                RefreshResourcePane(window, true);
+                int hwnd = PPTApp.App.ActiveWindow.HWND;
+                RefreshResourcePane(hwnd, true);
             }
             catch (Exception ex)
             {
@@ -858,8 +858,8 @@ namespace CaldaVel
                 InvisiblPane(ResourcePane);
                 HwndResourcePaneDic.Clear();
 
-                int window = PPTApp.App.ActiveWindow.HWND;
-                RefreshCollaPane(window, true);
+                int hwnd = PPTApp.App.ActiveWindow.HWND;
+                RefreshCollaPane(hwnd, true);
 
             }
             catch (Exception ex)

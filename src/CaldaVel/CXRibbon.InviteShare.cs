@@ -25,7 +25,7 @@ namespace CaldaVel
         private async void ShowInvite()
         {
             EUserRole role = EUserRole.none;
-            bool isHandle;
+            bool isUploaded;
             string branchId = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTBranchKey];
             try
             {
@@ -64,9 +64,9 @@ namespace CaldaVel
                     {
                         return;
                     }
-                    isHandle = await NeedUpdateToCX(true);
-                    _isValidDoc = isHandle;
-                    if (isHandle)
+                    isUploaded = await NeedUpdateToCX(true);
+                    _isValidDoc = isUploaded;
+                    if (isUploaded)
                     {
                         await RefreshAssignUser();
                     }
@@ -125,7 +125,7 @@ namespace CaldaVel
         public async void btnSetShare_Click(Office.IRibbonControl control)
         {
             PowerPoint.Presentation pt = PPTApp.App.ActivePresentation;
-            bool isHandle;
+            bool isUploaded;
             string branchId = pt.Tags[ConstUtil.PPTBranchKey];
             string docId = pt.Tags[ConstUtil.PPTKey];
             CXSuperDoc doc = null;
@@ -170,9 +170,9 @@ namespace CaldaVel
                     {
                         return;
                     }
-                    isHandle = await NeedUpdateToCX(true);
-                    _isValidDoc = isHandle;
-                    if (isHandle)
+                    isUploaded = await NeedUpdateToCX(true);
+                    _isValidDoc = isUploaded;
+                    if (isUploaded)
                     {
                         await RefreshAssignUser();
                     }
@@ -397,8 +397,8 @@ namespace CaldaVel
                 message.ShowDialog();
                 return;
             }
-            View.ReviewDoc.ReviewDoc form1 = new View.ReviewDoc.ReviewDoc();
-            form1.ShowDialog(PPTApp.Instance);
+            View.ReviewDoc.ReviewDoc reviewForm = new View.ReviewDoc.ReviewDoc();
+            reviewForm.ShowDialog(PPTApp.Instance);
         }
 
         //补充字体
@@ -499,8 +499,8 @@ namespace CaldaVel
                 }
                 if (!PPTUtil.IsCXPresention())
                 {
-                    CXMessage message1 = new CXMessage(EMessageType.info, "上传文稿", "请将文稿上传至云稿后继续操作。", true);
-                    DialogResult drReslt = message1.ShowDialog();
+                    CXMessage message = new CXMessage(EMessageType.info, "上传文稿", "请将文稿上传至云稿后继续操作。", true);
+                    DialogResult drReslt = message.ShowDialog();
                     if (drReslt == DialogResult.Cancel || drReslt == DialogResult.Ignore)
                     {
                         return;
@@ -517,8 +517,8 @@ namespace CaldaVel
                     message.ShowDialog();
                     return;
                 }
-                View.SlideVersion.VersionMessageForm form1 = new View.SlideVersion.VersionMessageForm();
-                DialogResult drv = form1.ShowDialog();
+                View.SlideVersion.VersionMessageForm versionForm = new View.SlideVersion.VersionMessageForm();
+                DialogResult drv = versionForm.ShowDialog();
                 if (drv == DialogResult.Cancel)
                 {
                     return;
@@ -528,24 +528,24 @@ namespace CaldaVel
 
                     PPTUtil.EnableEvent = false;
                     list.Clear();
-                    List<PowerPoint.Slide> list3 = new List<PowerPoint.Slide>();
+                    List<PowerPoint.Slide> selectedSlides = new List<PowerPoint.Slide>();
                     for (int i = 1; i <= PPTApp.App.ActiveWindow.Selection.SlideRange.Count; i++)
                     {
                         PowerPoint.Slide slide = PPTApp.App.ActiveWindow.Selection.SlideRange[i];
                         list.Add(slide);
-                        list3.Add(slide);
+                        selectedSlides.Add(slide);
                         if (!string.IsNullOrEmpty(slide.Tags[ConstUtil.SlideVersionIdKey]))
                         {
                             applyList.Add(slide);
                         }
                     }
                     list = list.OrderBy(p => p.SlideNumber).ToList();
-                    list3 = list3.OrderBy(p => p.SlideNumber).ToList();
+                    selectedSlides = selectedSlides.OrderBy(p => p.SlideNumber).ToList();
                     LoaderUtil.ShowLoadingForm();
-                    string message2 = await PPTUtil.UploadSlide(list);
+                    string uploadResult = await PPTUtil.UploadSlide(list);
                     PPTUtil.EnableEvent = true;
-                    int TempInt = PPTApp.App.ActiveWindow.HWND;
-                    if (message2.Equals("1"))
+                    int hwnd = PPTApp.App.ActiveWindow.HWND;
+                    if (uploadResult.Equals("1"))
                     {
                         if (drv == DialogResult.OK)
                         {
@@ -565,11 +565,11 @@ namespace CaldaVel
 
                                 if (_versionChecked)
                                 {
-                                    RefreshVersionPane(TempInt);
+                                    RefreshVersionPane(hwnd);
                                 }
 
-                                CXMessage message4 = new CXMessage(EMessageType.info, "应用提示", "上传并应用成功。", false);
-                                message4.ShowDialog(PPTApp.Instance);
+                                CXMessage message = new CXMessage(EMessageType.info, "应用提示", "上传并应用成功。", false);
+                                message.ShowDialog(PPTApp.Instance);
                             }
                             else
                             {
@@ -577,10 +577,10 @@ namespace CaldaVel
                                 LoaderUtil.CloseLoadingForm();
                                 if (_versionChecked)
                                 {
-                                    RefreshVersionPane(TempInt);
+                                    RefreshVersionPane(hwnd);
                                 }
-                                CXMessage message5 = new CXMessage(EMessageType.info, "应用提示", "上传成功，应用失败。", false);
-                                message5.ShowDialog(PPTApp.Instance);
+                                CXMessage message = new CXMessage(EMessageType.info, "应用提示", "上传成功，应用失败。", false);
+                                message.ShowDialog(PPTApp.Instance);
                             }
                         }
                         else
@@ -589,21 +589,21 @@ namespace CaldaVel
                             
                             if (_versionChecked)
                             {
-                                RefreshVersionPane(TempInt);
+                                RefreshVersionPane(hwnd);
                             }
-                            CXMessage message6 = new CXMessage(EMessageType.info, "上传版本", "上传完成。", false);
-                            message6.ShowDialog(PPTApp.Instance);
+                            CXMessage message = new CXMessage(EMessageType.info, "上传版本", "上传完成。", false);
+                            message.ShowDialog(PPTApp.Instance);
                         }
                         RefreshVersionList(list);
                     }
                     else
                     {
-                        message2 = message2.Substring(1, message2.Length - 1);
-                        message2 = message2.Replace("#", "第");
-                        message2 = message2.Replace("、", "页、");
-                        message2 = message2.Substring(0, message2.Length - 1);
+                        uploadResult = uploadResult.Substring(1, uploadResult.Length - 1);
+                        uploadResult = uploadResult.Replace("#", "第");
+                        uploadResult = uploadResult.Replace("、", "页、");
+                        uploadResult = uploadResult.Substring(0, uploadResult.Length - 1);
                         LoaderUtil.CloseLoadingForm();
-                        MessageBox.Show(PPTApp.Instance, "当前文稿中" + message2 + "幻灯片上传失败，请重新上传。", "上传提示", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        MessageBox.Show(PPTApp.Instance, "当前文稿中" + uploadResult + "幻灯片上传失败，请重新上传。", "上传提示", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     }
                 }
             }

@@ -90,7 +90,7 @@ namespace CaldaVel
         {
             bool tbChecked = false;
             bool btnVisible = false;
-            List<Slide> sslideList = new List<Slide>();
+            List<Slide> slideList = new List<Slide>();
             if (!UserUtil.IsLogin)
             {
                 LoginForm loginForm = new LoginForm();
@@ -142,19 +142,19 @@ namespace CaldaVel
 
         private async Task<bool> IsValidPPT()
         {
-            var flag = false;
+            var isValid = false;
             if (!PPTUtil.IsCXPresention())
             {
-                CXMessage ct = new CXMessage(EMessageType.info, "上传文稿", "请将文稿上传至彩漩后继续操作。", true, "确定");
-                var res = ct.ShowDialog();
+                CXMessage message = new CXMessage(EMessageType.info, "上传文稿", "请将文稿上传至彩漩后继续操作。", true, "确定");
+                var res = message.ShowDialog();
                 if (res == System.Windows.Forms.DialogResult.Cancel || res == System.Windows.Forms.DialogResult.Ignore)
                 {
                     return false;
                 }
                 else
                 {
-                    flag = await NeedUpdateToCX(true);
-                    if (!flag)
+                    isValid = await NeedUpdateToCX(true);
+                    if (!isValid)
                     {
                         return false;
                     }
@@ -162,9 +162,9 @@ namespace CaldaVel
             }
             else
             {
-                flag = true;
+                isValid = true;
             }
-            return flag;
+            return isValid;
         }
 
         private void ClearLikeStatus()
@@ -450,8 +450,8 @@ namespace CaldaVel
                 if (Entity.PPTApp.App.ActiveWindow.Selection.SlideRange.Count > 1)
                 {
 
-                    CXMessage m = new CXMessage(EMessageType.info, "状态", $"确认修改选中 {Entity.PPTApp.App.ActiveWindow.Selection.SlideRange.Count.ToString()} 页的状态吗？", true);
-                    if (m.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                    CXMessage confirmMessage = new CXMessage(EMessageType.info, "状态", $"确认修改选中 {Entity.PPTApp.App.ActiveWindow.Selection.SlideRange.Count.ToString()} 页的状态吗？", true);
+                    if (confirmMessage.ShowDialog() != System.Windows.Forms.DialogResult.OK)
                     {
                         return;
                     }
@@ -463,16 +463,16 @@ namespace CaldaVel
 
                 List<Slide> list = new List<Slide>();
 
-                foreach (Slide item1 in Entity.PPTApp.App.ActiveWindow.Selection.SlideRange)
+                foreach (Slide slide in Entity.PPTApp.App.ActiveWindow.Selection.SlideRange)
                 {
-                    list.Add(item1);
+                    list.Add(slide);
                 }
 
-                foreach (var item1 in list)
+                foreach (var slide in list)
                 {
-                    if (string.IsNullOrEmpty(item1.Tags[ConstUtil.SlideVersionIdKey]))
+                    if (string.IsNullOrEmpty(slide.Tags[ConstUtil.SlideVersionIdKey]))
                     {
-                        await PPTUtil.UploadNewLocalSlides(new List<Slide>() { item1 }, false);
+                        await PPTUtil.UploadNewLocalSlides(new List<Slide>() { slide }, false);
                     }
                 }
                 _statusLabel = label;
@@ -526,7 +526,7 @@ namespace CaldaVel
                     _teamworkerEnabled = true;
                     RefreshControl(ConstUtil.MenuTeamworker);
                     RefreshAssignUser("");
-                    var val = Entity.PPTApp.App.ActiveWindow.HWND;
+                    var hwnd = Entity.PPTApp.App.ActiveWindow.HWND;
                     RefreshTeam();
                 }
             }
@@ -589,8 +589,8 @@ namespace CaldaVel
                 return;
             }
 
-            CXMessage m = new CXMessage(EMessageType.warning, "退出提示", "确定退出登录？", true);
-            if (m.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+            CXMessage confirmMessage = new CXMessage(EMessageType.warning, "退出提示", "确定退出登录？", true);
+            if (confirmMessage.ShowDialog() != System.Windows.Forms.DialogResult.OK)
             {
                 return;
             }

@@ -199,8 +199,8 @@ namespace CaldaVel
 
         private void RefreshPositonStatus(List<CXLike> list, string likeValue, ref bool tbChecked, string tb,  ref bool btnVisible, string btn)
         {
-            var currentListe = list.Where(p => p.like.Equals(likeValue)).FirstOrDefault();
-            if (currentListe == null)
+            var currentLike = list.Where(p => p.like.Equals(likeValue)).FirstOrDefault();
+            if (currentLike == null)
             {
                 if (tbChecked)
                 {
@@ -496,8 +496,8 @@ namespace CaldaVel
                 return;
             }
 
-            string slideName = PPTUtil.GetSlideIdByVerId(PPTApp.App.ActiveWindow.Selection.SlideRange[1]);
-            PerformUtil.BeginAction(EPerform.updateAssign, slideName);
+            string firstSlideId = PPTUtil.GetSlideIdByVerId(PPTApp.App.ActiveWindow.Selection.SlideRange[1]);
+            PerformUtil.BeginAction(EPerform.updateAssign, firstSlideId);
             foreach (Slide slide in PPTApp.App.ActiveWindow.Selection.SlideRange)
             {
                 slideList.Add(slide);
@@ -570,15 +570,15 @@ namespace CaldaVel
                 RefreshAssUser("");
             }
             RefreshControl(ConstUtil.MenuTeamworker);
-            PerformUtil.EndAction(slideName, 0L);
+            PerformUtil.EndAction(firstSlideId, 0L);
         }
 
         //上传文稿到云端
-        public async Task<bool> NeedUpdateToCX(bool flag = true)
+        public async Task<bool> NeedUpdateToCX(bool askInvite = true)
         {
             string errorMsg = "";
             Presentation pt = PPTApp.App.ActivePresentation;
-            bool result = PPTUtil.IsCXPresention(pt);
+            bool isCXPresentation = PPTUtil.IsCXPresention(pt);
             if (pt.FullName.StartsWith("http"))
             {
                 CXMessage onlineMessage = new CXMessage(EMessageType.info, "上传提示", "该文稿没有保存在本地，无法上传。", false, "确定", 0, "取消");
@@ -594,7 +594,7 @@ namespace CaldaVel
             await UserUtil.UpdateUserStatus();
             if (NetworkUtil.CurrentUser.curSpaceType.Equals(ESpaceType.user.ToString()) && !UserUtil.IsEnoughSpace(pt.FullName))
                 return false;
-            if (!result)
+            if (!isCXPresentation)
             {
                 try
                 {
@@ -621,7 +621,7 @@ namespace CaldaVel
                         _versionLabel = "版本(1)\n";
                         RefreshControl(ConstUtil.VersionButton);
                         PPTUtil.ActivateWindow(pt.Name);
-                        if (flag)
+                        if (askInvite)
                         {
                             if (Dispatcher.CheckAccess())
                             {

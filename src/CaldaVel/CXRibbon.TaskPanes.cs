@@ -58,7 +58,7 @@ namespace CaldaVel
         /// <param name="flag">是否当打开帮助面板时，窗体Visible属性为false时显示，不更新页面</param>
         public void RefreshResourcePane(int HwndInt, bool flag = true)
         {
-            var stype = NetworkUtil.CurrentUser?.curSpaceType;
+            var spaceType = NetworkUtil.CurrentUser?.curSpaceType;
 
             if (NetworkUtil.CurrentUser == null)
             {
@@ -103,7 +103,7 @@ namespace CaldaVel
         /// <param name="flag">是否当打开帮助面板时，窗体Visible属性为false时显示，不更新页面</param>
         public void RefreshVersionPane(int HwndInt, bool flag = true)
         {
-            var bHwnd = false;
+            var hasVisiblePane = false;
             try
             {
                 if (!CommonUtil.IsSlideSelected())
@@ -121,7 +121,7 @@ namespace CaldaVel
                         {
                             key = k;
 
-                            bHwnd = true;
+                            hasVisiblePane = true;
 
                             break;
                         }
@@ -142,19 +142,19 @@ namespace CaldaVel
                     }
 
                     //刷新
-                    var wf = (System.Windows.Forms.Integration.ElementHost)((SlideVersionPanel)HwndVersionPaneDic[HwndInt + slideVerId].Control).Controls[0];
-                    var uc = (ucSlideVersion)wf.Child;
+                    var host = (System.Windows.Forms.Integration.ElementHost)((SlideVersionPanel)HwndVersionPaneDic[HwndInt + slideVerId].Control).Controls[0];
+                    var uc = (ucSlideVersion)host.Child;
                     uc.LoadVersionList();
                 }
-                else if (bHwnd)
+                else if (hasVisiblePane)
                 {
-                    var clo = HwndVersionPaneDic[key];
+                    var visiblePane = HwndVersionPaneDic[key];
 
-                    var wf = (System.Windows.Forms.Integration.ElementHost)((SlideVersionPanel)clo.Control).Controls[0];
-                    var uc = (ucSlideVersion)wf.Child;
+                    var host = (System.Windows.Forms.Integration.ElementHost)((SlideVersionPanel)visiblePane.Control).Controls[0];
+                    var uc = (ucSlideVersion)host.Child;
                     uc.LoadVersionList();
 
-                    clo.Visible = true;
+                    visiblePane.Visible = true;
                 }
                 else
                 {
@@ -253,14 +253,14 @@ namespace CaldaVel
 
             ResetStatus();
 
-            CXPPTSlideItem ppptSlide = CommonUtil.DocDic[pptKey].SlideList.Where(p => p.slideId.Equals(slideId)).FirstOrDefault();
+            CXPPTSlideItem slideItem = CommonUtil.DocDic[pptKey].SlideList.Where(p => p.slideId.Equals(slideId)).FirstOrDefault();
 
-            if (ppptSlide != null)
+            if (slideItem != null)
             {
-                if (ppptSlide != null)
+                if (slideItem != null)
                 {
-                    var eSlideStatus = (ESlideStatus)Enum.Parse(typeof(ESlideStatus), ppptSlide.status);
-                    if (ppptSlide.status.Equals(ESlideStatus.none.ToString()))
+                    var eSlideStatus = (ESlideStatus)Enum.Parse(typeof(ESlideStatus), slideItem.status);
+                    if (slideItem.status.Equals(ESlideStatus.none.ToString()))
                     {
                         _statusLabel = "状态\n";
 
@@ -352,12 +352,12 @@ namespace CaldaVel
                 if (!string.IsNullOrEmpty(branchId) && PPTApp.App.ActiveWindow.Selection.SlideRange.Count == 1)
                 {
                     var slideId = PPTUtil.GetSlideIdByVerId(PPTApp.App.ActiveWindow.Selection.SlideRange[1]);
-                    var ppptSlide = CommonUtil.DocDic[pptKey].SlideList.Where(p => p.slideId.Equals(slideId)).FirstOrDefault();
+                    var slideItem = CommonUtil.DocDic[pptKey].SlideList.Where(p => p.slideId.Equals(slideId)).FirstOrDefault();
 
-                    if (ppptSlide != null
-                        && ppptSlide.versionList != null)
+                    if (slideItem != null
+                        && slideItem.versionList != null)
                     {
-                        _versionLabel = "版本 (" + ppptSlide.versionList.Count + ")\n";
+                        _versionLabel = "版本 (" + slideItem.versionList.Count + ")\n";
                     }
                 }
 

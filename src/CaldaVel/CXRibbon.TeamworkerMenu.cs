@@ -157,23 +157,23 @@ namespace CaldaVel
                                     var resSpaceMember = await NetworkUtil.getTeamMembersAsync(0);
                                     if (resSpaceMember != null && resSpaceMember.result != null)
                                     {
-                                        foreach (var cx in resSpaceMember.result)
+                                        foreach (var teamMember in resSpaceMember.result)
                                         {
-                                            if (pptMembers.Where(p => p.userId.Equals(cx.userId)).FirstOrDefault() == null)
+                                            if (pptMembers.Where(p => p.userId.Equals(teamMember.userId)).FirstOrDefault() == null)
                                             {
                                                 var pptUser = new pptUser();                                          
-                                                pptUser.userId = cx.userId;
-                                                pptUser.user = cx;
+                                                pptUser.userId = teamMember.userId;
+                                                pptUser.user = teamMember;
                                                 var destPath = string.Format("{0}\\{1}", CommonUtil.TempPath, Guid.NewGuid().ToString("N") + ".jpg"); ;
                                                 bool isSuccess = false;
-                                                if (string.IsNullOrEmpty(cx.avatar))
+                                                if (string.IsNullOrEmpty(teamMember.avatar))
                                                 {
-                                                    GraphicsUtil.CreateAvatar(destPath, cx.name.Substring(0, 1), Color.LightGray);
+                                                    GraphicsUtil.CreateAvatar(destPath, teamMember.name.Substring(0, 1), Color.LightGray);
                                                     isSuccess = true;
                                                 }
                                                 else
                                                 {
-                                                    isSuccess = await NetworkTool.DownloadFileAsync(cx.avatar, destPath);
+                                                    isSuccess = await NetworkTool.DownloadFileAsync(teamMember.avatar, destPath);
                                                 }
                                                 if (isSuccess)
                                                 {
@@ -201,7 +201,7 @@ namespace CaldaVel
                                         isSuccess = await NetworkTool.DownloadFileAsync(pptUser.user.avatar, destPath);
                                     }
                                 }                           
-                                var str = "CX" + pptUser.userId.ToString();
+                                var avatarKey = "CX" + pptUser.userId.ToString();
                                 if (isSuccess)
                                 {
                                     Image image = Image.FromFile(destPath);
@@ -215,20 +215,20 @@ namespace CaldaVel
                                         image = GraphicsUtil.AddAvatarPro(image, ConstUtil.Personal);
                                     }
                                     image.Save(destPath);
-                                    if (!_teamworkerAvatarDic.ContainsKey(str))
+                                    if (!_teamworkerAvatarDic.ContainsKey(avatarKey))
                                     {
-                                        _teamworkerAvatarDic.Add(str, destPath);
+                                        _teamworkerAvatarDic.Add(avatarKey, destPath);
                                     }
                                     else
                                     {
-                                        _teamworkerAvatarDic[str] = destPath;
+                                        _teamworkerAvatarDic[avatarKey] = destPath;
                                     }
                                 }
                                 else
                                 {
-                                    if (!_teamworkerAvatarDic.ContainsKey(str))
+                                    if (!_teamworkerAvatarDic.ContainsKey(avatarKey))
                                     {
-                                       _teamworkerAvatarDic.Add(str, null);
+                                       _teamworkerAvatarDic.Add(avatarKey, null);
                                     }
                                 }                                                  
                                 if (!_teamworkerNameDic.ContainsKey(pptUser.userId.ToString())&&pptUser.user!=null)
@@ -239,8 +239,8 @@ namespace CaldaVel
                                 {
                                     _teamworkerNameDic[pptUser.userId.ToString()] = pptUser.user.name;
                                 }
-                                var arry = pptUser.user == null ? "" : SecurityElement.Escape(pptUser.user.name);
-                                xmlBuilder.Append($"<button id=\"CX{pptUser.userId}\" label=\"{arry}\" onAction=\"tbAssignUser_Click\" getImage=\"GetAvatar\" tag=\"{arry}\"/>");
+                                var userName = pptUser.user == null ? "" : SecurityElement.Escape(pptUser.user.name);
+                                xmlBuilder.Append($"<button id=\"CX{pptUser.userId}\" label=\"{userName}\" onAction=\"tbAssignUser_Click\" getImage=\"GetAvatar\" tag=\"{userName}\"/>");
                         }
                         xmlBuilder.Append("<menuSeparator id=\"separator\"/>");
                         xmlBuilder.Append("<button id=\"CXAddMember\" label=\"文稿成员\" onAction=\"tbAddMember_Click\" getImage=\"GetImage\" getEnabled=\"GetEnabled\" tag =\"addMember\"/>");

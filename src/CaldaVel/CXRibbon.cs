@@ -461,12 +461,12 @@ namespace CaldaVel
         }
         private void RefreshUpdateExe()
         {
-            var path1 = CommonUtil.GetAppPath() + "PreUpdate";//检查文件夹是否存在
-            var sourceFileName = path1 + "\\UpdateCaldaVel.exe";
+            var preUpdateDir = CommonUtil.GetAppPath() + "PreUpdate";//检查文件夹是否存在
+            var sourceFileName = preUpdateDir + "\\UpdateCaldaVel.exe";
             var destFileName = CommonUtil.GetAppPath() + "\\UpdateCaldaVel.exe";
             try
             {
-                if (Directory.Exists(path1) && File.Exists(sourceFileName))
+                if (Directory.Exists(preUpdateDir) && File.Exists(sourceFileName))
                 {
                     File.Delete(destFileName);
                     File.Move(sourceFileName, destFileName);
@@ -492,12 +492,12 @@ namespace CaldaVel
             var rsp = await NetworkUtil.getUserNoticeAsync(0, "&status=unread", "important");
             if (rsp != null && rsp.result != null)
             {
-                foreach (var tmp in rsp.result)
+                foreach (var notice in rsp.result)
                 {
-                    sql = $"insert into cx_notice(id,userId,status,targetType,docId,content,createdTime)  select '{EscapeSql(tmp.id)}','{EscapeSql(tmp.creator.id)}','{EscapeSql(tmp.status)}','{EscapeSql(tmp.targetType)}','{EscapeSql(tmp.docId)}','{EscapeSql(tmp.description)}','{tmp.createdAt.ToLocalTime().ToString(ConstUtil.SqliteDateTimeFormat)}' where not EXISTS(select id from cx_notice where id='{EscapeSql(tmp.id)}')";
+                    sql = $"insert into cx_notice(id,userId,status,targetType,docId,content,createdTime)  select '{EscapeSql(notice.id)}','{EscapeSql(notice.creator.id)}','{EscapeSql(notice.status)}','{EscapeSql(notice.targetType)}','{EscapeSql(notice.docId)}','{EscapeSql(notice.description)}','{notice.createdAt.ToLocalTime().ToString(ConstUtil.SqliteDateTimeFormat)}' where not EXISTS(select id from cx_notice where id='{EscapeSql(notice.id)}')";
                     sqls.Add(sql); //存入数组中 
                     sql =
-                        $"insert into cx_user(id,name,avatar,createdTime)  select '{EscapeSql(tmp.creator.id)}','{EscapeSql(tmp.creator.name)}','{EscapeSql(tmp.creator.avatar)}','{DateTime.Now.ToString(ConstUtil.SqliteDateTimeFormat)}' where not EXISTS(select id from cx_user where id='{EscapeSql(tmp.creator.id)}')";
+                        $"insert into cx_user(id,name,avatar,createdTime)  select '{EscapeSql(notice.creator.id)}','{EscapeSql(notice.creator.name)}','{EscapeSql(notice.creator.avatar)}','{DateTime.Now.ToString(ConstUtil.SqliteDateTimeFormat)}' where not EXISTS(select id from cx_user where id='{EscapeSql(notice.creator.id)}')";
                     sqls.Add(sql); //存入数组中
 
                 }
@@ -675,10 +675,10 @@ namespace CaldaVel
                     break;
 
                 case "doc.removeUser":
-                    var user1 = CommonUtil.DocDic[cxEvent.docId].userList.Where(p => p.id.Equals(cxEvent.targetId)).FirstOrDefault();
-                    if (user1 != null)
+                    var removedUser = CommonUtil.DocDic[cxEvent.docId].userList.Where(p => p.id.Equals(cxEvent.targetId)).FirstOrDefault();
+                    if (removedUser != null)
                     {
-                        CommonUtil.DocDic[cxEvent.docId].userList.Remove(user1);
+                        CommonUtil.DocDic[cxEvent.docId].userList.Remove(removedUser);
                     }
                     break;
 
