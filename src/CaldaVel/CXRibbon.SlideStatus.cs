@@ -64,7 +64,7 @@ namespace CaldaVel
                     string slideId = PPTUtil.GetSlideIdByVerId(slide);
                     if (!PPTUtil.IsCXSlide(slideVersionId))
                     {//不是彩漩的幻灯片
-                        RestStatus();
+                        ResetStatusLabel();
 
                         //重置指派人
                         _teamworkerImage = Properties.Resources.assign;
@@ -76,7 +76,7 @@ namespace CaldaVel
                     }
                     else
                     {
-                        RestStatus();
+                        ResetStatusLabel();
 
                         CXPPTSlideItem slideItem = CommonUtil.DocDic[pptid].SlideList.Where(p => p.slideId.Equals(slideId)).FirstOrDefault();
                         if (slideItem != null)
@@ -158,13 +158,13 @@ namespace CaldaVel
                             _teamworkerUserId = null;
 
                             RefreshControl(ConstUtil.MenuTeamworker);
-                            RestStatus();
+                            ResetStatusLabel();
                         }
                     }
                 }
                 else
                 {
-                    RestStatus();
+                    ResetStatusLabel();
                     //重置指派人
                     _teamworkerImage = Properties.Resources.assign;
                     _teamworkerUserId = null;
@@ -225,7 +225,7 @@ namespace CaldaVel
             }
         }
 
-        public static void RestStatus()
+        public static void ResetStatusLabel()
         {
             _statusLabel = "状态\n";
             _statusImage = Properties.Resources.status;
