@@ -34,7 +34,7 @@ namespace CaldaVel
         /// <summary>
         /// 比较本地版本与服务器最新版本，有新版本时置 UpdateInfo.IsUpdate
         /// </summary>
-        public static void Upgrade()
+        public static void CheckUpgrade()
         {
             Version curVersion = Assembly.GetExecutingAssembly().GetName().Version;
             UpdateInfo.IsUpdate = Version.TryParse(UpdateInfo.latestVersion, out Version latestVersion)

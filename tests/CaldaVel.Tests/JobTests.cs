@@ -255,14 +255,14 @@ namespace CaldaVel.Tests
             // 与服务器替身的 version.xml 相同的说明：1.0.1.0，强制更新 0.9.0.0
             info.latestVersion = "1.0.1.0";
             info.forceVersion = "0.9.0.0";
-            ThisAddIn.Upgrade();
+            ThisAddIn.CheckUpgrade();
             Assert.True(info.IsUpdate);
             Assert.False(PPTUtil.ForceUpdated);
             Assert.False((bool)Job.Call(Globals.Ribbons.CXMenu, "NeedForceUpdate"));
 
             info.latestVersion = CommonUtil.CurrentVersion;
             info.forceVersion = "0.9.0.0," + CommonUtil.CurrentVersion;
-            ThisAddIn.Upgrade();
+            ThisAddIn.CheckUpgrade();
             Assert.False(info.IsUpdate);
             Assert.True(PPTUtil.ForceUpdated);
             // 强制更新时临时目录的安装包停在不对的大小（下载中断）：不再无休止地等待，也不启动更新程序
@@ -285,7 +285,7 @@ namespace CaldaVel.Tests
             Assert.Equal(true, forced);
             info.forceVersion = null;
             info.latestVersion = null; // 未取到说明
-            ThisAddIn.Upgrade();
+            ThisAddIn.CheckUpgrade();
             Assert.False(info.IsUpdate);
         }
     }

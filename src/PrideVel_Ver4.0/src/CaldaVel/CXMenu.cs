@@ -477,7 +477,7 @@ namespace CaldaVel
                         // 如果不是强制更新且已登录，则进行更新判断
                         if (ThisAddIn.UpdateInfo.forceUpdate == 0 && UserUtil.IsLogin)
                         {
-                            ThisAddIn.Upgrade();
+                            ThisAddIn.CheckUpgrade();
                             if (ThisAddIn.UpdateInfo.IsUpdate)
                             {
                                 this.gpTip.Visible = true;
