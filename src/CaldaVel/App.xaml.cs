@@ -20,11 +20,10 @@ namespace CaldaVel
             var dict = Current.Resources.MergedDictionaries.FirstOrDefault(d =>
                 d.Source != null && d.Source.OriginalString.Contains(reqLan));
             CommonUtil.ResourceDict = dict;
-            var language = dict;
-            RefreshMenu(language);
+            RefreshMenu(dict);
 
-            Current.Resources.MergedDictionaries.Remove(language);
-            Current.Resources.MergedDictionaries.Add(language);
+            Current.Resources.MergedDictionaries.Remove(dict);
+            Current.Resources.MergedDictionaries.Add(dict);
 
             //修改语言后将语言保存到本地，以便读取
             var config =

@@ -303,7 +303,7 @@ namespace CaldaVel
                     {
                         return;
                     }
-                    var rt = await NeedUpdateToCX(true);
+                    await NeedUpdateToCX(true);
                     return;
                 }
                 if (presentation.Saved == MsoTriState.msoFalse || string.IsNullOrEmpty(presentation.Path))
@@ -747,7 +747,6 @@ namespace CaldaVel
         #region 更多设计
         public async void btnDesign_Click(IRibbonControl control)
         {
-            bool isSync = false;
             Presentation presentation = PPTApp.App.ActivePresentation;
             string branchref = presentation.Tags[ConstUtil.PPTBranchKey];
             try
@@ -792,7 +791,7 @@ namespace CaldaVel
                     {
                         return;
                     }
-                    isSync = await NeedUpdateToCX(true);
+                    await NeedUpdateToCX(true);
                     return;
                 }
 

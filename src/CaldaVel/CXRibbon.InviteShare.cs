@@ -290,7 +290,6 @@ namespace CaldaVel
         {
             PowerPoint.Presentation pt = PPTApp.App.ActivePresentation;
             string docId, branchId;
-            bool isUpload;
             branchId = pt.Tags[ConstUtil.PPTBranchKey];
             UserUtil.IsValidSpace();
             SqliteUtil.Instance.InsertLog(ERelationType.branch, "彩漩菜单-网页查看", branchId, EActionType.click);
@@ -331,7 +330,7 @@ namespace CaldaVel
                 {
                     return;
                 }
-                isUpload = await NeedUpdateToCX(true);
+                await NeedUpdateToCX(true);
                 return;
             }
             if (!string.IsNullOrEmpty(_spaceMsg))

@@ -664,8 +664,7 @@ namespace CaldaVel
             switch (cxEvent.type)
             {
                 case "doc.addUser":
-                    var user = new CXUser();
-                    user = JsonSerializer.Deserialize<CXUser>(cxEvent.value);
+                    var user = JsonSerializer.Deserialize<CXUser>(cxEvent.value);
                     //加user
                     var userTmp = CommonUtil.DocDic[cxEvent.docId].userList.Where(p => p.userId.Equals(user.userId)).FirstOrDefault();
                     if (userTmp == null)
