@@ -627,7 +627,7 @@ namespace CaldaVel
             }
         }
 
-        #region Add-ins中补充的方法
+        #region 表态
         public async void tbZan_Click(Office.IRibbonControl control, bool value)
         {
             ChangePositionStatus(value, ConstUtil.ZanToggleButton, ConstUtil.ZanButton, ConstUtil.Good);
