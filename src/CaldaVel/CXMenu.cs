@@ -338,19 +338,19 @@ namespace CaldaVel
         /// <returns>如果需要强制更新返回true，否则返回false。</returns>
         private bool NeedForceUpdate()
         {
-            bool flag = false;
-            string isppt = "0";
+            bool forceUpdate = false;
+            string isWps = "0";
 
             try
             {
                 if (PPTApp.IsPowerPoint == false)
                 {
-                    isppt = "1";
+                    isWps = "1";
                 }
 
                 if (PPTUtil.ForceUpdated)
                 {
-                    flag = true;
+                    forceUpdate = true;
                     MessageBox.Show("请升级插件后继续操作，编辑操作已保存。", "升级提示", 
                                     MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 
@@ -378,7 +378,7 @@ namespace CaldaVel
                         if (fileSize == ThisAddIn.UpdateInfo.latestVersionFileSize)
                         {
                             Process.Start(AppDomain.CurrentDomain.BaseDirectory + "UpdateCaldaVel.exe",
-                                zipFilePath + " " + isppt);
+                                zipFilePath + " " + isWps);
                         }
                     }
                     
@@ -397,7 +397,7 @@ namespace CaldaVel
                 log.Error("NeedForceUpdate", ex);
             }
 
-            return flag;
+            return forceUpdate;
         }
 
         /// <summary>
@@ -442,9 +442,9 @@ namespace CaldaVel
                     webClient.DownloadFile(ThisAddIn.UpdateInfo.UpdateInfoUrl, UpdateInfoPath);
                     XDocument xmlDoc = XDocument.Load(UpdateInfoPath);
                     var updateVersion = xmlDoc.Elements("UpdateVersion").FirstOrDefault();
-                    string UpdateVersion = updateVersion.Element("Version").Value;
+                    string updateFileVersion = updateVersion.Element("Version").Value;
                     
-                    if (!string.Equals(UpdateVersion, ThisAddIn.UpdateInfo.latestVersionFileVersion))
+                    if (!string.Equals(updateFileVersion, ThisAddIn.UpdateInfo.latestVersionFileVersion))
                     {
                         ThisAddIn.UpdateInfo.forceUpdate = 0;
                     }
@@ -670,9 +670,9 @@ namespace CaldaVel
                     // 检查协作面板中的控制项是否有效
                     if ((CollaPane.Control.Controls[0]) is ElementHost)
                     {
-                        if (CollaPane.Control.Controls[0] is ElementHost ehos)
+                        if (CollaPane.Control.Controls[0] is ElementHost host)
                         {
-                            if (ehos.Child is UcCollaMessage ucCollaMessage)
+                            if (host.Child is UcCollaMessage ucCollaMessage)
                             {
                                 // 异步刷新各种状态和消息
                                 SetCollaBtnMsg();
@@ -696,11 +696,11 @@ namespace CaldaVel
         /// <summary>
         /// 根据用户登录状态更改菜单项的可用性。
         /// </summary>
-        /// <param name="flag">用户是否已登录，true表示已登录，false表示未登录。</param>
-        public void ChangeMenuEable(bool flag)
+        /// <param name="isLogin">用户是否已登录，true表示已登录，false表示未登录。</param>
+        public void ChangeMenuEable(bool isLogin)
         {
             // 设置登录按钮的可见性
-            this.btnLogin.Visible = !flag;
+            this.btnLogin.Visible = !isLogin;
         }
 
         /// <summary>
@@ -918,28 +918,28 @@ namespace CaldaVel
             }
 
             //更新文档
-            var res2 = await PPTUtil.UpdateDocumentAsync(false);
+            var updateResult = await PPTUtil.UpdateDocumentAsync(false);
 
             //没有选择幻灯片处理
-            if (res2.code == -1)
+            if (updateResult.code == -1)
             {
                 MessageBox.Show(PPTApp.Instance, ConstUtil.UploadNotice, CommonUtil.GetMsg("tip"), MessageBoxButtons.OK);
                 return;
             }
             //没有修改
-            else if (res2.code == -2)
+            else if (updateResult.code == -2)
             {
                 MessageBox.Show(PPTApp.Instance, CommonUtil.GetMsg("noChanged"), CommonUtil.GetMsg("tip"), MessageBoxButtons.OK);
                 return;
             }
             //文件更新成功
-            else if (res2.success && res2.code == 0)
+            else if (updateResult.success && updateResult.code == 0)
             {
                 //不用验证，已经在方法内部验证登录
 
                 try
                 {
-                    var result = await PPTUtil.ProcessSlide(res2);
+                    var result = await PPTUtil.ProcessSlide(updateResult);
                     if (result.code == 1)
                     {
                         RefreshVersionPane(PPTApp.App.ActiveWindow.HWND);
@@ -1361,8 +1361,8 @@ namespace CaldaVel
         /// </summary>
         private void btnJoinUserGroup_Click(object sender, RibbonControlEventArgs e)
         {
-            UserGroupForm user = new UserGroupForm();
-            user.ShowDialog();
+            UserGroupForm userGroupForm = new UserGroupForm();
+            userGroupForm.ShowDialog();
         }
 
         /// <summary>
@@ -1408,12 +1408,12 @@ namespace CaldaVel
                     do
                     {
                         uploadFailedSlide = uploadFailedSlide.Replace("#", "");
-                        string[] sArray = uploadFailedSlide.Split('、');
+                        string[] failedPages = uploadFailedSlide.Split('、');
                         PPTUtil.EnableEvent = false;
                         listSlide = new List<Slide>();
-                        for (int loop = 0; loop < sArray.Length; loop++)
+                        for (int loop = 0; loop < failedPages.Length; loop++)
                         {
-                            listSlide.Add(PPTApp.App.ActivePresentation.Slides[int.Parse(sArray[loop])]);
+                            listSlide.Add(PPTApp.App.ActivePresentation.Slides[int.Parse(failedPages[loop])]);
                         }
 
                         uploadFailedSlide = await PPTUtil.UploadSlide(listSlide);
@@ -1503,12 +1503,12 @@ namespace CaldaVel
                     do
                     {
                         uploadFailedSlide = uploadFailedSlide.Replace("#", "");
-                        string[] sArray = uploadFailedSlide.Split('、');
+                        string[] failedPages = uploadFailedSlide.Split('、');
                         PPTUtil.EnableEvent = false;
                         listSlide = new List<Slide>();
-                        for (int loop = 0; loop < sArray.Length; loop++)
+                        for (int loop = 0; loop < failedPages.Length; loop++)
                         {
-                            listSlide.Add(PPTApp.App.ActivePresentation.Slides[int.Parse(sArray[loop])]);
+                            listSlide.Add(PPTApp.App.ActivePresentation.Slides[int.Parse(failedPages[loop])]);
                         }
 
                         uploadFailedSlide = await PPTUtil.UploadSlide(listSlide);
