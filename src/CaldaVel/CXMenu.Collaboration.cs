@@ -40,18 +40,18 @@ namespace CaldaVel
         private async void SetCollaBtnMsg()
         {
             string pptid = null;
-            string branchName = null;
+            string branchId = null;
             try
             {
-                branchName = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTBranchKey];
+                branchId = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTBranchKey];
                 pptid = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTKey];
-                if (string.IsNullOrEmpty(branchName))
+                if (string.IsNullOrEmpty(branchId))
                 {
                     btnColla.Label = "待办\n";
                     return;
                 }
 
-                var res = await NetworkUtil.getBranchSlides(pptid, branchName, 0, 100);
+                var res = await NetworkUtil.getBranchSlides(pptid, branchId, 0, 100);
                 if (res != null && res.result != null)
                 {
                     if (CommonUtil.CollaCnt > 0)

@@ -45,8 +45,8 @@ namespace CaldaVel
             else
             {
                 // 自定义 UserControl
-                UserControl chatControl = new SharedDocPanel();
-                SharedDocPane = Globals.ThisAddIn.CustomTaskPanes.Add(chatControl, "彩漩");
+                UserControl sharedDocControl = new SharedDocPanel();
+                SharedDocPane = Globals.ThisAddIn.CustomTaskPanes.Add(sharedDocControl, "彩漩");
                 SharedDocPane.DockPosition = MsoCTPDockPosition.msoCTPDockPositionRight;  // 设置位置
                 SharedDocPane.DockPositionRestrict = MsoCTPDockPositionRestrict.msoCTPDockPositionRestrictNoChange; // 禁止位置调整
 
@@ -289,7 +289,7 @@ namespace CaldaVel
 
             foreach (RibbonToggleButton rb in mnuPostion.Items)
             {
-                if (list.Where(student => student.like.Equals(rb.Tag.ToString())).ToList().Count() == 0)
+                if (list.Where(cxLike => cxLike.like.Equals(rb.Tag.ToString())).ToList().Count() == 0)
                 {
                     rb.Checked = false;
                     ChangeBtnStatus(rb.Tag.ToString(), false);
@@ -306,13 +306,13 @@ namespace CaldaVel
 
         }
 
-        private void ChangeBtnStatus(string tagName, bool flag)
+        private void ChangeBtnStatus(string tagName, bool visible)
         {
             foreach (RibbonControl ctrl in gpColl.Items)
             {
                 if (ctrl is RibbonButton && ctrl.Tag != null && ctrl.Tag.ToString().Equals(tagName))
                 {
-                    ctrl.Visible = flag;
+                    ctrl.Visible = visible;
                 }
             }
         }

@@ -84,16 +84,16 @@ namespace CaldaVel
 
         private void ChangeSlideStatus(string status)
         {
-            string pptId = null;
+            string branchId = null;
             string sid = null;
-            pptId = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTBranchKey];
+            branchId = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTBranchKey];
 
             foreach (Microsoft.Office.Interop.PowerPoint.Slide s in PPTApp.App.ActiveWindow.Selection.SlideRange)
             {
                 sid = PPTUtil.GetSlideIdByVerId(s);
                 if (!string.IsNullOrEmpty(sid))
                 {
-                    NetworkUtil.modifySlideStatus(pptId, sid, status);
+                    NetworkUtil.modifySlideStatus(branchId, sid, status);
                 }
             }
         }
@@ -187,8 +187,8 @@ namespace CaldaVel
             var btn = (RibbonToggleButton)sender;
             String sid;
 
-            string pptId = null;
-            pptId = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTBranchKey];
+            string branchId = null;
+            branchId = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTBranchKey];
 
             foreach (Microsoft.Office.Interop.PowerPoint.Slide s in PPTApp.App.ActiveWindow.Selection.SlideRange)
             {
@@ -197,11 +197,11 @@ namespace CaldaVel
                 {
                     if (btn.Tag != null)
                     {
-                        NetworkUtil.delSlideAssignUser(pptId, sid);
+                        NetworkUtil.delSlideAssignUser(branchId, sid);
                     }
                     else
                     {
-                        NetworkUtil.assignSlideUser(pptId, sid, btn.Name.Substring(2));
+                        NetworkUtil.assignSlideUser(branchId, sid, btn.Name.Substring(2));
                     }
                 }
 

@@ -30,10 +30,10 @@ namespace CaldaVel
                 }
 
                 Slide slide = PPTApp.App.ActiveWindow.Selection.SlideRange[1];
-                string verLabel = slide.Tags[ConstUtil.SlideVersionIdKey];
+                string verId = slide.Tags[ConstUtil.SlideVersionIdKey];
                 string slideId = PPTUtil.GetSlideIdByVerId(slide);
 
-                if (!PPTUtil.IsCXSlide(verLabel))
+                if (!PPTUtil.IsCXSlide(verId))
                 {
                     mnuStatus.Label = "状态";
                     mnuStatus.Image = Resources.status;

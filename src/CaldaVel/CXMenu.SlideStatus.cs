@@ -57,8 +57,8 @@ namespace CaldaVel
                         strFullPath = presentation.FullName;
                     }
 
-                    bool bRet = await PPTUtil.AddDoc(presentation, strFullPath, presentation.Name);
-                    if (bRet)
+                    bool uploaded = await PPTUtil.AddDoc(presentation, strFullPath, presentation.Name);
+                    if (uploaded)
                     {
                         LoaderUtil.CloseLoadingForm();
                         RefreshAssignUser("");
