@@ -215,7 +215,7 @@ namespace CaldaVel
 
         #region 协作
 
-		private async void TrickShowColla(object sender)
+		private async void ToggleCollaPane(object sender)
 		{
 			if (!UserUtil.IsLogin)
 			{
@@ -294,7 +294,7 @@ namespace CaldaVel
 
         #region SuperDoc
 
-		private async void TrickShowSuperDoc(object sender)
+		private async void ToggleSuperDocPane(object sender)
 		{
 			if (!UserUtil.IsLogin)
 			{

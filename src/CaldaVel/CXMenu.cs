@@ -153,7 +153,7 @@ namespace CaldaVel
         /// <summary>
         /// 清理更新文件：本地已是最新版本时，删除临时目录中上次下载的更新包。
         /// </summary>
-        private void CleanUpDate()
+        private void CleanUpdate()
         {
             try
             {
@@ -413,7 +413,7 @@ namespace CaldaVel
             }
 
             // 清理更新文件
-            CleanUpDate();
+            CleanUpdate();
 
             // 初始化状态
             ParentForm = PPTApp.Instance;
