@@ -192,8 +192,7 @@ namespace CaldaVel
         {
             if (UserUtil.IsLogin && PPTUtil.EnableEvent && PPTUtil.IsCXPresention(null))
             {
-                int HwndInt = PPTApp.App.ActiveWindow.HWND;
-                RefreshVersionPane(HwndInt);
+                RefreshVersionPane(PPTApp.App.ActiveWindow.HWND);
                 ChangeLikeStatus();
                 ChangeSlideStatus();
 
@@ -211,8 +210,7 @@ namespace CaldaVel
         {
             if (PPTUtil.EnableEvent)
             {
-                int HwndInt = PPTApp.App.ActiveWindow.HWND;
-                RefreshChatPane(HwndInt);
+                RefreshChatPane(PPTApp.App.ActiveWindow.HWND);
             }
         }
         private async void ChangeSlideStatus()

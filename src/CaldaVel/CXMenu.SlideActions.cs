@@ -46,8 +46,7 @@ namespace CaldaVel
                     {
                         LoaderUtil.CloseLoadingForm();
                         MessageBox.Show(PPTApp.Instance, "上传完成，邀请成员加入协作。", "上传提示", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                        var hwnd = PPTApp.App.ActiveWindow.HWND;
-                        RefreshAllDocPane(hwnd);
+                        RefreshAllDocPane(PPTApp.App.ActiveWindow.HWND);
                         return;
                     }
                     LoaderUtil.CloseLoadingForm();
@@ -344,8 +343,7 @@ namespace CaldaVel
 
             IsValidDoc();
 
-            var hwnd = PPTApp.App.ActiveWindow.HWND;
-            RefreshCollaPane(hwnd);
+            RefreshCollaPane(PPTApp.App.ActiveWindow.HWND);
 
         }
 

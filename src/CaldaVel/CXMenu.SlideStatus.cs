@@ -65,8 +65,7 @@ namespace CaldaVel
                         MessageBox.Show(PPTApp.Instance, "上传完成，邀请成员加入协作。", "上传提示", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                         if (btnSuperDoc.Checked)
                         {
-                            int activeWindowHwnd = PPTApp.App.ActiveWindow.HWND;
-                            RefreshSuperDocPane(activeWindowHwnd);
+                            RefreshSuperDocPane(PPTApp.App.ActiveWindow.HWND);
                         }
                     }
                     else

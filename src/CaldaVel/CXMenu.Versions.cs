@@ -68,8 +68,7 @@ namespace CaldaVel
                 InvisiblPane(CollaPane);
                 HwndCollaPaneDic.Clear();
 
-                var _activeWindowHWND = PPTApp.App.ActiveWindow.HWND;
-                RefreshVersionPane(_activeWindowHWND);
+                RefreshVersionPane(PPTApp.App.ActiveWindow.HWND);
                 if (VersionPane != null)
                     VersionPane.Visible = btnVersion.Checked;
             }
@@ -148,8 +147,7 @@ namespace CaldaVel
                     return;
                 }
 
-                bool upRes = await NeedUpdateToCX();
-                if (!upRes)
+                if (!await NeedUpdateToCX())
                 {
                     btnChat.Checked = false;
                     return;
@@ -172,8 +170,7 @@ namespace CaldaVel
             InvisiblPane(CollaPane);
             HwndCollaPaneDic.Clear();
 
-            var _activeWindowHWND = PPTApp.App.ActiveWindow.HWND;
-            RefreshChatPane(_activeWindowHWND);
+            RefreshChatPane(PPTApp.App.ActiveWindow.HWND);
             if (ChatPane != null && ChatPane.Visible)
                 ChatPane.Visible = btnChat.Checked;
         }

@@ -741,8 +741,7 @@ namespace CaldaVel
                     btnVersion.Checked = false;
                     foreach (string key in HwndVersionPaneDic.Keys)
                     {
-                        var tempPane = HwndVersionPaneDic[key];
-                        tempPane.Visible = false;
+                        HwndVersionPaneDic[key].Visible = false;
                     }
                 }
 
@@ -752,8 +751,7 @@ namespace CaldaVel
                     btnChat.Checked = false;
                     foreach (string key in HwndChatPaneDic.Keys)
                     {
-                        var tempPane = HwndChatPaneDic[key];
-                        tempPane.Visible = false;
+                        HwndChatPaneDic[key].Visible = false;
                     }
                 }
 
@@ -881,8 +879,7 @@ namespace CaldaVel
             InvisiblPane(SharedDocPane);
             InvisiblPane(ChatPane);
 
-            int intHwnd = PPTApp.App.ActiveWindow.HWND;
-            RefreshAllDocPane(intHwnd);
+            RefreshAllDocPane(PPTApp.App.ActiveWindow.HWND);
             this.AllDocPane.Visible = btnAllDoc.Checked;
         }
 
@@ -1005,8 +1002,7 @@ namespace CaldaVel
             InvisiblPane(AllDocPane);
             InvisiblPane(ChatPane);
 
-            int intHwnd = PPTApp.App.ActiveWindow.HWND;
-            RefreshSharedDocPane(intHwnd);
+            RefreshSharedDocPane(PPTApp.App.ActiveWindow.HWND);
             this.SharedDocPane.Visible = btnSharedDoc.Checked;
         }
 
