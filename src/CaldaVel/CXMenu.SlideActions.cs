@@ -30,7 +30,7 @@ namespace CaldaVel
                 return;
             }
             //是否保存本地
-            if (ppt.Saved == Microsoft.Office.Core.MsoTriState.msoFalse || (Boolean)string.IsNullOrEmpty(ppt.Path))
+            if (ppt.Saved == Microsoft.Office.Core.MsoTriState.msoFalse || string.IsNullOrEmpty(ppt.Path))
             {
                 MessageBox.Show(PPTApp.Instance, "请保存文稿后再上传。", "上传提示", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 return;
@@ -281,7 +281,7 @@ namespace CaldaVel
             var ppt = PPTApp.App.ActivePresentation;
             var pptId = ppt.Tags[ConstUtil.PPTKey];
 
-            if ((Boolean)string.IsNullOrEmpty(pptId))
+            if (string.IsNullOrEmpty(pptId))
             {
                 return;
             }
