@@ -5,7 +5,7 @@ using System.Windows.Forms.Integration;
 
 namespace CaldaVel.View.Update
 {
-    public class UpdateForm : RalveRio
+    public class UpdateForm : Form
     {
         private System.ComponentModel.IContainer components = null;
         private ElementHost elementHost1;
