@@ -494,17 +494,17 @@ namespace CaldaVel.View.Colla
             if (sv.status.Equals(ESlideStatus.none.ToString()))
             {
                 cXDoc.creator = EnumUtil.GetEnumDescription(ESlideStatus.none);
-                cXDoc.avatar = "pack://application:,,,/CaldaVel;component/Properties/../Resources/none.png";
+                cXDoc.avatar = "pack://application:,,,/CaldaVel;component/Resources/none.png";
             }
             else if (sv.status.Equals(ESlideStatus.todo.ToString()))
             {
                 cXDoc.creator = EnumUtil.GetEnumDescription(ESlideStatus.todo);
-                cXDoc.avatar = "pack://application:,,,/CaldaVel;component/Properties/../Resources/todo.png";
+                cXDoc.avatar = "pack://application:,,,/CaldaVel;component/Resources/todo.png";
             }
             else if (sv.status.Equals(ESlideStatus.doing.ToString()))
             {
                 cXDoc.creator = EnumUtil.GetEnumDescription(ESlideStatus.doing);
-                cXDoc.avatar = "pack://application:,,,/CaldaVel;component/Properties/../Resources/doing.png";
+                cXDoc.avatar = "pack://application:,,,/CaldaVel;component/Resources/doing.png";
             }
         }
 
