@@ -5,7 +5,7 @@ using System.Windows.Controls;
 namespace CaldaVel.View.CXMessage
 {
     /// <summary>
-    /// UCCXMessage.xaml 的交互逻辑
+    /// ucCXMessage.xaml 的交互逻辑
     /// </summary>
     public partial class ucCXMessage : UserControl
     {

@@ -6,7 +6,7 @@ using System.Windows.Media.Imaging;
 namespace CaldaVel.View.CXMessage
 {
     /// <summary>
-    /// UCCXSpaceMessage.xaml 的交互逻辑
+    /// ucCXSpaceMessage.xaml 的交互逻辑
     /// </summary>
     public partial class ucCXSpaceMessage : UserControl
     {

@@ -7,7 +7,7 @@ using System.Windows.Media;
 namespace CaldaVel.View.CXMessage
 {
     /// <summary>
-    /// UcCXTipButtonMessage.xaml 的交互逻辑
+    /// ucCXTipButtonMessage.xaml 的交互逻辑
     /// </summary>
     public partial class ucCXTipButtonMessage : UserControl
     {

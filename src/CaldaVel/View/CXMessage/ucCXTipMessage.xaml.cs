@@ -6,7 +6,7 @@ using System.Windows.Media;
 namespace CaldaVel.View.CXMessage
 {
     /// <summary>
-    /// UCCXTipMessage.xaml 的交互逻辑
+    /// ucCXTipMessage.xaml 的交互逻辑
     /// </summary>
     public partial class ucCXTipMessage : UserControl
     {

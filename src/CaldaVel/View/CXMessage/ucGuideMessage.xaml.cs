@@ -5,7 +5,7 @@ using System.Windows.Controls;
 namespace CaldaVel.View.CXMessage
 {
     /// <summary>
-    /// UCGuideMessage.xaml 的交互逻辑
+    /// ucGuideMessage.xaml 的交互逻辑
     /// </summary>
     public partial class ucGuideMessage : UserControl
     {
