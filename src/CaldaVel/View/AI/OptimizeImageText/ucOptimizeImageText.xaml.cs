@@ -32,14 +32,14 @@ namespace CaldaVel.View.AI.OptimizeImageText
     public partial class ucOptimizeImageText : UserControl
     {
         public Dispatcher Dispatcher { get; set; }
-        private bool _event = false;
+        private bool _busy = false;
         CXDoc cxDoc = new CXDoc();
         CancellationTokenSource _task = new CancellationTokenSource();
-        private System.Timers.Timer t = new System.Timers.Timer(1000);
+        private System.Timers.Timer _timer = new System.Timers.Timer(1000);
         private string _selTxt = "";
         private bool _changed;
         private bool _undone = true;
-        private bool isTwoMaVisible = false;
+        private bool isPopupVisible = false;
         private int type = 0;
         private string _shapeId = "";
         public ucOptimizeImageText()
@@ -71,9 +71,9 @@ namespace CaldaVel.View.AI.OptimizeImageText
 
         private void StartTask()
         {
-            t.Elapsed += RefreshSelText;
-            t.AutoReset = true;
-            t.Enabled = true;
+            _timer.Elapsed += RefreshSelText;
+            _timer.AutoReset = true;
+            _timer.Enabled = true;
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace CaldaVel.View.AI.OptimizeImageText
             string questionTxt = "";
             try
             {
-                if (_event)
+                if (_busy)
                 {
                     return;
                 }
@@ -167,7 +167,7 @@ namespace CaldaVel.View.AI.OptimizeImageText
         {
             if (tbRemain.Text.Equals("0"))
             {
-                isTwoMaVisible = true;
+                isPopupVisible = true;
                 bdBottom.Visibility = Visibility.Visible;
             }
         }
@@ -176,7 +176,7 @@ namespace CaldaVel.View.AI.OptimizeImageText
         {
             if (tbRemain.Text.Equals("0"))
             {
-                isTwoMaVisible = true;
+                isPopupVisible = true;
                 bdBottom.Visibility = Visibility.Visible;
             }
         }
@@ -199,7 +199,7 @@ namespace CaldaVel.View.AI.OptimizeImageText
         {
             try
             {
-                t.Stop();
+                _timer.Stop();
             }
             catch (Exception)
             { 
@@ -264,7 +264,7 @@ namespace CaldaVel.View.AI.OptimizeImageText
                 spMain.Children.Add(mainUI);
                 sv.ScrollToEnd();
                 cxDoc.imagePath = "";
-                _event = true;
+                _busy = true;
                 CommonUtil.Sleep(10);
                 bdLoading.Visibility = Visibility.Visible;
                 CommonUtil.ShowLoading(gd.ActualWidth, img);
@@ -302,7 +302,7 @@ namespace CaldaVel.View.AI.OptimizeImageText
                 mainUI = AddTextEvent(mainUI);
                 spMain.Children.Add(mainUI);
                 sv.ScrollToEnd();
-                _event = false;
+                _busy = false;
                 RefreshRemain();
             }
             catch (Exception)
@@ -312,7 +312,7 @@ namespace CaldaVel.View.AI.OptimizeImageText
             finally
             {
                 //失败时也要恢复选中文本的轮询并隐藏加载框
-                _event = false;
+                _busy = false;
                 bdLoading.Visibility = Visibility.Collapsed;
                 bdTyper.Visibility = Visibility.Collapsed;
                 bdCommand.IsEnabled = true;
@@ -349,8 +349,8 @@ namespace CaldaVel.View.AI.OptimizeImageText
                 byte[] bytes = JsonSerializer.SerializeToUtf8Bytes(param);
                 request.ContentLength = bytes.Length;
 
-                var encoder = request.GetRequestStream();
-                await encoder.WriteAsync(bytes, 0, bytes.Length);
+                var requestStream = request.GetRequestStream();
+                await requestStream.WriteAsync(bytes, 0, bytes.Length);
 
                 using (var response = (HttpWebResponse)await request.GetResponseAsync())
                 {
@@ -375,15 +375,15 @@ namespace CaldaVel.View.AI.OptimizeImageText
                 bdLoading.Visibility = Visibility.Collapsed;
                 while (!reader.EndOfStream)
                 {
-                    SSEEvent sSEEvent;
+                    SSEEvent sseEvent;
                     var line = await reader.ReadLineAsync();
                     if (!string.IsNullOrEmpty(line) && line.Length>5)
                     {
                         if (line.StartsWith("data:"))
                         {  
-                            sSEEvent = System.Text.Json.JsonSerializer.Deserialize<SSEEvent>(line.Substring(5));
+                            sseEvent = System.Text.Json.JsonSerializer.Deserialize<SSEEvent>(line.Substring(5));
 
-                            tbTyperResult.Text += sSEEvent.delta.content;
+                            tbTyperResult.Text += sseEvent.delta.content;
                             CommonUtil.Sleep(1);
                             sv.ScrollToEnd();
                         }
@@ -473,7 +473,7 @@ namespace CaldaVel.View.AI.OptimizeImageText
                 spMain.Children.Add(mainUI);
                 sv.ScrollToEnd();
                 cxDoc.imagePath = "";
-                _event = true;
+                _busy = true;
                 CommonUtil.Sleep(10);
                 bdLoading.Visibility = Visibility.Visible;
                 CommonUtil.ShowLoading(gd.ActualWidth, img);
@@ -530,19 +530,19 @@ namespace CaldaVel.View.AI.OptimizeImageText
                                 img4.ImageSource = new BitmapImage(new Uri(response.result.images[i]));
                             }
                         }
-                        var bd = XamlWriter.Save(bdImage).Replace("Collapsed", "Visible").
+                        var imageXaml = XamlWriter.Save(bdImage).Replace("Collapsed", "Visible").
                             Replace("正在为您生成图片", tip);
-                        var ptr = new MouseButtonEventHandler(img_PreviewMouseLeftButtonDown);
-                        UIElement uIElement = (UIElement)XamlReader.Parse(bd);
-                        foreach (UIElement e in ((Panel)((Decorator)uIElement).Child).Children)
+                        var handler = new MouseButtonEventHandler(img_PreviewMouseLeftButtonDown);
+                        UIElement imageElement = (UIElement)XamlReader.Parse(imageXaml);
+                        foreach (UIElement e in ((Panel)((Decorator)imageElement).Child).Children)
                         {
                             if (e is Border && ((Border)e).Tag != null)
                             {
                                 e.Visibility = Visibility.Visible;
-                                e.PreviewMouseLeftButtonDown += ptr;
+                                e.PreviewMouseLeftButtonDown += handler;
                             }
                         }
-                        spMain.Children.Add(uIElement);
+                        spMain.Children.Add(imageElement);
                         sv.ScrollToEnd();
                     }
                 }
@@ -553,7 +553,7 @@ namespace CaldaVel.View.AI.OptimizeImageText
                     spMain.Children.Add(mainUI);
                     sv.ScrollToEnd();
                 }
-                _event = false;
+                _busy = false;
                 RefreshRemain();
             }
             catch (Exception)
@@ -563,7 +563,7 @@ namespace CaldaVel.View.AI.OptimizeImageText
             finally
             {
                 //失败时也要恢复选中文本的轮询并隐藏加载框
-                _event = false;
+                _busy = false;
                 bdLoading.Visibility = Visibility.Collapsed;
                 bdCommand.IsEnabled = true;
                 cvEnable.Visibility = Visibility.Visible;
@@ -571,17 +571,17 @@ namespace CaldaVel.View.AI.OptimizeImageText
             }
         }
 
-        private UIElement AddTextEvent(UIElement uIElement)
+        private UIElement AddTextEvent(UIElement element)
         {
-            var ptr = new MouseButtonEventHandler(DoAsStatus);
-            foreach (var item in ((Panel)((Decorator)uIElement).Child).Children)
+            var handler = new MouseButtonEventHandler(DoAsStatus);
+            foreach (var item in ((Panel)((Decorator)element).Child).Children)
             {
                 if (item is System.Windows.Controls.Button)
                 {
-                    ((Button)item).PreviewMouseLeftButtonUp += ptr;
+                    ((Button)item).PreviewMouseLeftButtonUp += handler;
                 }
             }
-            return uIElement;
+            return element;
         }
 
         private async void InsertImage(String imgPath)
@@ -711,15 +711,15 @@ namespace CaldaVel.View.AI.OptimizeImageText
                 btnBottom.Visibility = Visibility.Collapsed;
                 tbInvite.Visibility = Visibility.Collapsed;
             }
-            isTwoMaVisible = true;
+            isPopupVisible = true;
             bdGL.Visibility = Visibility.Visible;
         }
 
         private void spGL_MouseLeave(object sender, MouseEventArgs e)
         {
-            isTwoMaVisible = false;
+            isPopupVisible = false;
             CommonUtil.Sleep(500);
-            if (!isTwoMaVisible)
+            if (!isPopupVisible)
             {
                 if (bdGL.Visibility == Visibility.Visible)
                 {
@@ -734,7 +734,7 @@ namespace CaldaVel.View.AI.OptimizeImageText
 
         private void bdGL_MouseLeave(object sender, MouseEventArgs e)
         {
-            isTwoMaVisible = false;
+            isPopupVisible = false;
             if (bdGL.Visibility == Visibility.Visible)
             {
                 bdGL.Visibility = Visibility.Collapsed;
@@ -747,7 +747,7 @@ namespace CaldaVel.View.AI.OptimizeImageText
 
         private void bdGL_MouseEnter(object sender, MouseEventArgs e)
         {
-            isTwoMaVisible = true;
+            isPopupVisible = true;
         }
 
         private void btnSpan_Click(object sender, RoutedEventArgs e)
@@ -760,9 +760,9 @@ namespace CaldaVel.View.AI.OptimizeImageText
             {
                 return;
             }
-            isTwoMaVisible = false;
+            isPopupVisible = false;
             CommonUtil.Sleep(500);
-            if (!isTwoMaVisible)
+            if (!isPopupVisible)
             {
                 if (bdBottom.Visibility == Visibility.Visible)
                 {
@@ -777,9 +777,9 @@ namespace CaldaVel.View.AI.OptimizeImageText
             {
                 return;
             }
-            isTwoMaVisible = false;
+            isPopupVisible = false;
             CommonUtil.Sleep(1000);
-            if (!isTwoMaVisible)
+            if (!isPopupVisible)
             {
                 if (bdBottom.Visibility == Visibility.Visible)
                 {
@@ -809,7 +809,7 @@ namespace CaldaVel.View.AI.OptimizeImageText
             {
                 if (tbRemain.Text.Equals("0"))
                 {
-                    isTwoMaVisible = true;
+                    isPopupVisible = true;
                     bdBottom.Visibility = Visibility.Visible;
                     return;
                 }
@@ -896,13 +896,13 @@ namespace CaldaVel.View.AI.OptimizeImageText
                         content = "插入";
                     }
                 }
-                foreach (var canvas in this.spMain.Children)
+                foreach (var child in this.spMain.Children)
                 {
-                    if (canvas.GetType().Name.Equals("Border"))
+                    if (child.GetType().Name.Equals("Border"))
                     {
-                        if (((Border)canvas).Name.Equals("bdResult"))
+                        if (((Border)child).Name.Equals("bdResult"))
                         {
-                            foreach (var item in ((Panel)((Decorator)canvas).Child).Children)
+                            foreach (var item in ((Panel)((Decorator)child).Child).Children)
                             {
                                 if (item is System.Windows.Controls.Button)
                                 {
@@ -969,9 +969,9 @@ namespace CaldaVel.View.AI.OptimizeImageText
             {
                 return;
             }
-            isTwoMaVisible = false;
+            isPopupVisible = false;
             CommonUtil.Sleep(1000);
-            if (!isTwoMaVisible)
+            if (!isPopupVisible)
             {
                 if (bdBottom.Visibility == Visibility.Visible)
                 {
