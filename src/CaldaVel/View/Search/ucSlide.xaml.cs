@@ -124,9 +124,9 @@ public partial class ucSlide : UserControl
         ic.ItemsSource = historyList;
     }
 
-    private async void InitDetail(object obj)
+    private async void InitDetail(object tag)
     {
-        var slide = (CXSearchSlide)obj;
+        var slide = (CXSearchSlide)tag;
 
         var branchId = "";
         var slideId = "";
@@ -251,8 +251,8 @@ public partial class ucSlide : UserControl
                     doc = new CXDoc();
                     doc.docNameStr = searchWord;
                     var path = $"{CommonUtil.TempPath}\\{Guid.NewGuid().ToString("N") + ".jpg"}";
-                    var flag = await NetworkTool.DownloadFileAsync(version.smallImage, path);
-                    if (flag)
+                    var downloaded = await NetworkTool.DownloadFileAsync(version.smallImage, path);
+                    if (downloaded)
                     {
                         doc.imagePath = path;
                     }
@@ -389,8 +389,8 @@ public partial class ucSlide : UserControl
     private void cvExit_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
     {
         var bdRoot = (Border)sender;
-        var did = bdRoot.Uid;
-        OpenPPTFile(did);
+        var docId = bdRoot.Uid;
+        OpenPPTFile(docId);
     }
 
     private async void OpenPPTFile(string docId)
@@ -485,15 +485,15 @@ public partial class ucSlide : UserControl
 
     private void Hyperlink_Click(object sender, RoutedEventArgs e)
     {
-        var did = ((Hyperlink)sender).Tag.ToString();
-        OpenPPTFile(did);
+        var docId = ((Hyperlink)sender).Tag.ToString();
+        OpenPPTFile(docId);
     }
 
     private async void OpenPPT()
     {
         var filePath = $"{CommonUtil.TempPath}\\{Guid.NewGuid().ToString("N") + ".pptx"}";
-        var flag = await NetworkTool.DownloadFileAsync(slideDetail.docPath, filePath);
-        if (flag)
+        var downloaded = await NetworkTool.DownloadFileAsync(slideDetail.docPath, filePath);
+        if (downloaded)
         {
             PPTApp.App.Presentations.Open(filePath, MsoTriState.msoTrue, MsoTriState.msoFalse, MsoTriState.msoTrue);
         }
@@ -509,8 +509,8 @@ public partial class ucSlide : UserControl
             int selSlideID = PPTApp.App.ActiveWindow.Selection.SlideRange[1].SlideIndex;
 
             var filePath = $"{CommonUtil.TempPath}\\{Guid.NewGuid().ToString("N") + ".pptx"}";
-            var flag = await NetworkTool.DownloadFileAsync(pptPath, filePath);
-            if (flag)
+            var downloaded = await NetworkTool.DownloadFileAsync(pptPath, filePath);
+            if (downloaded)
             {
                 if (open)
                 {
@@ -563,8 +563,8 @@ public partial class ucSlide : UserControl
         if (save.ShowDialog() == DialogResult.OK)
         {
             fileName = save.FileName;
-            var flag = await NetworkTool.DownloadFileAsync(slideDetail.slidePath, save.FileName);
-            if (flag)
+            var downloaded = await NetworkTool.DownloadFileAsync(slideDetail.slidePath, save.FileName);
+            if (downloaded)
             {
                 var arr = fileName.Split('\\');
                 arr = arr.Take(arr.Length - 1).ToArray();
