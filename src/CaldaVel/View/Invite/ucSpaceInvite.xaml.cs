@@ -286,8 +286,8 @@ namespace CaldaVel.View.Invite
 
         private void btnBackRecntContact_Click(object sender, RoutedEventArgs e)
         {
-            string presentation_id = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTBranchKey];
-            SqliteUtil.Instance.InsertLog(ERelationType.branch, "团队成员-返回主界面按钮", presentation_id, EActionType.click);
+            string branchId = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTBranchKey];
+            SqliteUtil.Instance.InsertLog(ERelationType.branch, "团队成员-返回主界面按钮", branchId, EActionType.click);
 
 
             spRecntContact.Visibility = Visibility.Hidden;
@@ -297,8 +297,8 @@ namespace CaldaVel.View.Invite
 
         private void btnClose_Click(object sender, RoutedEventArgs e)
         {
-            string presentation_id = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTBranchKey];
-            SqliteUtil.Instance.InsertLog(ERelationType.branch, "团队成员-关闭按钮", presentation_id, EActionType.click);
+            string branchId = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTBranchKey];
+            SqliteUtil.Instance.InsertLog(ERelationType.branch, "团队成员-关闭按钮", branchId, EActionType.click);
 
             CommonUtil.CloseWindowForm();
 
@@ -313,8 +313,8 @@ namespace CaldaVel.View.Invite
         /// <param name="e"></param>
         private async void btnTeamContact_Click(object sender, RoutedEventArgs e)
         {
-            string presentation_id = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTBranchKey];
-            SqliteUtil.Instance.InsertLog(ERelationType.branch, "成员-最近联系人按钮", presentation_id, EActionType.click);
+            string branchId = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTBranchKey];
+            SqliteUtil.Instance.InsertLog(ERelationType.branch, "成员-最近联系人按钮", branchId, EActionType.click);
 
 
             spMain.Visibility = Visibility.Hidden;
@@ -475,8 +475,8 @@ namespace CaldaVel.View.Invite
         private void hlRecentContact_Click(object sender, RoutedEventArgs e)
         {
 
-            string presentation_id = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTBranchKey];
-            SqliteUtil.Instance.InsertLog(ERelationType.branch, "团队成员-返回主界面按钮", presentation_id, EActionType.click);
+            string branchId = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTBranchKey];
+            SqliteUtil.Instance.InsertLog(ERelationType.branch, "团队成员-返回主界面按钮", branchId, EActionType.click);
 
 
 
@@ -499,8 +499,8 @@ namespace CaldaVel.View.Invite
 
             string pptId = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTKey];
 
-            string presentation_id = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTBranchKey];
-            SqliteUtil.Instance.InsertLog(ERelationType.branch, "团队成员-最近联系人更改用户角色下拉框", presentation_id, EActionType.click);
+            string branchId = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTBranchKey];
+            SqliteUtil.Instance.InsertLog(ERelationType.branch, "团队成员-最近联系人更改用户角色下拉框", branchId, EActionType.click);
 
 
             ComboBoxItem cbi = (ComboBoxItem)cb.SelectedItem;
@@ -631,8 +631,8 @@ namespace CaldaVel.View.Invite
         private async void ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
 
-            string presentation_id = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTBranchKey];
-            SqliteUtil.Instance.InsertLog(ERelationType.branch, "团队成员-主界面更改用户角色下拉框", presentation_id, EActionType.click);
+            string branchId = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTBranchKey];
+            SqliteUtil.Instance.InsertLog(ERelationType.branch, "团队成员-主界面更改用户角色下拉框", branchId, EActionType.click);
 
 
             if (e.RemovedItems.Count == 0)
@@ -668,11 +668,11 @@ namespace CaldaVel.View.Invite
                 {
                     if (!await RemoveUser(item))
                     {
-                        foreach (ComboBoxItem dd in cb.Items)
+                        foreach (ComboBoxItem cbItem in cb.Items)
                         {
-                            if (dd.Content.Equals(roleName))
+                            if (cbItem.Content.Equals(roleName))
                             {
-                                cb.SelectedItem = dd;
+                                cb.SelectedItem = cbItem;
 
                                 if (!_isOwner)
                                 {
@@ -811,9 +811,9 @@ namespace CaldaVel.View.Invite
             catch (Exception ex)
             {
 
-                string presentation_id = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTBranchKey];
+                string branchId = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTBranchKey];
 
-                SqliteUtil.Instance.InsertLog(ERelationType.branch, "团队邀请-更改成员角色错误：" + ex.StackTrace, presentation_id, EActionType.error);
+                SqliteUtil.Instance.InsertLog(ERelationType.branch, "团队邀请-更改成员角色错误：" + ex.StackTrace, branchId, EActionType.error);
 
             }
 
