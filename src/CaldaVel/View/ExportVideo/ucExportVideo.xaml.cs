@@ -65,17 +65,17 @@ namespace CaldaVel.View.ExportVideo {
             int videoRate = 30;
             int videoResolution = 720;
             string videoName;
-            Configuration cfa = ConfigurationManager.OpenMappedExeConfiguration(
+            Configuration config = ConfigurationManager.OpenMappedExeConfiguration(
                 new ExeConfigurationFileMap {
                     ExeConfigFilename = CommonUtil.GetAppPath() + "\\CaldaVel.dll.config"
                 }, ConfigurationUserLevel.None);
             string period = sldPeriod.Value.ToString();
             string quality = sldQuality.Value.ToString();
             string rate = sldRate.Value.ToString();
-            cfa.AppSettings.Settings["VideoPeriod"].Value = period;
-            cfa.AppSettings.Settings["VideoQuality"].Value = quality;
-            cfa.AppSettings.Settings["VideoRate"].Value = rate;
-            cfa.Save(System.Configuration.ConfigurationSaveMode.Modified);
+            config.AppSettings.Settings["VideoPeriod"].Value = period;
+            config.AppSettings.Settings["VideoQuality"].Value = quality;
+            config.AppSettings.Settings["VideoRate"].Value = rate;
+            config.Save(System.Configuration.ConfigurationSaveMode.Modified);
             if (String.IsNullOrEmpty(pres.Path)) {
                 CXMessage.CXMessage msg = new CXMessage.CXMessage(Utils.EMessageType.info, "导出视频", "请保存文稿后再导出视频。", false, "确定");
                 msg.ShowDialog();
@@ -92,8 +92,8 @@ namespace CaldaVel.View.ExportVideo {
                     CXTipMessage msg = new CXTipMessage("正在导出视频，导出完成前请勿关闭 PowerPoint", EMessageType.warning, 5000);
                     msg.Show();
                     path = saveDialog.FileName;
-                    string[] tmp = path.Split('\\');
-                    videoName = tmp[tmp.Length - 1];
+                    string[] parts = path.Split('\\');
+                    videoName = parts[parts.Length - 1];
                     string outputPath = path.Replace(videoName, "");
 
                     if (quality.Equals("2")) {
