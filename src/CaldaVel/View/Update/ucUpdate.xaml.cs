@@ -24,9 +24,9 @@ namespace CaldaVel.View.Update {
 
             var ver = CommonUtil.CurrentVersion;
             try {
-                var flag= await CommonUtil.NeedUpdate(false);
+                var needUpdate = await CommonUtil.NeedUpdate(false);
                 lblCurVer.Text += ": " + ver;
-                if (flag) {
+                if (needUpdate) {
                     btnLatest.Visibility = Visibility.Collapsed;
                     var latestVer = ThisAddIn.UpdateInfo.latestVersion;
                     btnUpdate.Content += latestVer;
