@@ -101,7 +101,7 @@ namespace CaldaVel.View.Notice
         {
             CXNotice notice;
             bool result = false;
-            int cntt = 0;
+            int addedCnt = 0;
             String avatarPath = null;
             String spaceId = null;
             Presentation ppt = PPTApp.App.ActivePresentation;
@@ -175,7 +175,7 @@ namespace CaldaVel.View.Notice
                                     if (CommonUtil.NoticeList.Where(p => p.id.Equals(notice.id)).ToList().Count == 0)
                                     {
                                         CommonUtil.NoticeList.Add(notice);
-                                        cntt++;
+                                        addedCnt++;
                                     }
                                 }
                             }
@@ -188,7 +188,7 @@ namespace CaldaVel.View.Notice
                                         if (CommonUtil.NoticeList.Where(p => p.id.Equals(notice.id)).ToList().Count == 0)
                                         {
                                             CommonUtil.NoticeList.Add(notice);
-                                            cntt++;
+                                            addedCnt++;
                                         }
                                     }
                                 }, DispatcherPriority.DataBind);
