@@ -15,8 +15,7 @@ namespace CaldaVel.View.DocShare {
             this.ClientSize = Utils.CommonUtil.ResizeFormSize(graphic, this.ClientSize);
             this.elementHost1.Width = this.Width - 1;
             this.elementHost1.Height = this.Height - 1;
-            ucShareSet control = new ucShareSet(shareId, this);
-            elementHost1.Child = control;
+            elementHost1.Child = new ucShareSet(shareId, this);
         }
     }
 }

@@ -11,8 +11,7 @@ namespace CaldaVel.View.ExportVideo {
             this.ClientSize = Utils.CommonUtil.ResizeFormSize(graphic, this.ClientSize);
             this.elementHost1.Width = this.Width-1;
             this.elementHost1.Height = this.Height-1;
-            ucExportVideo control = new ucExportVideo(this);
-            elementHost1.Child = control;
+            elementHost1.Child = new ucExportVideo(this);
         }
     }
 }

@@ -15,8 +15,7 @@ namespace CaldaVel.View.Invite
             this.ClientSize = CommonUtil.ResizeFormSize(graphic, this.ClientSize);
             this.elementHost1.Width = this.Width - 1;
             this.elementHost1.Height = this.Height - 1;
-            ucInvite control = new ucInvite(this);
-            elementHost1.Child = control;
+            elementHost1.Child = new ucInvite(this);
         }
     }
 }
