@@ -113,8 +113,7 @@ namespace CaldaVel.View.ReviewDoc
                         this.recentContact.Insert(0, contact);
                         System.Windows.Clipboard.SetDataObject(GetToken(contact.token));
                         txtName.Text = "";
-                        CXTipMessage frm = new CXTipMessage(tip, EMessageType.success, 5000);
-                        frm.Show(PPTApp.Instance);
+                        new CXTipMessage(tip, EMessageType.success, 5000).Show(PPTApp.Instance);
 
                         if (bdEmpty.Visibility == Visibility.Visible)
                         {
@@ -126,8 +125,7 @@ namespace CaldaVel.View.ReviewDoc
                 }
                 else
                 {
-                    CXMessage.CXMessage pop = new CXMessage.CXMessage(EMessageType.warning, "邀请审阅", "请输入审阅人姓名。", false, "确定", 0, "取消");
-                    pop.ShowDialog(parent);
+                    new CXMessage.CXMessage(EMessageType.warning, "邀请审阅", "请输入审阅人姓名。", false, "确定", 0, "取消").ShowDialog(parent);
                 }
             }
             catch (Exception ex)
@@ -143,7 +141,7 @@ namespace CaldaVel.View.ReviewDoc
             CXResponse<CXReview> response = await NetworkUtil.addDocReviewerAsync(docId, name);
             if (response != null && response.result != null)
             {
-                contact = response.result; ;
+                contact = response.result;
             }
             return contact;
         }
@@ -173,16 +171,14 @@ namespace CaldaVel.View.ReviewDoc
             {
                 string docId = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTKey];
                 System.Windows.Clipboard.SetDataObject(GetToken(cx.token));
-                CXTipMessage frm = new CXTipMessage(tip, EMessageType.success, 5000);
-                frm.Show(PPTApp.Instance);
+                new CXTipMessage(tip, EMessageType.success, 5000).Show(PPTApp.Instance);
             }
         }
 
         private string UniMsg(string token)
         {
             string[] str = PPTApp.App.ActivePresentation.Name.Split('.');
-            string uniMsg = NetworkUtil.CurrentUser.name + " 邀请您审阅文稿 " + str[0] + " 点击链接开始审阅 " + token;
-            return uniMsg;
+            return NetworkUtil.CurrentUser.name + " 邀请您审阅文稿 " + str[0] + " 点击链接开始审阅 " + token;
         }
 
         private void txtName_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
