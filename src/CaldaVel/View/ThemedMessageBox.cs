@@ -11,8 +11,7 @@ namespace CaldaVel.View
     {
         public static DialogResult Show(string title, string text)
         {
-            CXMessage.CXMessage message = new CXMessage.CXMessage(EMessageType.info, title, text);
-            return message.ShowDialog(PPTApp.Instance);
+            return new CXMessage.CXMessage(EMessageType.info, title, text).ShowDialog(PPTApp.Instance);
         }
     }
 }

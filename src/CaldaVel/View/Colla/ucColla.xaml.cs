@@ -642,16 +642,14 @@ namespace CaldaVel.View.Colla
             catch (Exception ex)
             {
                 SqliteUtil.Instance.InsertLog(ERelationType.doc, "打开协作文稿错误：" + ex.StackTrace, branchId, EActionType.error);
-                SuperDocErrorForm cXDocErrorForm = new SuperDocErrorForm();
-                cXDocErrorForm.ShowDialog();
+                new SuperDocErrorForm().ShowDialog();
             }
             finally
             {
                 LoaderUtil.CloseLoadingForm();
                 if (!isSuccess)
                 {
-                    CXMessage.CXMessage cXMessage = new CXMessage.CXMessage(EMessageType.warning, "打开文稿", "该文稿已删除。", false, "确定", 0, "取消");
-                    cXMessage.ShowDialog();
+                    new CXMessage.CXMessage(EMessageType.warning, "打开文稿", "该文稿已删除。", false, "确定", 0, "取消").ShowDialog();
                 }
             }
             return true;

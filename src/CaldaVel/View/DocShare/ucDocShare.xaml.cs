@@ -72,8 +72,7 @@ namespace CaldaVel.View.DocShare {
                     if (!String.IsNullOrEmpty(shareId)) {
                         this._parent.Left = this._parent.Left + 10000;
                         if (PPTApp.IsPowerPoint == true) {
-                            CXMessage.CXTipMessage msg = new CXMessage.CXTipMessage(tip, EMessageType.success, 5000);
-                            msg.Show();
+                            new CXMessage.CXTipMessage(tip, EMessageType.success, 5000).Show();
                         }
                         CommonUtil.Sleep(800);
                         new ShareSetForm(shareId).ShowDialog(CaldaVel.Entity.PPTApp.Instance);

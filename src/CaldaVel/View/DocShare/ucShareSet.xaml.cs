@@ -39,8 +39,7 @@ namespace CaldaVel.View.DocShare
             string docId = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTKey];
             SqliteUtil.Instance.InsertLog(ERelationType.doc, "分享设置-复制链接按钮", docId, EActionType.click);
             Clipboard.SetDataObject(tbLink.Text);
-            CXTipMessage tip = new CXTipMessage("复制成功。", EMessageType.success, 5000);
-            tip.Show(PPTApp.Instance);
+            new CXTipMessage("复制成功。", EMessageType.success, 5000).Show(PPTApp.Instance);
         }
 
         /// <summary>
@@ -61,13 +60,11 @@ namespace CaldaVel.View.DocShare
                     var response = await NetworkUtil.updateReleaseAsync(_shareId, branch.result.updatedAt);
                     if (response != null && response.result != null)
                     {
-                        CXTipMessage tip = new CXTipMessage("分享已更新。", EMessageType.success, 5000);
-                        tip.Show(PPTApp.Instance);
+                        new CXTipMessage("分享已更新。", EMessageType.success, 5000).Show(PPTApp.Instance);
                         return;
                     }
                 }
-                CXTipMessage fail = new CXTipMessage("更新分享失败。", EMessageType.error, 5000);
-                fail.Show(PPTApp.Instance);
+                new CXTipMessage("更新分享失败。", EMessageType.error, 5000).Show(PPTApp.Instance);
             }
             catch (Exception ex)
             {
@@ -91,8 +88,7 @@ namespace CaldaVel.View.DocShare
                 var response = await NetworkUtil.setShareAsync(docId, "no");
                 if (response != null && response.result != null)
                 {
-                    CXTipMessage tip = new CXTipMessage("已关闭分享。", EMessageType.success, 5000);
-                    tip.Show(PPTApp.Instance);
+                    new CXTipMessage("已关闭分享。", EMessageType.success, 5000).Show(PPTApp.Instance);
                     this._parent.Close();
                 }
             }

@@ -77,8 +77,7 @@ namespace CaldaVel.View.ExportVideo {
             config.AppSettings.Settings["VideoRate"].Value = rate;
             config.Save(System.Configuration.ConfigurationSaveMode.Modified);
             if (String.IsNullOrEmpty(pres.Path)) {
-                CXMessage.CXMessage msg = new CXMessage.CXMessage(Utils.EMessageType.info, "导出视频", "请保存文稿后再导出视频。", false, "确定");
-                msg.ShowDialog();
+                new CXMessage.CXMessage(Utils.EMessageType.info, "导出视频", "请保存文稿后再导出视频。", false, "确定").ShowDialog();
             } else {
                 videoName = Path.GetFileNameWithoutExtension(pres.Name);
                 SaveFileDialog saveDialog = new SaveFileDialog();
@@ -89,8 +88,7 @@ namespace CaldaVel.View.ExportVideo {
                 if (saveDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
                     string path;
                     this._parent.Visible = false;
-                    CXTipMessage msg = new CXTipMessage("正在导出视频，导出完成前请勿关闭 PowerPoint", EMessageType.warning, 5000);
-                    msg.Show();
+                    new CXTipMessage("正在导出视频，导出完成前请勿关闭 PowerPoint", EMessageType.warning, 5000).Show();
                     path = saveDialog.FileName;
                     string[] parts = path.Split('\\');
                     videoName = parts[parts.Length - 1];

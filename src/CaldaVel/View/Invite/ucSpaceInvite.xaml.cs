@@ -578,8 +578,7 @@ namespace CaldaVel.View.Invite
                     {
 
 
-                        CXTipMessage tip = new CXTipMessage("添加成员：添加成功", EMessageType.success, 5000);
-                        tip.Show();
+                        new CXTipMessage("添加成员：添加成功", EMessageType.success, 5000).Show();
 
 
 

@@ -188,16 +188,14 @@ namespace CaldaVel.View.SuperDoc
             catch (Exception ex)
             {
                 SqliteUtil.Instance.InsertLog(ERelationType.branch, "云文稿-打开文稿错误：" + ex.StackTrace, branchId, EActionType.error);
-                SuperDocErrorForm form = new SuperDocErrorForm();
-                form.ShowDialog();
+                new SuperDocErrorForm().ShowDialog();
             }
             finally
             {
                 LoaderUtil.CloseLoadingForm();
                 if (!isSuccess)
                 {
-                    var form = new CXMessage.CXMessage(EMessageType.warning, "打开文稿", "该文稿已删除。", false, "确定");
-                    form.ShowDialog();
+                    new CXMessage.CXMessage(EMessageType.warning, "打开文稿", "该文稿已删除。", false, "确定").ShowDialog();
                 }
             }
             return isSuccess;

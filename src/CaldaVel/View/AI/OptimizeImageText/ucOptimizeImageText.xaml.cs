@@ -852,11 +852,10 @@ namespace CaldaVel.View.AI.OptimizeImageText
             {
                 CommonUtil.FillSlideShape(selText, false);
             }
-            else if (button.Content.Equals(("复制")))
+            else if (button.Content.Equals("复制"))
             {
                 Clipboard.SetDataObject(selText);
-                CXTipMessage cXTipMessage = new CXTipMessage("复制成功。", EMessageType.success, 5000);
-                cXTipMessage.Show(Entity.PPTApp.Instance);
+                new CXTipMessage("复制成功。", EMessageType.success, 5000).Show(Entity.PPTApp.Instance);
             }
         }
 
