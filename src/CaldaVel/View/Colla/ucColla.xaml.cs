@@ -152,11 +152,11 @@ namespace CaldaVel.View.Colla
                     dic.Add(id, i);
                     i++;
                 }
-                foreach (var sv in _slideList)
+                foreach (var slide in _slideList)
                 {
-                    if (dic.ContainsKey(sv.id))
+                    if (dic.ContainsKey(slide.id))
                     {
-                        sv.slideOrder = dic[sv.id];
+                        slide.slideOrder = dic[slide.id];
                     }
                 }
                 _slideList = _slideList.OrderBy(p => p.slideOrder).ToList();
@@ -489,19 +489,19 @@ namespace CaldaVel.View.Colla
             }
         }
 
-        private void ConvertInfo(CXDoc cXDoc, CXPPTSlideItem sv)
+        private void ConvertInfo(CXDoc cXDoc, CXPPTSlideItem slide)
         {
-            if (sv.status.Equals(ESlideStatus.none.ToString()))
+            if (slide.status.Equals(ESlideStatus.none.ToString()))
             {
                 cXDoc.creator = EnumUtil.GetEnumDescription(ESlideStatus.none);
                 cXDoc.avatar = "pack://application:,,,/CaldaVel;component/Resources/none.png";
             }
-            else if (sv.status.Equals(ESlideStatus.todo.ToString()))
+            else if (slide.status.Equals(ESlideStatus.todo.ToString()))
             {
                 cXDoc.creator = EnumUtil.GetEnumDescription(ESlideStatus.todo);
                 cXDoc.avatar = "pack://application:,,,/CaldaVel;component/Resources/todo.png";
             }
-            else if (sv.status.Equals(ESlideStatus.doing.ToString()))
+            else if (slide.status.Equals(ESlideStatus.doing.ToString()))
             {
                 cXDoc.creator = EnumUtil.GetEnumDescription(ESlideStatus.doing);
                 cXDoc.avatar = "pack://application:,,,/CaldaVel;component/Resources/doing.png";
