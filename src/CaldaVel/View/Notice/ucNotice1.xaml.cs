@@ -363,11 +363,11 @@ namespace CaldaVel.View.Notice
                         var resp = await NetworkUtil.setNoticeStatusAsync(id, ENoticeStatus.read.ToString());
                         if (resp != null && resp.result != null)
                         {
-                            var noticeDetail2 = CommonUtil.NoticeList.Where(p => p.id.Equals(id)).FirstOrDefault();
-                            if (noticeDetail2 != null)
+                            var readNotice = CommonUtil.NoticeList.Where(p => p.id.Equals(id)).FirstOrDefault();
+                            if (readNotice != null)
                             {
-                                noticeDetail2.isNewNotice = false;
-                                noticeDetail2.status = ENoticeStatus.read.ToString();
+                                readNotice.isNewNotice = false;
+                                readNotice.status = ENoticeStatus.read.ToString();
                                 CommonUtil.UnreadNoticeCnt--;
                                 if (CommonUtil.UnreadNoticeCnt > 0)
                                 {
