@@ -71,7 +71,7 @@ namespace CaldaVel.View.Notice
                 _pageNum = 1;
                 _startIndex = 0;
                 await LoadNoticeList();
-                _startIndex = 20;
+                _startIndex = ConstUtil.PageSize;
                 if (Dispatcher.CheckAccess())
                 {
                     ic.ItemsSource = CommonUtil.NoticeList;

@@ -75,7 +75,7 @@ namespace CaldaVel.View.Resource
 
         private void sv_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            if (this.sv.VerticalOffset >= this.sv.ScrollableHeight * 9 / 10 && this.sv.VerticalOffset != 0 && _resourceList.Count % 20 == 0)
+            if (this.sv.VerticalOffset >= this.sv.ScrollableHeight * 9 / 10 && this.sv.VerticalOffset != 0 && _resourceList.Count % ConstUtil.PageSize == 0)
             {
                 LoadResourceList(_resourceList.Count);
             }

@@ -111,7 +111,7 @@ namespace CaldaVel.View.SuperDoc
 
         private void sv_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            if (this.sv.VerticalOffset >= this.sv.ScrollableHeight * 9 / 10 && this.sv.VerticalOffset != 0 && _docList.Count % 20 == 0)
+            if (this.sv.VerticalOffset >= this.sv.ScrollableHeight * 9 / 10 && this.sv.VerticalOffset != 0 && _docList.Count % ConstUtil.PageSize == 0)
             {
                 LoadDocList(_docList.Count);
             }
