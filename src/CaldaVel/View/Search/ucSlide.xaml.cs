@@ -404,7 +404,7 @@ public partial class ucSlide : UserControl
 
             if (branchDetailRes != null && branchDetailRes.result != null)
             {
-                if (branchDetailRes.result.previewedAt == null || (branchDetailRes.result.previewedAt != null && (DateTime)branchDetailRes.result.previewedAt < branchDetailRes.result.updatedAt))
+                if (branchDetailRes.result.previewedAt == null || (branchDetailRes.result.previewedAt != null && branchDetailRes.result.previewedAt < branchDetailRes.result.updatedAt))
                 {
                     branchDetailRes = await NetworkUtil.callBranchPreviewAsync(branchId);
                     if (branchDetailRes == null || branchDetailRes.result == null)

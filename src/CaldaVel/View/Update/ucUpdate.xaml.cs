@@ -44,7 +44,7 @@ namespace CaldaVel.View.Update {
             string latestFileName;
             var pid = "0";
             msg = CommonUtil.ResourceDict["key27"].ToString();
-            title = (CommonUtil.ResourceDict["key28"].ToString());
+            title = CommonUtil.ResourceDict["key28"].ToString();
             if (MessageBox.Show(msg, title, MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.Cancel) {
                 return;
             }
