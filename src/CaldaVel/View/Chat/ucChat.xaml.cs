@@ -75,7 +75,7 @@ namespace CaldaVel.View.Chat
                     lb.ItemsSource = userList;
                 }, DispatcherPriority.DataBind);
         }
-        private async Task<Boolean> InitMemberList1()
+        private async Task<Boolean> InitMemberListWithTeam()
         {
             await InitList();
             //如果是团队文稿且公开
@@ -721,11 +721,11 @@ namespace CaldaVel.View.Chat
         /// <param name="id"></param>
         /// <param name="status"></param>
         /// <returns></returns>
-        private async Task<Boolean> ChangeStatus(ObservableCollection<UserChat> list1, ObservableCollection<UserChat> list2, String id, String status)
+        private async Task<Boolean> ChangeStatus(ObservableCollection<UserChat> fromList, ObservableCollection<UserChat> toList, String id, String status)
         {
             await NetworkUtil.changeSlideChatStatus(id, status);
 
-            UserChat userChat = list1.Where(pptUser => pptUser.id.Equals(id)).FirstOrDefault();
+            UserChat userChat = fromList.Where(pptUser => pptUser.id.Equals(id)).FirstOrDefault();
             if (userChat != null)
             {
                 if (status.Equals(ESlideChatStatus.opened.ToString()))
@@ -736,8 +736,8 @@ namespace CaldaVel.View.Chat
                 {
                     userChat.status = ESlideChatStatus.closed.ToString();
                 }
-                list2.Insert(0, userChat);
-                list1.Remove(userChat);
+                toList.Insert(0, userChat);
+                fromList.Remove(userChat);
             }
             
             return true;
@@ -1108,18 +1108,18 @@ namespace CaldaVel.View.Chat
             await NetworkUtil.delSlideReplyAsync(id);
             try
             {
-                foreach (UserChat userChat1 in list)
+                foreach (UserChat userChat in list)
                 {
-                    if (userChat1.replyList != null && userChat1.replyList.Count > 0)
+                    if (userChat.replyList != null && userChat.replyList.Count > 0)
                     {
-                        UserChat userChat2 = userChat1.replyList.Where(p => p.id.Equals(id)).FirstOrDefault();
-                        if (userChat2 != null)
+                        UserChat reply = userChat.replyList.Where(p => p.id.Equals(id)).FirstOrDefault();
+                        if (reply != null)
                         {
-                            userChat1.replyList.Remove(userChat2);
-                            if (userChat1.replyList.Count == 0)
+                            userChat.replyList.Remove(reply);
+                            if (userChat.replyList.Count == 0)
                             {
-                                userChat1.hasReply = false;
-                                userChat1.isExpanded = false;
+                                userChat.hasReply = false;
+                                userChat.isExpanded = false;
                             }
                             break;
                         }
@@ -1295,9 +1295,9 @@ namespace CaldaVel.View.Chat
             {
                 arr = area.Split(',');
             }
-            float po = 0.096f;
-            float dd = 0.0545f;
-            Shape shape = curSlide.Shapes.AddShape(Office.MsoAutoShapeType.msoShapeRoundedRectangle, int.Parse(arr[0]) * po, int.Parse(arr[1]) * dd, int.Parse(arr[2]) * po, int.Parse(arr[3]) * dd);
+            float scaleX = 0.096f;
+            float scaleY = 0.0545f;
+            Shape shape = curSlide.Shapes.AddShape(Office.MsoAutoShapeType.msoShapeRoundedRectangle, int.Parse(arr[0]) * scaleX, int.Parse(arr[1]) * scaleY, int.Parse(arr[2]) * scaleX, int.Parse(arr[3]) * scaleY);
             shape.Name = ConstUtil.CXChatShape + chatId;
             shape.Line.Visible = Office.MsoTriState.msoTrue;
             shape.Line.Weight = 2.5F;
