@@ -79,7 +79,7 @@ namespace CaldaVel.View.SynDoc
 
         private async void btnSync_Click(object sender, RoutedEventArgs e)
         {
-            var flag = false;
+            var success = false;
             var publishedFlag = false;
             var branchid = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTBranchKey];
             var result = DialogResult.Retry;
@@ -112,24 +112,24 @@ namespace CaldaVel.View.SynDoc
                         }
                         if (synOrderResult == DialogResult.Yes)
                         {
-                            flag = await ReorderLocal();
+                            success = await ReorderLocal();
                         }
                         else if (synOrderResult == DialogResult.OK)
                         {
                             needToPublish = true;
-                            flag = await ReorderCloud();
+                            success = await ReorderCloud();
                         }
                         else if (synOrderResult == DialogResult.Ignore)
                         {
-                            flag = await ReorderCloud();
+                            success = await ReorderCloud();
                         }
 
                         if (needToPublish)
                         {
-                            flag = await PPTUtil.PublishDoc();
-                            publishedFlag = flag;
+                            success = await PPTUtil.PublishDoc();
+                            publishedFlag = success;
                         }
-                        if (flag)
+                        if (success)
                         {
                             String tbwc = CommonUtil.ResourceDict["key238"].ToString();
                             String gb = CommonUtil.ResourceDict["key94"].ToString();
@@ -172,10 +172,10 @@ namespace CaldaVel.View.SynDoc
                 spLoad.Visibility = Visibility.Hidden;
                 spPb.Visibility = Visibility.Hidden;
                 var count = _localList.Count + _localNewList.Count + _cloudList.Count + _cloudNewList.Count + _delCloudList.Count + _delLocalList.Count;
-                var countStr = count.ToString().ToString() + "";
-                var localChanged = (_localList.Count + _localNewList.Count + _delCloudList.Count).ToString().ToString() + "";
-                var cloudChanged = (_cloudList.Count + _cloudNewList.Count + _delLocalList.Count).ToString().ToString() + "";
-                var allNum = (_localList.Count + _localNewList.Count + _cloudList.Count + _noChangeList.Count + _cloudNewList.Count).ToString().ToString() + "";
+                var countStr = count.ToString();
+                var localChanged = (_localList.Count + _localNewList.Count + _delCloudList.Count).ToString();
+                var cloudChanged = (_cloudList.Count + _cloudNewList.Count + _delLocalList.Count).ToString();
+                var allNum = (_localList.Count + _localNewList.Count + _cloudList.Count + _noChangeList.Count + _cloudNewList.Count).ToString();
                 tbResult.Text = tbResult.Text.Replace("#1", countStr);
                 tbResult.Text = tbResult.Text.Replace("#2", localChanged);
                 tbResult.Text = tbResult.Text.Replace("#3", cloudChanged);
@@ -213,8 +213,8 @@ namespace CaldaVel.View.SynDoc
             var presentation = PPTApp.App.ActivePresentation;
             var branchId = presentation.Tags[ConstUtil.PPTBranchKey];
 
-            var good = await NetworkUtil.getBranchDetail(presentation.Tags[ConstUtil.PPTBranchKey]);
-            var all = await NetworkUtil.getDocBranchSlides(presentation.Tags[ConstUtil.PPTBranchKey], "&deletedAt= .null.", 0, 100);
+            var branchDetail = await NetworkUtil.getBranchDetail(presentation.Tags[ConstUtil.PPTBranchKey]);
+            var branchSlides = await NetworkUtil.getDocBranchSlides(presentation.Tags[ConstUtil.PPTBranchKey], "&deletedAt= .null.", 0, 100);
             var sortedSlides = "";
             Dictionary<string, DateTime> localSlideDic = new Dictionary<string, DateTime>();
             try
@@ -237,10 +237,10 @@ namespace CaldaVel.View.SynDoc
                         }
                     }
                 }
-                if (good != null && good.result != null)
+                if (branchDetail != null && branchDetail.result != null)
                 {
-                    sortedSlides = good.result.sortedSlideIds;
-                    foreach (var item in all.result)
+                    sortedSlides = branchDetail.result.sortedSlideIds;
+                    foreach (var item in branchSlides.result)
                     {
                         item.version.updatedAt = item.updatedAt;
                         _cloudDic.Add(item.slideId, item.version);
@@ -292,8 +292,8 @@ namespace CaldaVel.View.SynDoc
                         {
                             _cloudDic.Add(item.version.slideId, new CXSlideVersion() { updatedAt = item.version.updatedAt, path = item.version.path });
                         }
-                        var str = DateTime.Parse(item.deletedAt.ToString());
-                        var cloudDeleteAt = str.ToLocalTime();
+                        var deletedAt = DateTime.Parse(item.deletedAt.ToString());
+                        var cloudDeleteAt = deletedAt.ToLocalTime();
                         var slideId = item.version.slideId;
                         if (localSlideDic.ContainsKey(slideId))
                         {
@@ -431,11 +431,11 @@ namespace CaldaVel.View.SynDoc
         {
             var pt = PPTApp.App.ActivePresentation;
             var id = pt.Tags[ConstUtil.PPTKey];
-            bool ys = false;
+            bool needToPublish = false;
             String msg = CommonUtil.ResourceDict["key237"].ToString();
 
             String tbwc = CommonUtil.ResourceDict["key238"].ToString();
-            String gb = CommonUtil.ResourceDict["key75"].ToString();
+            String qd = CommonUtil.ResourceDict["key75"].ToString();
             string qfx = CommonUtil.ResourceDict["key243"].ToString();
             spSel.Visibility = Visibility.Hidden;
             this._parent.Left += 10000;
@@ -448,19 +448,19 @@ namespace CaldaVel.View.SynDoc
             }
             if (result == DialogResult.OK)
             {
-                ys = true;
+                needToPublish = true;
             }
 
             _parent.Close();
             try
             {
                 PerformUtil.BeginAction(EPerform.coverCloud, id);
-                if (ys)
+                if (needToPublish)
                 {
-                    await PPTUtil.CoverCloudByClient(ys);
+                    await PPTUtil.CoverCloudByClient(needToPublish);
                     PerformUtil.EndAction(id, pt.Slides.Count);
                     msg += CommonUtil.ResourceDict["key242"].ToString();
-                    CXForm messageForm = new CXMessage.CXMessage(EMessageType.success, tbwc, msg, true, qfx, 0, gb);
+                    CXForm messageForm = new CXMessage.CXMessage(EMessageType.success, tbwc, msg, true, qfx, 0, qd);
                     if (messageForm.ShowDialog(PPTApp.Instance) == DialogResult.OK)
                     {
                         CXRibbon.SetShare();
@@ -468,7 +468,7 @@ namespace CaldaVel.View.SynDoc
                 }
                 else
                 {
-                    await PPTUtil.CoverCloudByClient(ys);
+                    await PPTUtil.CoverCloudByClient(needToPublish);
                     PerformUtil.EndAction(id, pt.Slides.Count);
                 }
             }
@@ -492,7 +492,7 @@ namespace CaldaVel.View.SynDoc
             var pt = PPTApp.App.ActivePresentation;
             var branchId = pt.Tags[ConstUtil.PPTBranchKey];
             var docid = pt.Tags[ConstUtil.PPTKey];
-            var flag = true;
+            var success = true;
             String msg = "文稿已同步。";
             try
             {
@@ -551,7 +551,7 @@ namespace CaldaVel.View.SynDoc
                 }
                 _parent.Left += 10000;
                 PerformUtil.EndAction(docid, (long)pbing.Maximum);
-                if (flag)
+                if (success)
                 {
                     if (cb.Visibility == Visibility.Visible && cb.IsChecked == true)
                     {
@@ -646,10 +646,10 @@ namespace CaldaVel.View.SynDoc
                 PPTApp.App.ActivePresentation.Tags.Delete(ConstUtil.DELSlideIds);
                 PerformUtil.EndAction(docid, (long)pbing.Maximum);
                 var syncCount = _localList.Count + _localNewList.Count + _cloudList.Count + _cloudNewList.Count + _delCloudList.Count + _delLocalList.Count;
-                var count = syncCount.ToString().ToString() + "";
-                var localChanged = (_localList.Count + _localNewList.Count + _cloudList.Count + _noChangeList.Count + _cloudNewList.Count).ToString().ToString() + "";
-                var localDel = (_localList.Count + _localNewList.Count + _delCloudList.Count).ToString().ToString() + "";
-                var cloudChanged = (_cloudList.Count + _cloudNewList.Count + _delLocalList.Count).ToString().ToString() + "";
+                var count = syncCount.ToString();
+                var localChanged = (_localList.Count + _localNewList.Count + _cloudList.Count + _noChangeList.Count + _cloudNewList.Count).ToString();
+                var localDel = (_localList.Count + _localNewList.Count + _delCloudList.Count).ToString();
+                var cloudChanged = (_cloudList.Count + _cloudNewList.Count + _delLocalList.Count).ToString();
                 tbResult.Text = tbResult.Text.Replace("#1", count);
                 tbResult.Text = tbResult.Text.Replace("#2", localDel);
                 tbResult.Text = tbResult.Text.Replace("#3", cloudChanged);
@@ -963,7 +963,7 @@ namespace CaldaVel.View.SynDoc
             var pt = PPTApp.App.ActivePresentation;
             List<String> versionIds = new List<String>();
             var branchId = pt.Tags[ConstUtil.PPTBranchKey];
-            bool flag = false;
+            bool success = false;
             try
             {
                 foreach (Slide slide in pt.Slides)
@@ -973,20 +973,20 @@ namespace CaldaVel.View.SynDoc
                     log.Info("versionId:" +versionId);
                 }
                 await NetworkUtil.changeBranchSlidesOrderAsync(branchId, versionIds);
-                flag = true;
+                success = true;
             }
             catch (Exception e)
             {
 
             }
-            return flag;
+            return success;
         }
 
         private async Task<bool> ReorderLocal()
         {
             CXResponse<CXPPTBranchDetail> response = null;
             var pt = PPTApp.App.ActivePresentation;
-            bool flag = false;
+            bool success = false;
             try
             {
                 response = await NetworkUtil.getBranchDetail(pt.Tags[ConstUtil.PPTBranchKey]);
@@ -1006,13 +1006,13 @@ namespace CaldaVel.View.SynDoc
                         }
                     }
                 }
-                flag = true;
+                success = true;
             }
             catch (Exception e)
             {
 
             }
-            return flag;
+            return success;
         }
         private async void CheckDocSharedStatus()
         {
