@@ -49,9 +49,7 @@ namespace CaldaVel.View.UpdateDoc
 
         private async Task<int> VerifyData()
         {
-            ObservableCollection<SlideConflict> list = new ObservableCollection<SlideConflict>();
-            list = await PPTUtil.GetSlideConflictList();
-            _list = list;
+            _list = await PPTUtil.GetSlideConflictList();
             return 2;
         }
 
@@ -200,7 +198,7 @@ namespace CaldaVel.View.UpdateDoc
         
         private async void btnDone_Click(object sender, RoutedEventArgs e)
         {
-            List<Slide> delList = new List<Slide>();
+            List<Slide> uploadList = new List<Slide>();
             Presentation pt = PPTApp.App.ActivePresentation;
             List<Slide> newCloudList = new List<Slide>();
             int delCnt = 0;
@@ -220,9 +218,9 @@ namespace CaldaVel.View.UpdateDoc
                         }
                         else if (!string.IsNullOrEmpty(item.localImage) && !string.IsNullOrEmpty(item.cloudImage))
                         {
-                            delList.Clear();
-                            delList.Add(pt.Slides[item.slideIndex]);
-                            await PPTUtil.UploadSlide(delList);
+                            uploadList.Clear();
+                            uploadList.Add(pt.Slides[item.slideIndex]);
+                            await PPTUtil.UploadSlide(uploadList);
                         }
                         else if (!string.IsNullOrEmpty(item.localImage) && string.IsNullOrEmpty(item.cloudImage))
                         {
@@ -399,7 +397,7 @@ namespace CaldaVel.View.UpdateDoc
             string slideId;
             SlideConflict item;
 
-            ObservableCollection<SlideConflict> cloudLst;
+            ObservableCollection<SlideConflict> sameIdList;
             List<string> key = new List<string>();
             string filePath = "";
             Presentation pt = PPTApp.App.ActivePresentation;
@@ -413,14 +411,14 @@ namespace CaldaVel.View.UpdateDoc
                     item.slideIndex = s.SlideIndex;
                     if (dicConflict.ContainsKey(slideId))
                     {
-                        cloudLst = dicConflict[slideId];
-                        cloudLst.Add(item);
+                        sameIdList = dicConflict[slideId];
+                        sameIdList.Add(item);
                     }
                     else
                     {
                         item.isLocalSel = true;
-                        cloudLst = new ObservableCollection<SlideConflict>() { item };
-                        dicConflict.Add(slideId, cloudLst);
+                        sameIdList = new ObservableCollection<SlideConflict>() { item };
+                        dicConflict.Add(slideId, sameIdList);
                     }
                 }
             }
@@ -441,7 +439,7 @@ namespace CaldaVel.View.UpdateDoc
             foreach (string k in dicConflict.Keys)
             {
                 index = 1;
-                cloudLst = new ObservableCollection<SlideConflict>();
+                sameIdList = new ObservableCollection<SlideConflict>();
 
                 foreach (SlideConflict s in dicConflict[k])
                 {
@@ -457,10 +455,10 @@ namespace CaldaVel.View.UpdateDoc
                     {
                         s.isLocalSel = false;
                     }
-                    cloudLst.Add(s);
+                    sameIdList.Add(s);
                     index++;
                 }
-                lstConflict.Add(cloudLst);
+                lstConflict.Add(sameIdList);
             }
         }
         #endregion
@@ -541,10 +539,10 @@ namespace CaldaVel.View.UpdateDoc
 
         private void ChangeContent()
         {
-            var tt = lbPre.Content.ToString();
+            var labelText = lbPre.Content.ToString();
             int start = 4;
-            int end = tt.IndexOf(" 页");
-            string str = tt.Substring(0, start) + _preList.Count.ToString() + tt.Substring(end);
+            int end = labelText.IndexOf(" 页");
+            string str = labelText.Substring(0, start) + _preList.Count.ToString() + labelText.Substring(end);
             start = str.IndexOf("第 ") + 2;
             end = str.IndexOf("页", start);
             lbPre.Content = str.Substring(0, start) + _curPIndex.ToString() + str.Substring(end - 1);
