@@ -50,8 +50,8 @@ namespace CaldaVel.View.Notice
                 _dyStartIndex = 0;
                 cb.IsEnabled = false;
                 await LoadNoticeList(0, "");
-                _startIndex = 20;
-                _dyStartIndex = 20;
+                _startIndex = ConstUtil.PageSize;
+                _dyStartIndex = ConstUtil.PageSize;
                 if (Dispatcher.CheckAccess())
                 {
                     ic.ItemsSource = CommonUtil.NoticeList;
@@ -290,11 +290,11 @@ namespace CaldaVel.View.Notice
                         notices = await NetworkUtil.setNoticeStatusAsync(id, ENoticeStatus.read.ToString());
                         if (notices != null && notices.result != null)
                         {
-                            CXNotice notice1 = CommonUtil.NoticeList.Where(p => p.id.Equals(id)).FirstOrDefault();
-                            if (notice1 != null)
+                            CXNotice readNotice = CommonUtil.NoticeList.Where(p => p.id.Equals(id)).FirstOrDefault();
+                            if (readNotice != null)
                             {
-                                notice1.isNewNotice = false;
-                                notice1.status = ENoticeStatus.read.ToString();
+                                readNotice.isNewNotice = false;
+                                readNotice.status = ENoticeStatus.read.ToString();
                                 CommonUtil.UnreadNoticeCnt--;
                                 if (CommonUtil.UnreadNoticeCnt > 0)
                                     CXRibbon._noticeLabel = "通知 (" + CommonUtil.UnreadNoticeCnt.ToString() + ")\n";
