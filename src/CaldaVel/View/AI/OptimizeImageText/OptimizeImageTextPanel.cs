@@ -12,20 +12,20 @@ namespace CaldaVel.View.AI.OptimizeImageText
 {
     public partial class OptimizeImageTextPanel : System.Windows.Forms.UserControl
     {
-        private ucOptimizeImageText ucSuperDoc1 = null;
+        private ucOptimizeImageText ucOptimizeImageText1 = null;
 
         public OptimizeImageTextPanel()
         {
             InitializeComponent();
-            ucSuperDoc1 = new ucOptimizeImageText();
-            this.elementHost1.Child = ucSuperDoc1;
+            ucOptimizeImageText1 = new ucOptimizeImageText();
+            this.elementHost1.Child = ucOptimizeImageText1;
         }
 
         protected override void OnHandleDestroyed(EventArgs e)
         {
             base.OnHandleDestroyed(e);
-            ucSuperDoc1.ClearResource();
-            ucSuperDoc1 = null;
+            ucOptimizeImageText1.ClearResource();
+            ucOptimizeImageText1 = null;
         }
 
     }

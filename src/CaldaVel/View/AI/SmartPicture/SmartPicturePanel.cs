@@ -9,19 +9,19 @@ namespace CaldaVel.View.AI.SmartPicture
 {
     public partial class SmartPicturePanel : System.Windows.Forms.UserControl
     {
-        private ucSmartPicture ucSuperDoc1 = null;
+        private ucSmartPicture ucSmartPicture1 = null;
 
         public SmartPicturePanel() {
             InitializeComponent();
-            ucSuperDoc1 = new ucSmartPicture();
-            this.elementHost1.Child = ucSuperDoc1;
+            ucSmartPicture1 = new ucSmartPicture();
+            this.elementHost1.Child = ucSmartPicture1;
         }
 
         protected override void OnHandleDestroyed(EventArgs e)
         {
             base.OnHandleDestroyed(e);
-            ucSuperDoc1.ClearWebView();
-            ucSuperDoc1 = null;
+            ucSmartPicture1.ClearWebView();
+            ucSmartPicture1 = null;
         }
     }
 }
