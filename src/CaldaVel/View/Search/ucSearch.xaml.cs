@@ -139,7 +139,7 @@ namespace CaldaVel.View.Search
         {
             try
             {
-                ((System.Windows.Interop.HwndHost)wv2).Dispose();
+                wv2.Dispose();
             }
             catch (Exception) { }
         }
@@ -228,8 +228,8 @@ namespace CaldaVel.View.Search
 
                         for (int i = 1; i <= PPTApp.App.Windows.Count; i++)
                         {
-                            var item = pt.FullName.Split('\\');
-                            if (PPTApp.App.Windows[i].Caption.Equals(item[item.Length - 1]))
+                            var pathParts = pt.FullName.Split('\\');
+                            if (PPTApp.App.Windows[i].Caption.Equals(pathParts[pathParts.Length - 1]))
                             {
                                 PPTApp.App.Windows[i].Activate();
                                 if (PPTApp.App.Windows.Count == 1)
@@ -246,9 +246,9 @@ namespace CaldaVel.View.Search
                     isSuccess = false;
                 }
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                SqliteUtil.Instance.InsertLog(Utils.ERelationType.branch, "文稿-打开我的文稿信息错误：" + ex1.StackTrace, branchId, EActionType.error);
+                SqliteUtil.Instance.InsertLog(Utils.ERelationType.branch, "文稿-打开我的文稿信息错误：" + ex.StackTrace, branchId, EActionType.error);
                 SuperDocErrorForm form = new SuperDocErrorForm();
                 form.ShowDialog();
             }
