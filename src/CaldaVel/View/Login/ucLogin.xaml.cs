@@ -22,8 +22,8 @@ namespace CaldaVel.View.Login
         private System.Drawing.Size originalSize;
 
         public Dispatcher Dispatcher { get; set; }
-        private CancellationTokenSource tokenSource2 = new CancellationTokenSource();
-        private System.Drawing.Size linklSize = new System.Drawing.Size(0, 0);
+        private CancellationTokenSource tokenSource = new CancellationTokenSource();
+        private System.Drawing.Size bindPhoneSize = new System.Drawing.Size(0, 0);
 
         System.Collections.ArrayList addressList = new System.Collections.ArrayList();
 
@@ -345,7 +345,7 @@ namespace CaldaVel.View.Login
         /// <summary>
         /// 获取二维码
         /// </summary>
-        private async void LoadQRCode1()
+        private async void LoadNewQRCode()
         {
             uid = null;
             var qrCode = await NetworkUtil.getQrcodeAsync();
@@ -376,7 +376,7 @@ namespace CaldaVel.View.Login
         /// </summary>
         private async void LoadQRCode()
         {
-            CancellationToken ct = tokenSource2.Token;
+            CancellationToken ct = tokenSource.Token;
             double timeSpan = (DateTime.Now - startTime).TotalSeconds;
             bool isExcept = true;
             if (uid == null)
@@ -435,7 +435,7 @@ namespace CaldaVel.View.Login
         {
             SqliteUtil.Instance.InsertLog(ERelationType.user, "登录窗体-跳转验证码登录按钮", "", EActionType.click);
             qrCode = false;
-            tokenSource2.Cancel();
+            tokenSource.Cancel();
             this.spWebChat.Visibility = Visibility.Collapsed;
             this.spCode.Visibility = Visibility.Visible;
         }
@@ -461,7 +461,7 @@ namespace CaldaVel.View.Login
                 }
             }
             qrCode = true;
-            tokenSource2 = new CancellationTokenSource();
+            tokenSource = new CancellationTokenSource();
             LoadQRCode();
             this.spWebChat.Visibility = Visibility.Visible;
             this.spCode.Visibility = Visibility.Collapsed;
@@ -511,13 +511,13 @@ namespace CaldaVel.View.Login
                         originalSize = parent.ClientSize;
                         parent.CreateGraphics();
                         //设置窗体可见区域
-                        if (linklSize.Width == 0)
+                        if (bindPhoneSize.Width == 0)
                         {
                             this.parent.ClientSize = new System.Drawing.Size(this.parent.Width, (int)(this.parent.Height * 0.75));
-                            linklSize = this.parent.ClientSize;
+                            bindPhoneSize = this.parent.ClientSize;
                         }
                         else {
-                            this.parent.ClientSize = linklSize;
+                            this.parent.ClientSize = bindPhoneSize;
                         }
                         webChatToken = res.result.token;
                         return;
