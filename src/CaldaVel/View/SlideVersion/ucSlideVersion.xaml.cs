@@ -202,47 +202,47 @@ namespace CaldaVel.View.SlideVersion
                 {
                     string smallSnapImage;
 
-                    foreach (var sv in result.result)
+                    foreach (var version in result.result)
                     {
-                        if (_versionList.ToList().Where(p => p.versionId.Equals(sv.id)).ToList().Count == 0)
+                        if (_versionList.ToList().Where(p => p.versionId.Equals(version.id)).ToList().Count == 0)
                         {
-                                smallSnapImage = sv.smallSnapImage;
+                                smallSnapImage = version.smallSnapImage;
                                 var snapImagePath = string.Format("{0}\\{1}", CommonUtil.TempPath, Guid.NewGuid().ToString("N") + ".jpg");
                                 var bResult = await NetworkTool.DownloadFileAsync(smallSnapImage, snapImagePath);
 
                                 doc = new CXDoc();
-                                doc.versionId = sv.id;
-                                doc.docPath = sv.path;
+                                doc.versionId = version.id;
+                                doc.docPath = version.path;
                                 if (bResult)
                                 {
                                     doc.imagePath = snapImagePath;
                                 }
 
-                                if (sv.creator != null)
+                                if (version.creator != null)
                                 {
-                                    if (sv.creator.avatar != null)
+                                    if (version.creator.avatar != null)
                                     {
                                         snapImagePath = string.Format("{0}\\{1}", CommonUtil.TempPath, Guid.NewGuid().ToString("N") + ".jpg");
-                                        bool flag = await NetworkTool.DownloadFileAsync(sv.creator.avatar, snapImagePath);
-                                        if (flag)
+                                        bool downloaded = await NetworkTool.DownloadFileAsync(version.creator.avatar, snapImagePath);
+                                        if (downloaded)
                                         {
-                                            GraphicsUtil.AddAvatarPro(snapImagePath, sv.creator.type);
+                                            GraphicsUtil.AddAvatarPro(snapImagePath, version.creator.type);
                                             doc.avatar = snapImagePath;
                                         }
                                     }
-                                    doc.wholeCreator = sv.creator.name;
-                                    if (CommonUtil.GetStrLength(sv.creator.name) <= 15)
+                                    doc.wholeCreator = version.creator.name;
+                                    if (CommonUtil.GetStrLength(version.creator.name) <= 15)
                                     {
-                                        doc.creator = sv.creator.name;
+                                        doc.creator = version.creator.name;
                                     }
                                     else
                                     {
-                                        doc.creator = CommonUtil.GetSubStr(sv.creator.name, 15);
+                                        doc.creator = CommonUtil.GetSubStr(version.creator.name, 15);
                                     }
-                                    doc.updateAtString = sv.updatedAt.ToLocalTime().ToString(ConstUtil.DateTimeMidFormat);
+                                    doc.updateAtString = version.updatedAt.ToLocalTime().ToString(ConstUtil.DateTimeMidFormat);
                                 }
 
-                                if (versionIds != null && versionIds.Contains(sv.id))
+                                if (versionIds != null && versionIds.Contains(version.id))
                                 {
                                     doc.isCurrentVersion = true;
                                     doc.isCurVersion = false;
@@ -322,7 +322,7 @@ namespace CaldaVel.View.SlideVersion
                 {
                     return;
                 }
-                var selSlideID = PPTApp.App.ActiveWindow.Selection.SlideRange[1].SlideIndex;
+                var selSlideIndex = PPTApp.App.ActiveWindow.Selection.SlideRange[1].SlideIndex;
                 var filePath = string.Format("{0}\\{1}.pptx", CommonUtil.TempPath, Guid.NewGuid().ToString("N"));
                 var result = await NetworkTool.DownloadFileAsync(pptPath, filePath);
                 if (result)
@@ -333,7 +333,7 @@ namespace CaldaVel.View.SlideVersion
                     pres.Close();
                     activePres.Slides[1].Export(CommonUtil.TempPath + "\\temp.jpg", "jpg", 10, 10);
 
-                    PPTUtil.FillSlideNote(activePres.Slides[selSlideID + 1]);
+                    PPTUtil.FillSlideNote(activePres.Slides[selSlideIndex + 1]);
                 }
             }
             catch (Exception ex)
@@ -371,15 +371,15 @@ namespace CaldaVel.View.SlideVersion
             {
 
 
-                var ques = CommonUtil.ResourceDict["key75"].ToString();
-                var first = CommonUtil.ResourceDict["key193"].ToString();
-                var second = CommonUtil.ResourceDict["key200"].ToString();
-                var third = CommonUtil.ResourceDict["key202"].ToString();
+                var okText = CommonUtil.ResourceDict["key75"].ToString();
+                var uploadVersionTitle = CommonUtil.ResourceDict["key193"].ToString();
+                var uploadDocTitle = CommonUtil.ResourceDict["key200"].ToString();
+                var applyTitle = CommonUtil.ResourceDict["key202"].ToString();
                 var success = CommonUtil.ResourceDict["key203"].ToString();
                 var fail = CommonUtil.ResourceDict["key204"].ToString();
                 var uploadDone = CommonUtil.ResourceDict["key205"].ToString();
                 var uploadFail = CommonUtil.ResourceDict["key206"].ToString();
-                var fourth = CommonUtil.ResourceDict["key201"].ToString();
+                var uploadDocTip = CommonUtil.ResourceDict["key201"].ToString();
                 var upgrading = CommonUtil.ResourceDict["key53"].ToString();
 
                 if (!CommonUtil.IsSlideSelected())
@@ -408,7 +408,7 @@ namespace CaldaVel.View.SlideVersion
 
                 if (!flag)
                 {
-                    var message = new CXMessage.CXMessage(EMessageType.info, second, fourth, false, ques);
+                    var message = new CXMessage.CXMessage(EMessageType.info, uploadDocTitle, uploadDocTip, false, okText);
                     message.ShowDialog(PPTApp.Instance);
                     return;
                 }
@@ -439,8 +439,8 @@ namespace CaldaVel.View.SlideVersion
                             CommonUtil.Sleep(1000);
                             foreach (Slide item in slides)
                             {
-                                var result2 = await NetworkUtil.modifyAtomVersion(branchId, item.Tags[ConstUtil.SlideVersionIdKey]);
-                                if (result2 == null || result2.error != null)
+                                var modifyResult = await NetworkUtil.modifyAtomVersion(branchId, item.Tags[ConstUtil.SlideVersionIdKey]);
+                                if (modifyResult == null || modifyResult.error != null)
                                 {
                                     flag = false;
                                 }
@@ -484,7 +484,7 @@ namespace CaldaVel.View.SlideVersion
             }
         }
 
-        private async Task<bool> RefreshVersionList(bool flag = false)
+        private async Task<bool> RefreshVersionList(bool setCurrent = false)
         {
             string uploadSlideId;
             CXDoc doc = new CXDoc();
@@ -492,8 +492,8 @@ namespace CaldaVel.View.SlideVersion
             #region 取得继承自文档的历史版本
 
             Microsoft.Office.Interop.PowerPoint.Slide sl = PPTApp.App.ActiveWindow.Selection.SlideRange[1];
-            var docId = PPTUtil.GetSlideIdByVerId(sl);
-            CXPPTSlideItem item = CommonUtil.DocDic[activeDocId].SlideList.Where(p => p.slideId.Equals(docId)).FirstOrDefault();
+            var slideId = PPTUtil.GetSlideIdByVerId(sl);
+            CXPPTSlideItem item = CommonUtil.DocDic[activeDocId].SlideList.Where(p => p.slideId.Equals(slideId)).FirstOrDefault();
             if (item != null)
             {
                 if (CommonUtil.uploadSlide != null)
@@ -540,7 +540,7 @@ namespace CaldaVel.View.SlideVersion
                 }
 
                 _versionList.Insert(0, doc);
-                if (flag)
+                if (setCurrent)
                 {
                     foreach (CXDoc i in _versionList)
                     {
@@ -648,15 +648,15 @@ namespace CaldaVel.View.SlideVersion
                 {
                     //版本已被删除时提示已删除，其余错误或无响应时提示应用失败
                     var tip = result != null && result.error.code.Equals("notFound") ? fail : "应用失败，请稍后重试。";
-                    CXMessage.CXMessage message3 = new CXMessage.CXMessage(EMessageType.warning, title, tip, false, btn);
-                    message3.ShowDialog(PPTApp.Instance);
+                    CXMessage.CXMessage message = new CXMessage.CXMessage(EMessageType.warning, title, tip, false, btn);
+                    message.ShowDialog(PPTApp.Instance);
                 }
                 else
                 {
                     ResetButtonStatus(versionId);
 
-                    CXMessage.CXMessage message3 = new CXMessage.CXMessage(EMessageType.info, title, success, false, btn);
-                    message3.ShowDialog(PPTApp.Instance);
+                    CXMessage.CXMessage message = new CXMessage.CXMessage(EMessageType.info, title, success, false, btn);
+                    message.ShowDialog(PPTApp.Instance);
                 }
 
                 DllUtil.SetForegroundWindow(PPTApp.Handle);
@@ -702,7 +702,7 @@ namespace CaldaVel.View.SlideVersion
                 SqliteUtil.Instance.InsertLog(ERelationType.version, "历史版本-替换版本按钮", versionId, EActionType.click);
 
                 Microsoft.Office.Interop.PowerPoint.Slide curSlide = PPTApp.App.ActiveWindow.Selection.SlideRange[1];
-                var selSlideID = curSlide.SlideIndex;
+                var selSlideIndex = curSlide.SlideIndex;
                 var sourceSlideName = curSlide.Name;
 
                 var filePath = string.Format("{0}\\{1}.pptx", CommonUtil.TempPath, Guid.NewGuid().ToString("N"));
@@ -718,13 +718,13 @@ namespace CaldaVel.View.SlideVersion
                     activePres.Slides[1].Export(CommonUtil.TempPath + "\\temp.jpg", "jpg", 10, 10);
 
                     Slide copySlide;
-                    if (selSlideID == activePres.Slides.Count)
+                    if (selSlideIndex == activePres.Slides.Count)
                     {
-                        copySlide = activePres.Slides[selSlideID];
+                        copySlide = activePres.Slides[selSlideIndex];
                     }
                     else
                     {
-                        copySlide = activePres.Slides[selSlideID + 1];
+                        copySlide = activePres.Slides[selSlideIndex + 1];
                     }   
 
                     copySlide.Tags.Add(ConstUtil.SlideVersionIdKey, mi.Tag.ToString());
@@ -824,14 +824,14 @@ namespace CaldaVel.View.SlideVersion
                 #region 把子页面中的版本恢复
                 string activeDocId = PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTKey];
                 Microsoft.Office.Interop.PowerPoint.Slide sl = PPTApp.App.ActiveWindow.Selection.SlideRange[1];
-                var docId = PPTUtil.GetSlideIdByVerId(sl);
-                CXPPTSlideItem item = CommonUtil.DocDic[activeDocId].SlideList.Where(p => p.slideId.Equals(docId)).FirstOrDefault();
+                var slideId = PPTUtil.GetSlideIdByVerId(sl);
+                CXPPTSlideItem item = CommonUtil.DocDic[activeDocId].SlideList.Where(p => p.slideId.Equals(slideId)).FirstOrDefault();
                 if (item != null)
                 {
-                    CXDoc doc1 = item.versionList.Where(p => p.versionId.Equals(versionId)).FirstOrDefault();
-                    if (doc1 != null)
+                    CXDoc cachedDoc = item.versionList.Where(p => p.versionId.Equals(versionId)).FirstOrDefault();
+                    if (cachedDoc != null)
                     {
-                        doc1.deletedAt = null;
+                        cachedDoc.deletedAt = null;
                     }
                 }
                 #endregion
