@@ -1225,16 +1225,16 @@ namespace CaldaVel.View.Invite
         /// <summary>
         /// 根据链接是否开启 做显示隐藏处理
         /// </summary>
-        /// <param name="flag"></param>
-        private void RefreshLinkVisiblity(bool flag = true)
+        /// <param name="visible"></param>
+        private void RefreshLinkVisiblity(bool visible = true)
         {
-            tbLinkTxt.IsEnabled = flag;
-            btnCopyLink.IsEnabled = flag;
+            tbLinkTxt.IsEnabled = visible;
+            btnCopyLink.IsEnabled = visible;
             foreach (FrameworkElement ce in gd.Children)
             {
                 if (ce.Tag != null && ce.Tag.ToString().Equals("link"))
                 {
-                    if (flag)
+                    if (visible)
                         ce.Visibility = Visibility.Visible;
                     else
                         ce.Visibility = Visibility.Collapsed;
