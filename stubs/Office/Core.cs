@@ -1,6 +1,6 @@
 // 宿主替身：Office 共享库 Microsoft.Office.Core（office.dll 互操作程序集）中插件用到的部分。
 // 真实的 Office 在此无法获得；这里是普通 C# 类型，数值与 Office 相同。
-// CommandBarControl、IRibbonControl 由 src/CaldaVel/Utils/InterfaceRegister.cs 声明。
+// CommandBarControl、IRibbonControl 由 src/CaldaVel/Utils/OfficeCoreInterfaces.cs 声明。
 namespace Microsoft.Office.Core
 {
     public interface _IMsoOleAccDispObj { }
