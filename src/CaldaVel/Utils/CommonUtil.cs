@@ -678,8 +678,8 @@ namespace CaldaVel.Utils
             }
             else if (curDpi == 144)
             {
-                resultSize.Width = (int)(formSize.Width);
-                resultSize.Height = (int)(formSize.Height);
+                resultSize.Width = formSize.Width;
+                resultSize.Height = formSize.Height;
             }
             else if (curDpi == 168)
             {
@@ -688,8 +688,8 @@ namespace CaldaVel.Utils
             }
             else if (curDpi == 192)
             {
-                resultSize.Width = (int)(formSize.Width);
-                resultSize.Height = (int)(formSize.Height);
+                resultSize.Width = formSize.Width;
+                resultSize.Height = formSize.Height;
             }
             else if (curDpi == 216)
             {
@@ -698,12 +698,12 @@ namespace CaldaVel.Utils
             }
             else if (curDpi == 240)
             {
-                resultSize.Width = (int)(formSize.Width);
+                resultSize.Width = formSize.Width;
                 resultSize.Height = (int)(formSize.Height * 1.002);
             }
             else
             {
-                resultSize.Width = (int)(formSize.Width);
+                resultSize.Width = formSize.Width;
                 resultSize.Height = (int)(formSize.Height * 1.002);
             }
             return resultSize;
@@ -841,8 +841,7 @@ namespace CaldaVel.Utils
         public static BitmapImage GenerateQrCode(string content, int size = 250)
         {
             System.Drawing.Bitmap bitmap = QrCodeUtil.Create(content, size);
-            var qrFileName = System.DateTime.Now.ToFileTime().ToString();
-            string path = string.Format(TempPath + "\\{0}.jpg", qrFileName);
+            string path = string.Format(TempPath + "\\{0}.jpg", System.DateTime.Now.ToFileTime().ToString());
             bitmap.Save(path, ImageFormat.Png);
             bitmap.Dispose();
             return new BitmapImage(new System.Uri(path, System.UriKind.Absolute));

@@ -60,7 +60,7 @@ namespace CaldaVel.Utils
                     CXError? error = ReadError(new StreamReader(responseStream, Encoding.UTF8).ReadToEnd());
                     if (error != null)
                     {
-                        return new CXResponse<T>((CXError)error!, null);
+                        return new CXResponse<T>(error, null);
                     }
                     return new CXResponse<T>(CXError.unkownError("未知错误"), null);
                 }
@@ -90,7 +90,7 @@ namespace CaldaVel.Utils
                 }
                 else
                 {
-                    model = (object)returnSrc as T;
+                    model = returnSrc as T;
                 }
                 if (model != null)
                 {
@@ -113,7 +113,7 @@ namespace CaldaVel.Utils
                     CXError? error = await JsonSerializer.DeserializeAsync<CXError?>(responseStream);
                     if (error != null)
                     {
-                        return new CXResponse<T>((CXError)error!, null);
+                        return new CXResponse<T>(error, null);
                     }
                     return new CXResponse<T>(CXError.unkownError("未知错误"), null);
                 }
@@ -178,7 +178,7 @@ namespace CaldaVel.Utils
                     };
                 }
 
-                cXResponse = new CXResponse<T>(null, (object)fileToken as T);
+                cXResponse = new CXResponse<T>(null, fileToken as T);
             }
             return cXResponse!;
         }

@@ -2023,7 +2023,7 @@ namespace CaldaVel.Utils
                 {
                     ret = new CXResponse<CXUploadedInfo>(CXError.notLogin, null);
                 }
-                int part_size = 5 * 1024 * 1024; //分片大小 5M
+                int part_size = ConstUtil.Per_Slice_Len; //分片大小 5M
                 long totalSize = fi.Length;
                 long partCount = totalSize / part_size;
                 if (totalSize % part_size != 0)

@@ -499,10 +499,10 @@ namespace CaldaVel.Utils
                     long lAllFileLen = fileStream.Length;//文件总长度
                     for (; ; )
                     {
-                        long SliceNums = lAllFileLen / Convert.ToInt64(ConstUtil.Per_Slice_Len);//PPT分片后的数量
+                        long SliceNums = lAllFileLen / ConstUtil.Per_Slice_Len;//PPT分片后的数量
                         for (long i = 0; i < SliceNums; i++)//普通分片
                         {
-                            PkgList.Add(Convert.ToInt64(ConstUtil.Per_Slice_Len));
+                            PkgList.Add(ConstUtil.Per_Slice_Len);
                         }
                         long SliceTrail = lAllFileLen % ConstUtil.Per_Slice_Len;
                         if (SliceTrail != 0)
@@ -1138,8 +1138,7 @@ namespace CaldaVel.Utils
                         else
                         {
                             NetworkUtil.ModifySlideNotesAsync(verId, notes);
-                            var verRs = await NetworkUtil.addSlideVersionAsync(verId, slideID, snapImageID);
-                            verResponse = verRs;
+                            verResponse = await NetworkUtil.addSlideVersionAsync(verId, slideID, snapImageID);
                             if (verResponse != null && verResponse.result != null)
                             {
                                 CommonUtil.uploadSlide = verResponse.result;
@@ -1254,17 +1253,13 @@ namespace CaldaVel.Utils
             {
                 pptid = CaldaVel.Entity.PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTKey];
             }
-            pptUser currentUser;
-            EUserRole result;
             var response = await NetworkUtil.getPPTMember(pptid);
             if (response != null && response.result != null)
             {
                 var tUser = response.result.Where(p => p.userId == userId).FirstOrDefault();
                 if (tUser != null)
                 {
-                    currentUser = tUser;
-                    result = (EUserRole)Enum.Parse(typeof(EUserRole), currentUser.role);
-                    return result;
+                    return (EUserRole)Enum.Parse(typeof(EUserRole), tUser.role);
                 }
                 else
                 {
@@ -1513,7 +1508,7 @@ namespace CaldaVel.Utils
                 else
                 {
                     var suc = new CXTipMessage(msg, EMessageType.success, 5000);
-                    suc.Show((System.Windows.Forms.IWin32Window)PPTApp.Instance);
+                    suc.Show(PPTApp.Instance);
                 }
 
                 CaldaVel.Entity.PPTApp.App.ActivePresentation.Tags.Delete(ConstUtil.DELSlideIds);
@@ -1522,7 +1517,7 @@ namespace CaldaVel.Utils
             else
             {
                 var fail = new CXTipMessage("文稿同步失败！", EMessageType.error, 5000);
-                fail.Show((System.Windows.Forms.IWin32Window)PPTApp.Instance);
+                fail.Show(PPTApp.Instance);
             }
             return check;
         }
