@@ -155,10 +155,10 @@ namespace CaldaVel.Utils
                         adapter.NetworkInterfaceType != NetworkInterfaceType.Loopback &&
                         !name.Contains("vmware network adapter"))
                     {
-                        string s = adapter.GetPhysicalAddress().ToString();
-                        if (!string.IsNullOrEmpty(s))
+                        string address = adapter.GetPhysicalAddress().ToString();
+                        if (!string.IsNullOrEmpty(address))
                         {
-                            mac = s;
+                            mac = address;
                         }
                     }
                 }
@@ -177,13 +177,13 @@ namespace CaldaVel.Utils
         public static string GetRand(int num = 11)
         {
             string charArry = "0123456789abcdefghigklmnopqrstuvwxyzABCDEFGHIGKLMNOPQRSTUVWXYZ";
-            string vnum = "";
+            string rand = "";
             Random rm = new Random();
             for (int i = 0; i < num; i++)
             {
-                vnum += charArry.Substring(rm.Next(61), 1);
+                rand += charArry.Substring(rm.Next(61), 1);
             }
-            return vnum;
+            return rand;
         }
 
         private static string GetTempPath()
@@ -348,10 +348,10 @@ namespace CaldaVel.Utils
         {
             if (string.IsNullOrEmpty(str))
                 return 0;
-            ASCIIEncoding n = new ASCIIEncoding();
+            ASCIIEncoding ascii = new ASCIIEncoding();
             int TotalLength = 0;
-            byte[] s = n.GetBytes(str);
-            foreach (byte b in s)
+            byte[] bytes = ascii.GetBytes(str);
+            foreach (byte b in bytes)
             {
                 if (b == 63)
                 {
@@ -855,8 +855,8 @@ namespace CaldaVel.Utils
             bool result = false;
             try
             {
-                JavaScriptSerializer son = new JavaScriptSerializer();
-                son.Deserialize(content, typeof(object));
+                JavaScriptSerializer serializer = new JavaScriptSerializer();
+                serializer.Deserialize(content, typeof(object));
                 result = true;
             }
             catch (Exception) { }
@@ -1085,15 +1085,15 @@ namespace CaldaVel.Utils
 
         public static bool IsExsitedShape(Slide slide, string shapeName)
         {
-            bool flag = false;
+            bool existed = false;
             foreach (Shape shape in slide.Shapes)
             {
                 if (shape.Name.Equals(shapeName))
                 {
-                    flag = true;
+                    existed = true;
                 }
             }
-            return flag;
+            return existed;
         }
 
         public static async Task<bool> RemoveElementFromSlide(Slide slide)

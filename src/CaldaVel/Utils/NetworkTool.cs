@@ -413,12 +413,12 @@ namespace CaldaVel.Utils
                     {
                         using (Stream stream = new FileStream(path, FileMode.Create))
                         {
-                            byte[] bArr = new byte[1024 * 100];
-                            int size = await responseStream.ReadAsync(bArr, 0, bArr.Length);
+                            byte[] buffer = new byte[1024 * 100];
+                            int size = await responseStream.ReadAsync(buffer, 0, buffer.Length);
                             while (size > 0)
                             {
-                                await stream.WriteAsync(bArr, 0, size);
-                                size = await responseStream.ReadAsync(bArr, 0, bArr.Length);
+                                await stream.WriteAsync(buffer, 0, size);
+                                size = await responseStream.ReadAsync(buffer, 0, buffer.Length);
                             }
                             return true;
                         }
@@ -531,7 +531,7 @@ namespace CaldaVel.Utils
 
         }
 
-        public static async Task<CXResponse<CXUploadedInfo>> UploadFileBySliceAsync(byte[] path, string url, FileToken token)
+        public static async Task<CXResponse<CXUploadedInfo>> UploadFileBySliceAsync(byte[] data, string url, FileToken token)
         {
             try
             {

@@ -2076,8 +2076,8 @@ namespace CaldaVel.Utils
                         CommonUtil.SetHeaderValue(request.Headers, "x-oss-date", ft.auth.headers.x_oss_date);
                         CommonUtil.SetHeaderValue(request.Headers, "x-oss-meta-md5", ft.auth.headers.x_oss_meta_md5);
                         CommonUtil.SetHeaderValue(request.Headers, "Authorization", ft.auth.Authorization);
-                        byte[] data1 = Encoding.Default.GetBytes(compleateSlice);
-                        await request.GetRequestStream().WriteAsync(data1, 0, data1.Length);
+                        byte[] completeData = Encoding.Default.GetBytes(compleateSlice);
+                        await request.GetRequestStream().WriteAsync(completeData, 0, completeData.Length);
                         using (HttpWebResponse response = (HttpWebResponse)(await request.GetResponseAsync()))
                         {
                             ret = new CXResponse<CXUploadedInfo>(null, new CXUploadedInfo { id = ft.id });

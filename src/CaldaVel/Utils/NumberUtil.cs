@@ -20,7 +20,7 @@ namespace CaldaVel.Utils
 
         public static bool IsLong(string value)
         {
-            var flag = true;
+            var isLong = true;
             try
             {
                 if (value == null || value.Length == 0)
@@ -28,23 +28,23 @@ namespace CaldaVel.Utils
 
                 //判断是否为整数
                 Regex rx = new Regex("^-?\\d+$");
-                flag = rx.IsMatch(value);
+                isLong = rx.IsMatch(value);
 
                 if (!long.TryParse(value, out _))
                 {
-                    flag = false;
+                    isLong = false;
                 }
             }
             catch (Exception)
             {
 
             }
-            return flag;
+            return isLong;
         }
 
         public static bool IsDouble(string value)
         {
-            var flag = true;
+            var isDouble = true;
             try
             {
                 if (value == null || value.Length == 0)
@@ -52,18 +52,18 @@ namespace CaldaVel.Utils
 
                 //判断是否为小数
                 Regex rx = new Regex("^-?\\d+[.]?\\d*$");
-                flag = rx.IsMatch(value);
+                isDouble = rx.IsMatch(value);
 
                 if (!double.TryParse(value, out _))
                 {
-                    flag = false;
+                    isDouble = false;
                 }
             }
             catch (Exception)
             {
 
             }
-            return flag;
+            return isDouble;
         }
     }
 }

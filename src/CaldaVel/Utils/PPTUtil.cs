@@ -997,10 +997,10 @@ namespace CaldaVel.Utils
             slide.Export(tempPath + imageName, "pptx", 0, 0);
             imageName = tempPath + imageName;
             await CommonUtil.RemoveElementFromSlide(imageName);//删除后台高亮
-            CXResponse<CXUploadedInfo> rs1 = await NetworkUtil.uploadTokenFile(imageName, slide.Name + ".pptx");
-            if (rs1 != null && rs1.result != null)
+            CXResponse<CXUploadedInfo> rs = await NetworkUtil.uploadTokenFile(imageName, slide.Name + ".pptx");
+            if (rs != null && rs.result != null)
             {
-                slideID = rs1.result.id;
+                slideID = rs.result.id;
             }
 
             return true;
@@ -1017,10 +1017,10 @@ namespace CaldaVel.Utils
                                 CaldaVel.Entity.PPTApp.App.ActivePresentation.PageSetup.SlideWidth);
             slide.Export(string.Format(@"{0}{1}", tempPath, imageName), "jpg", ConstUtil.SlideWidth, imageHeight);
 
-            CXResponse<CXUploadedInfo> rs2 = await NetworkUtil.uploadTokenFile(tempPath + imageName, slide.Name + ".jpg");
-            if (rs2 != null && rs2.result != null)
+            CXResponse<CXUploadedInfo> rs = await NetworkUtil.uploadTokenFile(tempPath + imageName, slide.Name + ".jpg");
+            if (rs != null && rs.result != null)
             {
-                snapImageID = rs2.result.id;
+                snapImageID = rs.result.id;
             }
 
             return true;
@@ -2530,8 +2530,8 @@ namespace CaldaVel.Utils
 
                     lock (item)
                     {
-                        var tt = item.versionList.Where(p => p.versionId.Equals(cxDoc.versionId)).FirstOrDefault();
-                        if (tt == null)
+                        var existing = item.versionList.Where(p => p.versionId.Equals(cxDoc.versionId)).FirstOrDefault();
+                        if (existing == null)
                         {
                             if (!string.IsNullOrEmpty(con))
                             {

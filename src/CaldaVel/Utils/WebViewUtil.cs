@@ -44,8 +44,8 @@ namespace CaldaVel.Utils
             if (await NetworkTool.DownloadFileAsync(cXWebView.file, tempFile))
             {
                 Slide slide = PPTApp.App.ActiveWindow.Selection.SlideRange[1];
-                float a= pt.PageSetup.SlideWidth / 3, b = pt.PageSetup.SlideHeight / 3;
-                slide.Shapes.AddPicture(tempFile, MsoTriState.msoFalse, MsoTriState.msoTrue, a, b, -1, -1).ZOrder(MsoZOrderCmd.msoBringToFront);
+                float left= pt.PageSetup.SlideWidth / 3, top = pt.PageSetup.SlideHeight / 3;
+                slide.Shapes.AddPicture(tempFile, MsoTriState.msoFalse, MsoTriState.msoTrue, left, top, -1, -1).ZOrder(MsoZOrderCmd.msoBringToFront);
             }
         }
 
