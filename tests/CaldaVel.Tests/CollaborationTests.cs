@@ -180,7 +180,7 @@ namespace CaldaVel.Tests
         {
             Server.NewUser();
             // ucGenPPT：按主题生成大纲，再按大纲生成、下载；逐页插入在 WPF 控件 ucGenPPT 里，此处只打开下载的文稿
-            string outline = (await NetworkUtil.AIGentPPTAsync("general", "topic", "城市交通", "classicalGray")).result.outline;
+            string outline = (await NetworkUtil.AIGenOutlineAsync("general", "topic", "城市交通", "classicalGray")).result.outline;
             GenDocSlides gen = (await NetworkUtil.AIGenPPTAsync("general", "outline", outline, "classicalGray")).result;
             string file = Path.Combine(CommonUtil.TempPath, Guid.NewGuid().ToString("N") + ".pptx");
             Assert.True(await NetworkTool.DownloadFileAsync(gen.path, file));

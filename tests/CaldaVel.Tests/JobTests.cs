@@ -521,7 +521,7 @@ namespace CaldaVel.Tests
             Server.NewUser();
             Presentation pt = Job.CloudDoc("个人空间的文稿");
             int personal = CommonUtil.GetAITimes().Result;
-            Assert.NotNull(NetworkUtil.AIGentPPTAsync("", "theme", "季度总结", "classicalGray").Result.result); // 在当前（个人）空间用一次
+            Assert.NotNull(NetworkUtil.AIGenOutlineAsync("", "theme", "季度总结", "classicalGray").Result.result); // 在当前（个人）空间用一次
             Assert.Equal(personal - 1, CommonUtil.GetAITimes().Result);
 
             CXUser team = NetworkUtil.getUserSpaces().Result.result.Single(sp => sp.type == ESpaceType.team.ToString());

@@ -365,13 +365,13 @@ namespace CaldaVel.Utils
         /// AI 生成PPT
         /// </summary>
         /// <returns></returns>
-        public static async Task<CXResponse<CXGenDoc>> AIGentPPTAsync(string style, string type, string value, string theme)
+        public static async Task<CXResponse<CXGenDoc>> AIGenOutlineAsync(string style, string type, string value, string theme)
         {
             Dictionary<string, object> parm = new Dictionary<string, object>();
             CXResponse<CXGenDoc> ret = null;
             try
             {
-                string url = string.Format(AIGentPPTUrl, CurrentUser.curSpaceId);
+                string url = string.Format(AIGenOutlineUrl, CurrentUser.curSpaceId);
                 parm.Add("language", "Chinese");
                 parm.Add("style", style);
                 parm.Add("theme", theme);
@@ -3480,7 +3480,7 @@ namespace CaldaVel.Utils
         /// <summary>
         /// 生成PPT
         /// </summary>
-        public static string AIGentPPTUrl = CXAPIUrl + "/spaces/{0}/gezhe/docs/outline";
+        public static string AIGenOutlineUrl = CXAPIUrl + "/spaces/{0}/gezhe/docs/outline";
         /// <summary>
         /// 获取片段详情
         /// </summary>

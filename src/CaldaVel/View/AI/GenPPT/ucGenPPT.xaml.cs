@@ -37,7 +37,7 @@ namespace CaldaVel.View.AI.GenPPT
             {
                 SetEnabled(false);
                 tbTip.Text = "正在生成大纲";
-                CXResponse<CXGenDoc> response = await NetworkUtil.AIGentPPTAsync(Style, "topic", topic, Theme);
+                CXResponse<CXGenDoc> response = await NetworkUtil.AIGenOutlineAsync(Style, "topic", topic, Theme);
                 if (response != null && response.result != null)
                 {
                     txtOutline.Text = response.result.outline;
