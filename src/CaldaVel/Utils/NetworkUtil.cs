@@ -160,7 +160,7 @@ namespace CaldaVel.Utils
             CXResponse<CXUser> res = await getUserDetailAsync();
             if (res != null && res.result != null)
             {
-                await UserUtil.FillUserName(res.result.avatar, res.result.name);
+                await UserUtil.FillUserAvatar(res.result.avatar, res.result.name);
             }
             return true;
         }

@@ -58,7 +58,7 @@ namespace CaldaVel.Utils
             Settings.Default.Save();
         }
 
-        public static async Task<bool> FillUserName(string avatarPath, string userName)
+        public static async Task<bool> FillUserAvatar(string avatarPath, string userName)
         {
             string tempFile = CommonUtil.GetAppPath() + "\\Resources\\avatar.jpg";
             await NetworkTool.DownloadFileAsync(avatarPath, tempFile);

@@ -195,7 +195,7 @@ namespace CaldaVel.View.Login
                             NetworkUtil.CurrentUser = users.result;
                             UserUtil.SaveUserInfo(users.result);
                             UserUtil.IsLogin = true;
-                            await UserUtil.FillUserName(users.result.avatar, users.result.name);
+                            await UserUtil.FillUserAvatar(users.result.avatar, users.result.name);
                             SqliteUtil.Instance.InsertLog(ERelationType.user, "登录成功", "", EActionType.finishLogin);
                             CommonUtil.CloseWindowForm();
                         }
@@ -220,7 +220,7 @@ namespace CaldaVel.View.Login
                             UserUtil.SaveUserInfo(users.result);
 
                             UserUtil.IsLogin = true;
-                            await UserUtil.FillUserName(users.result.avatar, users.result.name);
+                            await UserUtil.FillUserAvatar(users.result.avatar, users.result.name);
                             SqliteUtil.Instance.InsertLog(ERelationType.user, "登录成功", "", EActionType.finishLogin);
                             CommonUtil.CloseWindowForm();
                         }
@@ -529,7 +529,7 @@ namespace CaldaVel.View.Login
                     UserUtil.SaveUserInfo(res.result);
 
                     UserUtil.IsLogin = true;
-                    await UserUtil.FillUserName(res.result.avatar, res.result.name);
+                    await UserUtil.FillUserAvatar(res.result.avatar, res.result.name);
                     CommonUtil.CloseWindowForm();
                 }
             }
@@ -576,7 +576,7 @@ namespace CaldaVel.View.Login
             {
                 UserUtil.SaveUserInfo(res.result);
                 UserUtil.IsLogin = true;
-                await UserUtil.FillUserName(res.result.avatar, res.result.name);
+                await UserUtil.FillUserAvatar(res.result.avatar, res.result.name);
                 CommonUtil.CloseWindowForm();
             }
             else
