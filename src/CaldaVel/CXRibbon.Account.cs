@@ -477,7 +477,7 @@ namespace CaldaVel
             string accountInfo = Settings.Default.accountInfo;
             if (accountInfo != null && accountInfo.Length > 0)
             {
-                accountInfo = EncrypUtil.DESDecrypt(accountInfo);
+                accountInfo = EncrypUtil.DecryptForUser(accountInfo);
                 await NetworkUtil.InitUser(accountInfo);
                 LoadUserInfo();
                 await IsValidDoc();

@@ -84,7 +84,7 @@ namespace CaldaVel.Tests
             // 之前以 DES 保存的账号信息仍能读出
             byte[] json = Encoding.UTF8.GetBytes(user.id);
             using (var des = new DESCryptoServiceProvider())
-                Assert.Equal(user.id, EncrypUtil.DESDecrypt(Convert.ToBase64String(des.CreateEncryptor(Encoding.UTF8.GetBytes("CaldaVel"), Encoding.UTF8.GetBytes("CXPPT@20")).TransformFinalBlock(json, 0, json.Length))));
+                Assert.Equal(user.id, EncrypUtil.DecryptForUser(Convert.ToBase64String(des.CreateEncryptor(Encoding.UTF8.GetBytes("CaldaVel"), Encoding.UTF8.GetBytes("CXPPT@20")).TransformFinalBlock(json, 0, json.Length))));
 
             // 下次启动：CXRibbon.FillUser 从保存的账号信息恢复登录
             NetworkUtil.CurrentUser = null;
@@ -93,7 +93,7 @@ namespace CaldaVel.Tests
             Assert.Same(CXError.notLogin, (await NetworkUtil.getSpaceDetailAsync()).error);
             Assert.Same(CXError.notLogin, (await NetworkUtil.getSpacePackageAsync()).error);
             Assert.Same(CXError.notLogin, (await NetworkUtil.getUserNoticeAsync(0, "&status=unread", "important")).error);
-            await NetworkUtil.InitUser(EncrypUtil.DESDecrypt(Settings.Default.accountInfo));
+            await NetworkUtil.InitUser(EncrypUtil.DecryptForUser(Settings.Default.accountInfo));
             Assert.Equal(user.id, NetworkUtil.CurrentUser.id);
             Assert.Equal(login.result.token, NetworkTool.authToken);
             Assert.Equal(user.id, (await NetworkUtil.getUserDetailAsync()).result.id);

@@ -58,7 +58,7 @@ namespace CaldaVel.Utils
         /// <summary>
         /// 按当前 Windows 用户加密（DPAPI，密钥不在程序中），返回 Base64；保存的账号信息用
         /// </summary>
-        public static string DESEncrypt(string value)
+        public static string EncryptForUser(string value)
         {
             byte[] input = Encoding.UTF8.GetBytes(value);
             return Convert.ToBase64String(ProtectedData.Protect(input, null, DataProtectionScope.CurrentUser));
@@ -67,7 +67,7 @@ namespace CaldaVel.Utils
         /// <summary>
         /// 按当前 Windows 用户解密（Base64 密文）；之前以 DES 保存的仍按 DES 读出，下次保存时改为按用户加密
         /// </summary>
-        public static string DESDecrypt(string value)
+        public static string DecryptForUser(string value)
         {
             byte[] input = Convert.FromBase64String(value);
             try

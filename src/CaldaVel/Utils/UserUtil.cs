@@ -51,7 +51,7 @@ namespace CaldaVel.Utils
         public static void SaveUserInfo<T>(T user)
         {
             Settings.Default.Reset();
-            string value = EncrypUtil.DESEncrypt(System.Text.Json.JsonSerializer.Serialize(user));
+            string value = EncrypUtil.EncryptForUser(System.Text.Json.JsonSerializer.Serialize(user));
             Settings.Default.userType = 2.ToString();
             Settings.Default.accountInfo = value;
             Settings.Default.UUID = CommonUtil.UUID;
