@@ -122,7 +122,7 @@ namespace CaldaVel
 
         private async void tbWzt_Click(object sender, RibbonControlEventArgs e)
         {
-            ChangeSlideStatus(ConstUtil.Question);
+            ChangeSlideStatus(ConstUtil.NoStatus);
             tbWzt.Checked = true;
             btnWzt.Visible = true;
             tbDcl.Checked = false;

@@ -908,7 +908,7 @@ namespace CaldaVel
         /// </summary>
         private async void btnUpdateDoc_Click(object sender, RibbonControlEventArgs e)
         {
-            if (!PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTKey].StartsWith(ConstUtil.PPTKEY))
+            if (!PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTKey].StartsWith(ConstUtil.UploadedPPTIdPrefix))
             {
                 MessageBox.Show(PPTApp.Instance, CommonUtil.GetMsg("noOnline"), CommonUtil.GetMsg("tip"), MessageBoxButtons.OK);
                 return;
@@ -1248,7 +1248,7 @@ namespace CaldaVel
                 }
             }
 
-            if (PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTKey].StartsWith(ConstUtil.PPTKEY))
+            if (PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTKey].StartsWith(ConstUtil.UploadedPPTIdPrefix))
             {
                 ThisAddIn.ShowQMBox(sender, e);
                 return;
@@ -1300,12 +1300,12 @@ namespace CaldaVel
             }
 
             //上传文稿如果成功，则弹出分享窗口
-            if (isUpload && PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTKey].StartsWith(ConstUtil.PPTKEY))
+            if (isUpload && PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTKey].StartsWith(ConstUtil.UploadedPPTIdPrefix))
             {
                 ThisAddIn.ShowQMBox(sender, e);
                 return;
             } //如果文稿上传失败，则不弹出,否则显示异常
-            else if (!PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTKey].StartsWith(ConstUtil.PPTKEY))
+            else if (!PPTApp.App.ActivePresentation.Tags[ConstUtil.PPTKey].StartsWith(ConstUtil.UploadedPPTIdPrefix))
             {
                 MessageBox.Show(PPTApp.Instance, CommonUtil.GetMsg("uploadFailed"), CommonUtil.GetMsg("tip"), MessageBoxButtons.OK);
             }

@@ -94,7 +94,7 @@ namespace CaldaVel.Utils
         /// 文稿ID前缀（文稿ID = 前缀 + 11位随机串）
         public const string PPTValuePrefix = "P";
         /// 已上传文稿的文稿ID开头
-        public const string PPTKEY = PPTValuePrefix;
+        public const string UploadedPPTIdPrefix = PPTValuePrefix;
         /// 分支ID前缀
         public const string PPTBranchValuePrefix = "B";
         /// 幻灯片ID前缀（在文稿ID之后）
@@ -105,7 +105,7 @@ namespace CaldaVel.Utils
 
         #region 幻灯片状态
         /// 无状态
-        public const string Question = "none";
+        public const string NoStatus = "none";
         /// 待处理
         public const string Pending = "todo";
         /// 进行中
