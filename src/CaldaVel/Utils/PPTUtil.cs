@@ -28,7 +28,7 @@ namespace CaldaVel.Utils
         #region Fields
         private static bool _enableEvent = true;
         private static bool _enableReplaceSlide = false;
-        private static String slideID = null;
+        private static String slideFileId = null;
         private static String snapImageID = null;
         public static List<CXMedia> meidaList = new List<CXMedia>();
         private static bool forceUpdated = false;
@@ -107,7 +107,7 @@ namespace CaldaVel.Utils
             CXResponse<CXSuperDoc> cxSuperDoc = null;
             List<String> slideFileList = null;
             List<String> slideSnapList = new List<string>();
-            string fieldId;
+            string fileId;
             string slideNamePrefix;
             CXResponse<CXUploadedInfo> rsPpt;
             string slideVersionId;
@@ -127,7 +127,7 @@ namespace CaldaVel.Utils
                 rsPpt = await NetworkUtil.uploadFile(pptFilePath, fileName);
                 if (rsPpt != null && rsPpt.result != null)
                 {
-                    fieldId = rsPpt.result.id;
+                    fileId = rsPpt.result.id;
 
 
                 }
@@ -167,9 +167,9 @@ namespace CaldaVel.Utils
 
 
                 ///添加至云文档
-                if (result && fieldId != null)
+                if (result && fileId != null)
                 {
-                    cxSuperDoc = await NetworkUtil.addDocAsync(fieldId, slideSnapList);
+                    cxSuperDoc = await NetworkUtil.addDocAsync(fileId, slideSnapList);
 
                     if (cxSuperDoc == null || cxSuperDoc.result == null)
                     {
@@ -219,7 +219,7 @@ namespace CaldaVel.Utils
             CXResponse<CXSuperDoc> cxSuperDoc = null;
             List<String> slideFileList = null;
             List<String> slideSnapList = new List<string>();
-            string fieldId;
+            string fileId;
             CXResponse<CXUploadedInfo> rsPpt;
             string slideNamePrefix;
             string slideVersionId;
@@ -239,7 +239,7 @@ namespace CaldaVel.Utils
                 ///上传PPT文档
 
                 rsPpt = await NetworkUtil.uploadTokenFile(pptFilePath, fileName);
-                fieldId = rsPpt.result.id;
+                fileId = rsPpt.result.id;
 
                 if (string.IsNullOrEmpty(result))
                 {
@@ -276,9 +276,9 @@ namespace CaldaVel.Utils
 
 
                 ///添加至云文档
-                if (string.IsNullOrEmpty(result) && fieldId != null)
+                if (string.IsNullOrEmpty(result) && fileId != null)
                 {
-                    cxSuperDoc = await NetworkUtil.addDocAsync(fieldId, slideSnapList);
+                    cxSuperDoc = await NetworkUtil.addDocAsync(fileId, slideSnapList);
 
                     if (cxSuperDoc == null || cxSuperDoc.result == null)
                     {
@@ -330,7 +330,7 @@ namespace CaldaVel.Utils
             List<String> slideSnapList = new List<string>();
 
             CXResponse<CXUploadedInfo> rs;
-            string fieldId;
+            string fileId;
             string slideNamePrefix;
             int slideNum = 1;
             string slideVersionId;
@@ -365,7 +365,7 @@ namespace CaldaVel.Utils
                 rs = await NetworkUtil.uploadFile(pptFilePath, fileName);
                 if (rs != null && rs.result != null)
                 {
-                    fieldId = rs.result.id;
+                    fileId = rs.result.id;
                     pt.Tags.Add("UpdateAt", rs.result.updatedAt.ToLocalTime().ToString(ConstUtil.DateTimeLongFormat));
                 }
                 else
@@ -403,9 +403,9 @@ namespace CaldaVel.Utils
                 }
 
 
-                if (result && fieldId != null)
+                if (result && fileId != null)
                 {
-                    cxPPT = await NetworkUtil.addPPTTaskAsync(fieldId, pptId, slideSnapList);
+                    cxPPT = await NetworkUtil.addPPTTaskAsync(fileId, pptId, slideSnapList);
                     if (cxPPT == null || cxPPT.result == null)
                     {
                         return false;
@@ -869,9 +869,9 @@ namespace CaldaVel.Utils
                                 await UploadFileImage(activePres, slide);
 
                                 addResponse = null;
-                                if (slideID != null && snapImageID != null)
+                                if (slideFileId != null && snapImageID != null)
                                 {
-                                    addResponse = await NetworkUtil.addSlideVersionAsync(slideName, slideID, snapImageID);
+                                    addResponse = await NetworkUtil.addSlideVersionAsync(slideName, slideFileId, snapImageID);
                                 }
 
 
@@ -906,9 +906,9 @@ namespace CaldaVel.Utils
 
 
                         CXResponse<CXPPTSlideItem> rs = null;
-                        if (slideID != null && snapImageID != null)
+                        if (slideFileId != null && snapImageID != null)
                         {
-                            rs = await NetworkUtil.addBranchSlideAsync(pptBranchKey, slideID, snapImageID, 1);
+                            rs = await NetworkUtil.addBranchSlideAsync(pptBranchKey, slideFileId, snapImageID, 1);
                         }
 
                         if (rs != null && rs.result != null)
@@ -991,7 +991,7 @@ namespace CaldaVel.Utils
 
         private static async Task<bool> UploadSlide(Slide slide)
         {
-            slideID = null;
+            slideFileId = null;
             String tempPath = CommonUtil.TempPath;
             string imageName = Guid.NewGuid().ToString("N") + ".pptx";
             slide.Export(tempPath + imageName, "pptx", 0, 0);
@@ -1000,7 +1000,7 @@ namespace CaldaVel.Utils
             CXResponse<CXUploadedInfo> rs = await NetworkUtil.uploadTokenFile(imageName, slide.Name + ".pptx");
             if (rs != null && rs.result != null)
             {
-                slideID = rs.result.id;
+                slideFileId = rs.result.id;
             }
 
             return true;
@@ -1068,7 +1068,7 @@ namespace CaldaVel.Utils
                     string pptid = activePres.Tags[ConstUtil.PPTKey];
 
                     await UploadFileImage(activePres, slide);
-                    if (slideID != null && snapImageID != null)
+                    if (slideFileId != null && snapImageID != null)
                     {
                         string verId = GetSlideIdByVerId(slide);
                         string notes = slide.NotesPage.Shapes.Placeholders[2].TextFrame.TextRange.Text;
@@ -1076,7 +1076,7 @@ namespace CaldaVel.Utils
                         {
                             pos = await SlidePos(pptBranchKey, slide);
 
-                            var addResponse = await NetworkUtil.addBranchSlideAsync(pptBranchKey, slideID, snapImageID, pos);
+                            var addResponse = await NetworkUtil.addBranchSlideAsync(pptBranchKey, slideFileId, snapImageID, pos);
                             if (addResponse != null && addResponse.result != null)
                             {
                                 item = addResponse.result;
@@ -1138,7 +1138,7 @@ namespace CaldaVel.Utils
                         else
                         {
                             NetworkUtil.ModifySlideNotesAsync(verId, notes);
-                            verResponse = await NetworkUtil.addSlideVersionAsync(verId, slideID, snapImageID);
+                            verResponse = await NetworkUtil.addSlideVersionAsync(verId, slideFileId, snapImageID);
                             if (verResponse != null && verResponse.result != null)
                             {
                                 CommonUtil.uploadSlide = verResponse.result;
@@ -1595,7 +1595,7 @@ namespace CaldaVel.Utils
 
                 string branchId = pt.Tags[ConstUtil.PPTBranchKey];
                 await UploadFileImage(pt, slide);
-                if (slideID == null || snapImageID == null)
+                if (slideFileId == null || snapImageID == null)
                 {
                     ret.code = -1;
                     return ret;
@@ -1604,7 +1604,7 @@ namespace CaldaVel.Utils
                 string slideId = GetSlideIdByVerId(slide);
                 if (string.IsNullOrEmpty(slideId))
                 {
-                    CXResponse<CXPPTSlideItem> rs = await NetworkUtil.addBranchSlideAsync(branchId, slideID, snapImageID, index);
+                    CXResponse<CXPPTSlideItem> rs = await NetworkUtil.addBranchSlideAsync(branchId, slideFileId, snapImageID, index);
                     if (rs == null)
                     {
                         ret.code = -1;
@@ -1621,7 +1621,7 @@ namespace CaldaVel.Utils
                 }
                 else
                 {
-                    CXResponse<CXSlideVersion> rs = await NetworkUtil.addSlideVersionAsync(slideId, slideID, snapImageID);
+                    CXResponse<CXSlideVersion> rs = await NetworkUtil.addSlideVersionAsync(slideId, slideFileId, snapImageID);
                     if (rs == null)
                     {
                         ret.code = -1;
