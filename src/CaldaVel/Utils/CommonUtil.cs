@@ -929,28 +929,28 @@ namespace CaldaVel.Utils
         {
             double _min;
             double _seconds;
-            string _str1;
-            string _str2;
+            string _minText;
+            string _timeText;
 
             _seconds = milliSeconds * 1.0 / 1000;
             _min = Math.Floor(_seconds / 60);
-            _str1 = string.Empty;
-            _str2 = string.Empty;
+            _minText = string.Empty;
+            _timeText = string.Empty;
             if (_min >= 1)
             {
-                _str1 = _min >= 10 ? string.Format("{0}", _min) : string.Format("{0}", _min);
+                _minText = _min >= 10 ? string.Format("{0}", _min) : string.Format("{0}", _min);
                 double min = _min * 60;
                 double sec = Math.Round(_seconds - min);
-                _str2 = sec >= 10 ? string.Format("{0}", sec) : string.Format("{0}", sec);
-                _str2 = _str1 + "分" + _str2 + "秒";
+                _timeText = sec >= 10 ? string.Format("{0}", sec) : string.Format("{0}", sec);
+                _timeText = _minText + "分" + _timeText + "秒";
             }
             else
             {
                 _seconds = Math.Round(_seconds);
-                _str2 = _seconds >= 10 ? string.Format("{0}", _seconds) : string.Format("{0}", _seconds);
-                _str2 = _str2 + "秒";
+                _timeText = _seconds >= 10 ? string.Format("{0}", _seconds) : string.Format("{0}", _seconds);
+                _timeText = _timeText + "秒";
             }
-            return _str2;
+            return _timeText;
         }
 
         public static bool IsSlideSelected()

@@ -3484,7 +3484,7 @@ namespace CaldaVel.Utils
         /// <summary>
         /// 获取片段详情
         /// </summary>
-        public static string ChipMeta = CXAPIUrl + "/clips/meta";
+        public static string ClipMeta = CXAPIUrl + "/clips/meta";
         /// <summary>
         /// 当前文档用户
         /// </summary>

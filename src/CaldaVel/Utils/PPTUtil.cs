@@ -1835,9 +1835,9 @@ namespace CaldaVel.Utils
 
         public static async Task<bool> PublishDoc()
         {
-            var pp = CaldaVel.Entity.PPTApp.App.ActivePresentation;
-            string branchId = pp.Tags[ConstUtil.PPTBranchKey];
-            string docId = pp.Tags[ConstUtil.PPTKey];
+            var pt = CaldaVel.Entity.PPTApp.App.ActivePresentation;
+            string branchId = pt.Tags[ConstUtil.PPTBranchKey];
+            string docId = pt.Tags[ConstUtil.PPTKey];
             var response = await NetworkUtil.getBranchDetail(branchId);
             if (response != null && response.result != null)
             {
