@@ -261,7 +261,7 @@ namespace CaldaVel
                         {
                             //应用本次修改
                             var checkrsp = await NetworkUtil.modifyAtomVersion(BranchId, item.Tags[ConstUtil.SlideVersionIdKey]);
-                            if (checkrsp != null && checkrsp.error != null && checkrsp.error.code.Equals("notFound"))
+                            if (checkrsp != null && checkrsp.error != null && checkrsp.error.code.Equals(CXError.NotFound))
                             {
                                 isVerify = false;
                             }

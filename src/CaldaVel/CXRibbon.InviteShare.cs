@@ -552,7 +552,7 @@ namespace CaldaVel
                             foreach (var item in applyList)
                             {
                                 var resp = await NetworkUtil.modifyAtomVersion(branchId, item.Tags[ConstUtil.SlideVersionIdKey]);
-                                if (resp != null && resp.error != null && resp.error.code.Equals("notFound"))
+                                if (resp != null && resp.error != null && resp.error.code.Equals(CXError.NotFound))
                                 {
                                     result = false;
                                 }

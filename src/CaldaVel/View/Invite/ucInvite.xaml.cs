@@ -482,7 +482,7 @@ namespace CaldaVel.View.Invite
                     item.role = role;
                 }
             }
-            else if (res != null && res.error.code.Equals("notFound"))
+            else if (res != null && res.error.code.Equals(CXError.NotFound))
             {
                 MessageBox.Show(strMessage, strTitle, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 userList.Remove(cXUser);

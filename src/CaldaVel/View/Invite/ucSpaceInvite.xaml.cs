@@ -797,7 +797,7 @@ namespace CaldaVel.View.Invite
                     }
 
                 }
-                else if (response != null && response.error.code.Equals("notFound"))
+                else if (response != null && response.error.code.Equals(CXError.NotFound))
                 {
 
                     MessageBox.Show(tip, msg, MessageBoxButton.OK, MessageBoxImage.Asterisk);

@@ -647,7 +647,7 @@ namespace CaldaVel.View.SlideVersion
                 if (result == null || result.error != null)
                 {
                     //版本已被删除时提示已删除，其余错误或无响应时提示应用失败
-                    var tip = result != null && result.error.code.Equals("notFound") ? fail : "应用失败，请稍后重试。";
+                    var tip = result != null && result.error.code.Equals(CXError.NotFound) ? fail : "应用失败，请稍后重试。";
                     CXMessage.CXMessage message = new CXMessage.CXMessage(EMessageType.warning, title, tip, false, btn);
                     message.ShowDialog(PPTApp.Instance);
                 }
