@@ -623,13 +623,12 @@ namespace CaldaVel
 
         private void ClearData()
         {
-            _chatChecked = false;
             if (_chatChecked)
             {
                 _chatChecked = false;
                 RefreshControl(ConstUtil.ChatButton);
-                //移除对应页的窗口
-                foreach (var key in HwndChatPaneDic.Keys)
+                //移除对应页的窗口（隐藏时 VisibleChanged 会从字典中移除，先取键的副本）
+                foreach (var key in HwndChatPaneDic.Keys.ToList())
                 {
                     HwndChatPaneDic[key].Visible = false;
                 }

@@ -536,7 +536,6 @@ namespace CaldaVel
             InitColla();
             if (buttonId.StartsWith("CX"))
             {
-                _teamworkerImage = new System.Drawing.Bitmap(CommonUtil.DocDic[pptId].userList.Where(p => p.userId.Equals(buttonId.Substring(2))).FirstOrDefault().avatar);
                 _teamworkerLabel = control.Tag;
                 if (_teamworkerLabel.GetStrLength() <= 10)
                 {
@@ -550,6 +549,7 @@ namespace CaldaVel
                 CXUser user = CommonUtil.DocDic[pptId].userList.Where(p => p.userId.Equals(buttonId.Substring(2))).FirstOrDefault();
                 if (user != null)
                 {
+                    _teamworkerImage = new System.Drawing.Bitmap(user.avatar);
                     RefreshAssUser(user.name);
                     _teamworkerSuperTip = user.name;
                 }
