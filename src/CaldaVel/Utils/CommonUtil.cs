@@ -1100,7 +1100,7 @@ namespace CaldaVel.Utils
         {
             string tempFileName;
             string tempDir = TempPath;
-            var meidaList = new List<CXMedia>();
+            PPTUtil.meidaList.Clear();// 剪贴文件记录在 PPTUtil.meidaList，上传版本时提交
             long maxFileSize = 31457280; // 30MB
             string tempDirPath = "";
             string pptxFilePath;
@@ -1131,7 +1131,7 @@ namespace CaldaVel.Utils
                             var response = await NetworkUtil.getClipByInfoAsync(EncrypUtil.GetMD5FromFile(file.FullName), (int)file.Length, file.Extension);
                             if (response != null && response.result != null)
                             {
-                                meidaList.Add(new CXMedia { path = file.FullName.Replace(tempDirPath + "\\", ""), clipId = response.result });
+                                PPTUtil.meidaList.Add(new CXMedia { path = file.FullName.Replace(tempDirPath + "\\", "").Replace("\\", "/"), clipId = response.result });
                                 // 删除原视频文件
                                 File.Delete(file.FullName);
                             }

@@ -21,6 +21,8 @@ namespace CaldaVel.Utils
         private const int LogUploadSize = 500;
 
         private readonly object _lock = new object();
+        // 同一时间只上传一批日志（定时器与退出登录可能同时触发），避免同一批重复上传
+        private readonly System.Threading.SemaphoreSlim _uploadLock = new System.Threading.SemaphoreSlim(1, 1);
         private readonly string _connectionString;
         private Timer _logTimer;
 
@@ -134,6 +136,7 @@ namespace CaldaVel.Utils
 
         private async Task UploadLogs(string userId)
         {
+            await _uploadLock.WaitAsync();
             try
             {
                 List<CXUploadLog> logs = new List<CXUploadLog>();
@@ -184,6 +187,10 @@ namespace CaldaVel.Utils
             catch (Exception ex)
             {
                 log.Error("DealLogCache", ex);
+            }
+            finally
+            {
+                _uploadLock.Release();
             }
         }
 
