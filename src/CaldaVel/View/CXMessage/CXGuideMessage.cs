@@ -14,8 +14,8 @@ namespace CaldaVel.View.CXMessage
         public CXGuideMessage(string btnContent, string title, string content)
         {
             InitializeComponent();
-            Graphics graphic = this.CreateGraphics();
-            this.ClientSize = CommonUtil.ResizeFormSize(graphic, this.ClientSize);
+            using (Graphics graphic = this.CreateGraphics())
+                this.ClientSize = CommonUtil.ResizeFormSize(graphic, this.ClientSize);
             this.elementHost1.Width = this.Width - 1;
             this.elementHost1.Height = this.Height - 1;
             elementHost1.Child = new ucGuideMessage(btnContent, title, content);

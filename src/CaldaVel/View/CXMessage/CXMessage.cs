@@ -20,8 +20,8 @@ namespace CaldaVel.View.CXMessage
             string buttonContent = "确定", int closeTime = 0, string buttonCancelContent = "取消")
         {
             InitializeComponent();
-            Graphics graphic = this.CreateGraphics();
-            this.ClientSize = CommonUtil.ResizeFormSize(graphic, this.ClientSize);
+            using (Graphics graphic = this.CreateGraphics())
+                this.ClientSize = CommonUtil.ResizeFormSize(graphic, this.ClientSize);
             this.elementHost1.Width = this.Width - 1;
             this.elementHost1.Height = this.Height - 1;
             ucCXMessage control = new ucCXMessage(this, msgType, title, content, hasCancel, buttonContent, buttonCancelContent);

@@ -15,8 +15,8 @@ namespace CaldaVel.View.CXMessage
         public CXTipMessage(string msg, EMessageType msgType = EMessageType.success, int closeTime = 3000)
         {
             InitializeComponent();
-            Graphics graphic = this.CreateGraphics();
-            this.ClientSize = CommonUtil.ResizeFormSize(graphic, this.ClientSize);
+            using (Graphics graphic = this.CreateGraphics())
+                this.ClientSize = CommonUtil.ResizeFormSize(graphic, this.ClientSize);
             this.elementHost1.Width = this.Width - 1;
             this.elementHost1.Height = this.Height - 1;
             elementHost1.Child = new ucCXTipMessage(msg, msgType);

@@ -616,7 +616,8 @@ namespace CaldaVel.View.Colla
                                 PPTUtil.FillSlideNote(slide);
 
                                 string slideVersionId = slide.Tags[ConstUtil.SlideVersionIdKey];
-                                slide.Tags.Add(ConstUtil.PPTSlideUpdatedTime, dic[slideVersionId]);
+                                if (dic.ContainsKey(slideVersionId))
+                                    slide.Tags.Add(ConstUtil.PPTSlideUpdatedTime, dic[slideVersionId]);
                             }
                             for (int i = 1; i <= PPTApp.App.Windows.Count; i++)
                             {

@@ -11,8 +11,8 @@ namespace CaldaVel.View.Login
         public LoginForm()
         {
             InitializeComponent();
-            Graphics graphic = this.CreateGraphics();
-            this.ClientSize = CommonUtil.ResizeFormSize(graphic, this.ClientSize);
+            using (Graphics graphic = this.CreateGraphics())
+                this.ClientSize = CommonUtil.ResizeFormSize(graphic, this.ClientSize);
             this.elementHost1.Width = this.Width - 1;
             this.elementHost1.Height = this.Height - 1;
             ucLogin control = new ucLogin(this);

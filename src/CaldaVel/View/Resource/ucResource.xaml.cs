@@ -116,12 +116,18 @@ namespace CaldaVel.View.Resource
                 {
                     //打开资料文稿，逐页复制到当前页之后
                     Presentation tpt = PPTApp.App.Presentations.Open(tempFile, MsoTriState.msoTrue, MsoTriState.msoFalse, MsoTriState.msoFalse);
-                    for (int i = 1; i <= tpt.Slides.Count; i++)
+                    try
                     {
-                        tpt.Slides[i].Copy();
-                        pt.Application.CommandBars.ExecuteMso("PasteSourceFormatting");
+                        for (int i = 1; i <= tpt.Slides.Count; i++)
+                        {
+                            tpt.Slides[i].Copy();
+                            pt.Application.CommandBars.ExecuteMso("PasteSourceFormatting");
+                        }
                     }
-                    tpt.Close();
+                    finally
+                    {
+                        tpt.Close();
+                    }
                 }
                 else
                 {

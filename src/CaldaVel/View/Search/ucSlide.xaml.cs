@@ -633,7 +633,7 @@ public partial class ucSlide : UserControl
 
     private void svResult_ScrollChanged(object sender, ScrollChangedEventArgs e)
     {
-        if (svResult.VerticalOffset >= svResult.ScrollableHeight * 9 / 10 && svResult.VerticalOffset != 0)
+        if (svResult.VerticalOffset >= svResult.ScrollableHeight * 9 / 10 && svResult.VerticalOffset != 0 && _docList.Count >= curNum)
         {
             LoadSlideList(curNum);
             curNum += 10;

@@ -11,8 +11,8 @@ namespace CaldaVel.View.SynDoc
         public SyncDoc()
         {
             InitializeComponent();
-            Graphics graphic = this.CreateGraphics();
-            this.ClientSize = CommonUtil.ResizeFormSize(graphic, this.ClientSize);
+            using (Graphics graphic = this.CreateGraphics())
+                this.ClientSize = CommonUtil.ResizeFormSize(graphic, this.ClientSize);
             ResizeForm();
             ucSyncDoc control = new ucSyncDoc(this);
             elementHost1.Child = control;

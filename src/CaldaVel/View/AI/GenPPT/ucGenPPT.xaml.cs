@@ -121,12 +121,18 @@ namespace CaldaVel.View.AI.GenPPT
             }
             Presentation tpt = PPTApp.App.Presentations.Open(filePath, MsoTriState.msoTrue, MsoTriState.msoFalse, MsoTriState.msoFalse);
             int cnt = tpt.Slides.Count;
-            for (int i = 1; i <= cnt; i++)
+            try
             {
-                tpt.Slides[i].Copy();
-                pt.Application.CommandBars.ExecuteMso("PasteSourceFormatting");
+                for (int i = 1; i <= cnt; i++)
+                {
+                    tpt.Slides[i].Copy();
+                    pt.Application.CommandBars.ExecuteMso("PasteSourceFormatting");
+                }
             }
-            tpt.Close();
+            finally
+            {
+                tpt.Close();
+            }
             return cnt;
         }
 
