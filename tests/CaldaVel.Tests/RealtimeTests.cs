@@ -71,8 +71,20 @@ namespace CaldaVel.Tests
             pt.Slides[1].Shapes.Cast<Shape>().Single().TextFrame.TextRange.Text = "实时（新版）";
             Assert.Equal("1", await PPTUtil.UploadSlide(new[] { pt.Slides[1] }.ToList()));
             string versionId = pt.Slides[1].Tags[ConstUtil.SlideVersionIdKey];
-            await Until(() => cached.versionList.Any(v => v.versionId == versionId), () => Task.CompletedTask);
-            Assert.Contains(cached.versionList, v => v.versionId == versionId);
+            bool added = false;
+            await Until(() =>
+            {
+                try
+                {
+                    added = cached.versionList.Any(v => v.versionId == versionId);
+                }
+                catch (InvalidOperationException)
+                {
+                    // 事件在 socket 线程上往列表里加版本，此时枚举出错：下一轮再看
+                }
+                return added;
+            }, () => Task.CompletedTask);
+            Assert.True(added);
 
             await CXRibbon.socket.DisconnectAsync();
             CXRibbon.socket = null;
